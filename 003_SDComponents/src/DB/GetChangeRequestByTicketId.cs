@@ -1,0 +1,280 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using Brareza.ServiceDesk.Data;
+using Alvovio.Workflow.Core;
+using JalteZa.Framework;
+using JalteZa.Core.Data;
+using JalteZa.Core.PropertySheets;
+using System.ComponentModel;
+using JalteZa.Core;
+using JalteZa.Core.Data.Editors;
+using JalteZa.Core.Data.TypeEditors;
+using JalteZa.Core.Data.DataTypes;
+using System.Drawing.Design;
+using JalteZa.Framework.Validation.WithNotification;
+using JalteZa.Core.Licensing.New.Attributes;
+using JalteZa.Core.Utilities.PropertySheets;
+
+namespace SD.Components.DB
+{
+    [Serializable()]
+    [ComponentCategory("ServiceDesk.Data.Changes")]
+    [ServiceContext("ServiceDesk")]
+    [JalteZa.Core.PropertySheets.PropertyPageJoin("Params Usage", new string[] { "input params", "output params" })]
+    public class GetChangeRequestByTicketId : AbstractMultiPathProcessComponent, IMultiPathDataAdded, IStorable
+    {
+        #region Public Constants
+
+        // Path names returned by Run and GetConnectionPaths; renaming one breaks the connections
+        // already saved in existing flows.
+        public const string DonePath = "Done";
+        public const string NoResultPath = "NoResult";
+        #endregion
+
+        #region Private Members
+
+        private bool _canReturnNull = false;
+        private WebParamUsageType _usage_Input_exchangeQueueName = WebParamUsageType.Variable;
+        private WebParamUsageType _usage_Input_ticketId = WebParamUsageType.Variable;
+        private VariableOrValueDataType _exchangeQueueName = new VariableOrValueDataType(typeof(string));
+        private VariableOrValueDataType _ticketId = new VariableOrValueDataType(typeof(string));
+        private string _resultName = "GetChangeRequestByTicketId_Result";
+        #endregion Private Members
+
+        #region Properties
+        // Setting this does not re-run validation, though it changes the paths offered.
+        [Category("output")]
+        public bool MethodCanReturnNull
+        {
+            get { return _canReturnNull; }
+            set { _canReturnNull = value; }
+        }
+
+        #region web  params
+
+        [JalteZa.Core.PropertySheets.PropertyEditor(typeof(JalteZa.Core.Utilities.PropertySheets.RadioButtonGroup))]
+        [Category("input params")]
+        [DisplayName("exchangeQueueName")]
+        public WebParamUsageType Usage_Input_exchangeQueueName
+        {
+            get
+            {
+                return _usage_Input_exchangeQueueName;
+            }
+            set
+            {
+                this._usage_Input_exchangeQueueName = value;
+                this.IsValid(true);
+            }
+        }
+
+
+        [JalteZa.Core.PropertySheets.PropertyEditor(typeof(JalteZa.Core.Utilities.PropertySheets.RadioButtonGroup))]
+        [Category("input params")]
+        [DisplayName("ticketId")]
+        public WebParamUsageType Usage_Input_ticketId
+        {
+            get
+            {
+                return _usage_Input_ticketId;
+            }
+            set
+            {
+                this._usage_Input_ticketId = value;
+                this.IsValid(true);
+            }
+        }
+        #endregion
+
+        #region input params
+
+        [HideIfValueIs("Usage_Input_exchangeQueueName", WebParamUsageType.Exclude)]
+        [VariableType(typeof(string))]
+        [Category("input")]
+        public VariableOrValueDataType exchangeQueueName
+        {
+            get { return _exchangeQueueName; }
+            set
+            {
+                _exchangeQueueName = value;
+                this.IsValid(true);
+            }
+        }
+
+        [HideIfValueIs("Usage_Input_ticketId", WebParamUsageType.Exclude)]
+        [VariableType(typeof(string))]
+        [Category("input")]
+        public VariableOrValueDataType ticketId
+        {
+            get { return _ticketId; }
+            set
+            {
+                _ticketId = value;
+                this.IsValid(true);
+            }
+        }
+
+        #endregion input params
+
+        #region outputs
+
+        // This result is typed as ChangeRequestSearchResult, not ChangeRequest as in the by-id
+        // lookup; GetAddedData must declare the same type.
+        [Category("output")]
+        [Editor(typeof(VariableTypeEditor), typeof(UITypeEditor))]
+        [VariableType(typeof(ChangeRequestSearchResult), false, true)]
+        [StringNotEmptyRule("'ResultVariableName' must be supplied")]
+        public string ResultVariableName
+        {
+            get
+            {
+                return _resultName;
+            }
+            set
+            {
+                _resultName = value;
+                this.IsValid(true);
+            }
+        }
+
+        #endregion
+        #endregion Properties
+
+        #region Inherited Methods
+
+        // Empty inputs are graded by usage: Variable gives a Minor warning, Required a Stop, and
+        // any other usage adds nothing.
+        protected override InvalidReason[] RunValidation()
+        {
+            InvalidReasonsList reasons = new InvalidReasonsList();
+            if (!exchangeQueueName.IsFilledIn())
+            {
+                if (Usage_Input_exchangeQueueName == WebParamUsageType.Variable)
+                {
+                    reasons.Add(new InvalidReason(this, "exchangeQueueName is empty", BreakLevel.Minor, "exchangeQueueName"));
+                }
+                else if (Usage_Input_exchangeQueueName == WebParamUsageType.Required)
+                {
+                    reasons.Add(new InvalidReason(this, "exchangeQueueName must be filled in", BreakLevel.Stop, "exchangeQueueName"));
+                }
+            }
+            if (!ticketId.IsFilledIn())
+            {
+                if (Usage_Input_ticketId == WebParamUsageType.Variable)
+                {
+                    reasons.Add(new InvalidReason(this, "ticketId is empty", BreakLevel.Minor, "ticketId"));
+                }
+                else if (Usage_Input_ticketId == WebParamUsageType.Required)
+                {
+                    reasons.Add(new InvalidReason(this, "ticketId must be filled in", BreakLevel.Stop, "ticketId"));
+                }
+            }
+            return reasons.GetInvalidReasons();
+        }
+
+        // Key names here must match ReadFromStream; changing one makes saved flows lose that
+        // setting.
+        public override void WriteToStream(ObjectWriteStream stream)
+        {
+            base.WriteToStream(stream);
+            stream.AddValue("_canReturnNull", _canReturnNull);
+            stream.AddValue("_exchangeQueueName", _exchangeQueueName);
+            stream.AddValue("_ticketId", _ticketId);
+            stream.AddValue("_resultName", _resultName);
+
+            stream.AddValue("_usage_Input_exchangeQueueName", _usage_Input_exchangeQueueName);
+            stream.AddValue("_usage_Input_ticketId", _usage_Input_ticketId);
+        }
+        public override void ReadFromStream(ObjectReadStream stream)
+        {
+            base.ReadFromStream(stream);
+            _canReturnNull = stream.GetBoolean("_canReturnNull");
+            _exchangeQueueName = (VariableOrValueDataType)stream.GetValue("_exchangeQueueName", typeof(VariableOrValueDataType));
+            _ticketId = (VariableOrValueDataType)stream.GetValue("_ticketId", typeof(VariableOrValueDataType));
+            _resultName = stream.GetString("_resultName");
+
+            // Usage keys may be missing from saved data, so they are read only when present and
+            // otherwise keep their Variable default.
+            if (stream.ContainsValue("_usage_Input_exchangeQueueName")) 
+                _usage_Input_exchangeQueueName = (WebParamUsageType)stream.GetValue("_usage_Input_exchangeQueueName", typeof(WebParamUsageType));
+            if (stream.ContainsValue("_usage_Input_ticketId")) 
+                _usage_Input_ticketId = (WebParamUsageType)stream.GetValue("_usage_Input_ticketId", typeof(WebParamUsageType));
+        }
+
+        #endregion Inherited Methods
+
+        #region IMultiPathComponent Members
+
+        // The NoResult path is offered only when MethodCanReturnNull is true.
+        public override string[] GetConnectionPaths()
+        {
+            if (MethodCanReturnNull)
+            {
+                return new string[] { DonePath, NoResultPath };
+            }
+            else
+            {
+                return new string[] { DonePath };
+            }
+        }
+
+        #endregion
+
+        #region IProcessComponent Members
+
+        public override string Run(IData data)
+        {
+            try
+            {
+                string _exchangeQueueName = (string)exchangeQueueName.GetValue(data);
+                string _ticketId = (string)ticketId.GetValue(data);
+
+                string VariableName = ResultVariableName;
+
+                // The result is written into data before the null check, so the variable is set
+                // even when Run then throws.
+                data[VariableName] = ChangeRequestDBComponents.GetChangeRequestByTicketId(_exchangeQueueName, _ticketId);
+
+                // A null result goes to NoResult only when allowed; otherwise it becomes an
+                // exception, since that path does not exist then.
+                if (data[VariableName] == null && MethodCanReturnNull)
+                {
+                    return NoResultPath;
+                }
+                else if (data[VariableName] == null && !MethodCanReturnNull)
+                {
+                    // Logged at error level here, then again at debug level by the catch below
+                    // before the rethrow.
+                    Exception ex = new Exception("Null return is not allowed");
+                    if (this.IsErrorEnabled)
+                        base.LogError(data, ex);
+
+                    throw ex;
+                }
+                return DonePath;
+            }
+            catch (Exception ex)
+            {
+                base.LogDebug(data, ex.Message);
+                throw;
+            }
+        }
+
+        #endregion
+
+        #region IDataAdder Members
+
+        // Declares the result variable only on the Done path and only when a name is set.
+        public DataDefinition[] GetAddedData(string path)
+        {
+            List<DataDefinition> returnList = new List<DataDefinition>();
+            if (ResultVariableName != null && ResultVariableName != "" && path == DonePath)
+                returnList.Add(new DataDefinition(ResultVariableName, typeof(ChangeRequestSearchResult)));
+
+            return returnList.ToArray();
+        }
+
+        #endregion
+    }
+}
