@@ -11,6 +11,7 @@ namespace RulesDataServiceDynamicService
     using System.Security.Cryptography.X509Certificates;
     using LogicBase.Components.Default.Security;
     using LogicBase.Core;
+    using LogicBase.Core.Data;
     using LogicBase.Core.Data.DataTypes;
     using LogicBase.Core.Data.TypeEditors;
     using LogicBase.Core.Utilities;
