@@ -186,7 +186,8 @@ namespace WorkflowHost
             {
                 using (XmlNodeReader reader = new XmlNodeReader(child))
                 {
-                    return new XmlSerializer(type).Deserialize(reader);
+                    XmlRootAttribute root = new XmlRootAttribute(child.LocalName) { Namespace = child.NamespaceURI };
+                    return new XmlSerializer(type, root).Deserialize(reader);
                 }
             }
             string text = element.InnerText;

@@ -33,9 +33,20 @@ namespace LogicBase.Core.Data.DataTypes
 
         public object DefaultValue { get; set; }
 
+        /// <summary>With no variable and no constant, the value is the date now plus DateCalculationTimeSpan.</summary>
+        public bool CalculateDate { get; set; }
+
+        public BusinessTimeSpan DateCalculationTimeSpan { get; set; }
+
         public List<string> Variables
         {
             get { return variables; }
+        }
+
+        /// <summary>Binds the value to a process variable.</summary>
+        public void Add(string variable)
+        {
+            variables.Add(variable);
         }
 
         public virtual object GetValue(IData data)
@@ -44,12 +55,27 @@ namespace LogicBase.Core.Data.DataTypes
             {
                 return data == null ? null : data[variables[0]];
             }
+            if (DefaultValue == null && CalculateDate && DateCalculationTimeSpan != null)
+            {
+                return DateTime.Now + DateCalculationTimeSpan.TimeSpan;
+            }
             return ConvertTo(DefaultValue, ValueType);
+        }
+
+        public T GetValue<T>(IData data)
+        {
+            object value = ConvertTo(GetValue(data), typeof(T));
+            return value == null ? default(T) : (T)value;
+        }
+
+        public string GetString(IData data)
+        {
+            return (string)ConvertTo(GetValue(data), typeof(string));
         }
 
         public virtual bool IsFilledIn()
         {
-            return variables.Count > 0 || (DefaultValue != null && !(DefaultValue is string && ((string)DefaultValue).Length == 0));
+            return variables.Count > 0 || (CalculateDate && DateCalculationTimeSpan != null) || (DefaultValue != null && !(DefaultValue is string && ((string)DefaultValue).Length == 0));
         }
 
         /// <summary>Converts a constant (often given as text) to the declared type.</summary>
@@ -66,7 +92,11 @@ namespace LogicBase.Core.Data.DataTypes
             Type target = Nullable.GetUnderlyingType(type) ?? type;
             if (target.IsEnum)
             {
-                return value is string ? Enum.Parse(target, (string)value, true) : Enum.ToObject(target, value);
+                if (!(value is string))
+                {
+                    return Enum.ToObject(target, value);
+                }
+                return Enum.IsDefined(target, value) ? Enum.Parse(target, (string)value) : Enum.Parse(target, (string)value, true);
             }
             if (target == typeof(Guid))
             {
@@ -113,6 +143,13 @@ namespace LogicBase.Core.Data.DataTypes
 
         public object DefaultValue { get; set; }
 
+        /// <summary>The constant items (the same value as DefaultValue).</summary>
+        public object ConstantValues
+        {
+            get { return DefaultValue; }
+            set { DefaultValue = value; }
+        }
+
         public List<string> Variables
         {
             get { return variables; }
@@ -123,7 +160,7 @@ namespace LogicBase.Core.Data.DataTypes
             return variables.Count > 0 || DefaultValue != null;
         }
 
-        public object GetValue(IData data)
+        public Array GetValue(IData data)
         {
             Type itemType = ValueType ?? typeof(object);
             ArrayList items = new ArrayList();

@@ -1,0 +1,29 @@
+// Registers every replacement SOAP service at the path its callers use (stands in for the outside web servers' addresses).
+using Servers.Portal;
+using Servers.Rules;
+using Servers.Soap;
+
+namespace Servers
+{
+    public static class Services
+    {
+        // Returns the host with every service registered, not yet started.
+        public static SoapHost CreateHost(int port, string dataDir)
+        {
+            var host = new SoapHost(port);
+            host.Register(RulesDataServiceServer.ServicePath, new RulesDataServiceServer(dataDir), RulesDataServiceServer.Namespace);
+            var portal = new PortalDirectory(dataDir);
+            host.Register(UsermanServer.ServicePath, new UsermanServer(portal), PortalDirectory.Namespace);
+            host.Register(WorkflowTasksServer.ServicePath, new WorkflowTasksServer(portal, System.Console.Out), PortalDirectory.Namespace);
+            host.Register(ArticlesServer.ServicePath, new ArticlesServer(portal), PortalDirectory.Namespace);
+            return host;
+        }
+
+        // A data file from the data directory, or the reference copy shipped beside Servers.exe when that directory has none.
+        public static string DataFile(string dataDir, string name)
+        {
+            string path = System.IO.Path.Combine(dataDir, name);
+            return System.IO.File.Exists(path) ? path : System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "data", name);
+        }
+    }
+}
