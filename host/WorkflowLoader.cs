@@ -127,13 +127,20 @@ namespace WorkflowHost
             return component;
         }
 
+        /// <summary>The type a designer gives a new value of the property: its [VariableType], else string.</summary>
+        private static Type DeclaredType(PropertyInfo property)
+        {
+            object[] declared = property.GetCustomAttributes(typeof(VariableTypeAttribute), true);
+            return declared.Length > 0 && ((VariableTypeAttribute)declared[0]).Type != null ? ((VariableTypeAttribute)declared[0]).Type : typeof(string);
+        }
+
         private static void Configure(object component, PropertyInfo property, XmlElement set)
         {
             string variable = set.HasAttribute("variable") ? set.GetAttribute("variable") : null;
             object current = property.GetValue(component, null);
             if (property.PropertyType == typeof(VariableOrValueDataType))
             {
-                VariableOrValueDataType value = (VariableOrValueDataType)current ?? new VariableOrValueDataType(typeof(string));
+                VariableOrValueDataType value = (VariableOrValueDataType)current ?? new VariableOrValueDataType(DeclaredType(property));
                 if (variable != null)
                 {
                     value.Variables.Add(variable);
@@ -146,7 +153,7 @@ namespace WorkflowHost
             }
             else if (property.PropertyType == typeof(ArrayBuilderDataType))
             {
-                ArrayBuilderDataType value = (ArrayBuilderDataType)current ?? new ArrayBuilderDataType(typeof(string));
+                ArrayBuilderDataType value = (ArrayBuilderDataType)current ?? new ArrayBuilderDataType(DeclaredType(property));
                 if (variable != null)
                 {
                     value.Variables.Add(variable);

@@ -216,6 +216,9 @@ namespace GeneratedComponents.EmailServerInfo
 								case StringCondition.NOT_EQUALS:
 									sb.AppendFormat("{2}{1}{3} <> {4}{0}  AND ",column.Name, columnname, preffix, successor, parameterPreffix);
 									break;
+								case StringCondition.NotLike:
+									sb.AppendFormat("{2}{1}{3} Not Like {4}{0}  AND ",column.Name, columnname, preffix, successor, parameterPreffix);
+									break;
 								case StringCondition.IS_NULL:
 									sb.AppendFormat("{2}{1}{3} IS NULL  AND ",column.Name, columnname, preffix, successor, parameterPreffix);
 									break;

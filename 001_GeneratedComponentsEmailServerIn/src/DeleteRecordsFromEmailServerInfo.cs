@@ -15,7 +15,7 @@ using LogicBase.Core.PropertySheets;
 using LogicBase.Core.Utilities.PropertySheets;
 
 using System.Reflection;
-using EmailServerData;
+using EmailServerData = GeneratedComponents.EmailServerInfo;
 
 
 namespace GeneratedComponents.EmailServerInfo

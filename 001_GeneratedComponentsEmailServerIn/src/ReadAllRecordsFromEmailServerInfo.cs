@@ -16,7 +16,7 @@ using LogicBase.Core.Utilities.DynamicType;
 using LogicBase.Core.PropertySheets;
 using LogicBase.Core.Utilities.PropertySheets;
 
-using EmailServerData;
+using EmailServerData = GeneratedComponents.EmailServerInfo;
 using System.Reflection;
 
 namespace GeneratedComponents.EmailServerInfo

@@ -759,7 +759,7 @@ namespace GeneratedComponents.EmailServerInfo  {
                 // Only meaningful when the identity column was left out of the INSERT, so the
                 // database generated it. @@Identity is read right after this row's write, before
                 // the next element, so it belongs to this row's insert.
-                if(ReturnRowsAdded && _NullForIdentitiesFields && identityProp != null) {
+                if(ReturnRowsAdded && _NullForIdentitiesFields && identityProp != null && Action != DBAction.Update) {
                   IDbCommand identityCmd = conn.CreateCommand();
                   if(transaction != null) {
                     identityCmd.Transaction = transaction;

@@ -1,6 +1,9 @@
 // Registers every replacement SOAP service at the path its callers use (stands in for the outside web servers' addresses).
+using Servers.Helpdesk;
 using Servers.Portal;
+using Servers.Reports;
 using Servers.Rules;
+using Servers.ServiceDesk;
 using Servers.Soap;
 
 namespace Servers
@@ -16,6 +19,17 @@ namespace Servers
             host.Register(UsermanServer.ServicePath, new UsermanServer(portal), PortalDirectory.Namespace);
             host.Register(WorkflowTasksServer.ServicePath, new WorkflowTasksServer(portal, System.Console.Out), PortalDirectory.Namespace);
             host.Register(ArticlesServer.ServicePath, new ArticlesServer(portal), PortalDirectory.Namespace);
+            host.Register(IncidentManagementServer.ServicePath, new IncidentManagementServer(), IncidentManagementServer.Namespace);
+            host.Register(ChangeManagementServer.ServicePath, new ChangeManagementServer(), ChangeManagementServer.Namespace);
+            host.Register(ProblemManagementServer.ServicePath, new ProblemManagementServer(), ProblemManagementServer.Namespace);
+            host.Register(KnowledgeBaseServer.ServicePath, new KnowledgeBaseServer(), KnowledgeBaseServer.Namespace);
+            host.Register(ChatTaskServer.ServicePath, new ChatTaskServer(), ChatTaskServer.Namespace);
+            host.Register(RoutingServer.ServicePath, new RoutingServer(dataDir), RoutingServer.Namespace);
+            host.Register(MigratedIncidentsServer.ServicePath, new MigratedIncidentsServer(), MigratedIncidentsServer.Namespace);
+            host.Register(InboundMailServer.ServicePath, new InboundMailServer(), InboundMailServer.Namespace);
+            host.Register(CallbackServer.ServicePath, new CallbackServer(), CallbackServer.Namespace);
+            System.Array.ForEach(ReportManagementServer.ServicePaths, path => host.Register(path, new ReportManagementServer(dataDir), ReportManagementServer.Namespace));
+            host.Register(HelpdeskServer.ServicePath, new HelpdeskServer(dataDir), HelpdeskServer.Namespace);
             return host;
         }
 

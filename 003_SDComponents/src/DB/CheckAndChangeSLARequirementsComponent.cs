@@ -115,13 +115,14 @@ namespace SD.Components.DB
 
                 if (requirements != null)
                 {
-                    // An unchanged name means an unchanged SLA: the method returns here without
-                    // writing the result or the changed flag, so both variables keep whatever the
-                    // workflow held before.
+                    // An unchanged name means an unchanged SLA: the method writes the incident and
+                    // a false changed flag, and returns.
                     if (incident.SLA != null && !string.IsNullOrEmpty(incident.SLA.SlaName))
                         if (incident.SLA.SlaName == requirements.Name)
                         {
                             log.LogDebug(this, "SLA is not changed, making no changes, just returning.");
+                            data[this._Result] = incident;
+                            data[this._SLAChangedResult] = slaChanged;
                             return; //Nothing changed, just return.
                         }
 

@@ -2,6 +2,7 @@ using Brareza.ServiceDesk.Data;
 using LogicBase.Core;
 using LogicBase.Core.Data;
 using LogicBase.Core.Data.DataTypes;
+using DataTypes = LogicBase.Core.Data.DataTypes;
 using LogicBase.Core.Data.TypeEditors;
 using LogicBase.Core.Licensing.New.Attributes;
 using LogicBase.Core.Messaging;
@@ -255,7 +256,7 @@ namespace SD.Components.DB
 
     public override string Run(IData data)
     {
-      string connectionString = "ServiceDeskDatabase";
+      string connectionString = (string) this._exchangeConnectionString.GetValue(data);
       string str = (string) this.submitter.GetValue(data);
       // "icjoin" and "ic" are aliases. The join condition and the field names below refer to them,
       // so renaming an alias means changing every reference.
@@ -282,6 +283,8 @@ namespace SD.Components.DB
       List<string> list = new List<string>();
       while (dataReader.Read())
         list.Add((string) dataReader["incident_id"]);
+      int count = this.numberOfIncidentsToFind != null && this.numberOfIncidentsToFind.IsFilledIn() ? Math.Min(list.Count, Convert.ToInt32(this.numberOfIncidentsToFind.GetValue(data))) : list.Count;
+      list = list.GetRange(list.Count - count, count);
       // An empty list goes to "Not Found" without writing the result variable, so later steps on
       // that path must not read it.
       if (list.Count > 0)

@@ -4,17 +4,18 @@ using System.Linq;
 using System.Text;
 using System.Drawing.Design;
 using System.ComponentModel;
-using JalteZa.Core;
-using JalteZa.Framework;
-using JalteZa.Core.Data;
-using JalteZa.Framework.Validation.WithNotification;
-using JalteZa.Core.Data.TypeEditors;
-using JalteZa.Core.Data.DataTypes;
-using JalteZa.Core.Messaging.Implementations;
-using JalteZa.Core.Messaging;
-using JalteZa.Core.Data.Editors;
+using LogicBase.Core;
+using LogicBase.Framework;
+using LogicBase.Core.Data;
+using LogicBase.Framework.Validation.WithNotification;
+using LogicBase.Core.Data.TypeEditors;
+using LogicBase.Core.Data.DataTypes;
+using LogicBase.Core.Messaging.Implementations;
+using LogicBase.Core.Messaging;
+using LogicBase.Core.Data.Editors;
 using Brareza.ServiceDesk.Data;
-using JalteZa.Core.Licensing.New.Attributes;
+using LogicBase.Core.Licensing.New.Attributes;
+using LogicBase.Core.PropertySheets;
 
 namespace SD.Components.DB
 {
@@ -101,7 +102,7 @@ namespace SD.Components.DB
 
             // Matches change requests by their tracking_id field against the resolved TrackingID
             // value.
-            WhereCondition where = new FieldWhereCondition("tracking_id", MessageQueryAttributeQueryType.HasValue, _trackingID.GetValue(data));
+            WhereCondition where = new FieldWhereCondition("tracking_id", MessageQueryAttributeQueryType.Equals, _trackingID.GetValue(data));
 
             Array objects = messageExchange.GetObjectsWhere(typeof(ChangeRequest), new WhereCondition[] { @where });
 
@@ -122,7 +123,7 @@ namespace SD.Components.DB
 
         #region IDataAdder Members
 
-        public JalteZa.Core.Data.DataDefinition[] GetAddedData(string path)
+        public LogicBase.Core.Data.DataDefinition[] GetAddedData(string path)
         {
             if (path == OBJECT_EXISTS_PATH && !string.IsNullOrEmpty(ResultVariable))
             {

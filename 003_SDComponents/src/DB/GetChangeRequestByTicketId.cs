@@ -3,25 +3,25 @@ using System.Collections.Generic;
 using System.Text;
 using Brareza.ServiceDesk.Data;
 using Alvovio.Workflow.Core;
-using JalteZa.Framework;
-using JalteZa.Core.Data;
-using JalteZa.Core.PropertySheets;
+using LogicBase.Framework;
+using LogicBase.Core.Data;
+using LogicBase.Core.PropertySheets;
 using System.ComponentModel;
-using JalteZa.Core;
-using JalteZa.Core.Data.Editors;
-using JalteZa.Core.Data.TypeEditors;
-using JalteZa.Core.Data.DataTypes;
+using LogicBase.Core;
+using LogicBase.Core.Data.Editors;
+using LogicBase.Core.Data.TypeEditors;
+using LogicBase.Core.Data.DataTypes;
 using System.Drawing.Design;
-using JalteZa.Framework.Validation.WithNotification;
-using JalteZa.Core.Licensing.New.Attributes;
-using JalteZa.Core.Utilities.PropertySheets;
+using LogicBase.Framework.Validation.WithNotification;
+using LogicBase.Core.Licensing.New.Attributes;
+using LogicBase.Core.Utilities.PropertySheets;
 
 namespace SD.Components.DB
 {
     [Serializable()]
     [ComponentCategory("ServiceDesk.Data.Changes")]
     [ServiceContext("ServiceDesk")]
-    [JalteZa.Core.PropertySheets.PropertyPageJoin("Params Usage", new string[] { "input params", "output params" })]
+    [LogicBase.Core.PropertySheets.PropertyPageJoin("Params Usage", new string[] { "input params", "output params" })]
     public class GetChangeRequestByTicketId : AbstractMultiPathProcessComponent, IMultiPathDataAdded, IStorable
     {
         #region Public Constants
@@ -53,7 +53,7 @@ namespace SD.Components.DB
 
         #region web  params
 
-        [JalteZa.Core.PropertySheets.PropertyEditor(typeof(JalteZa.Core.Utilities.PropertySheets.RadioButtonGroup))]
+        [LogicBase.Core.PropertySheets.PropertyEditor(typeof(LogicBase.Core.Utilities.PropertySheets.RadioButtonGroup))]
         [Category("input params")]
         [DisplayName("exchangeQueueName")]
         public WebParamUsageType Usage_Input_exchangeQueueName
@@ -70,7 +70,7 @@ namespace SD.Components.DB
         }
 
 
-        [JalteZa.Core.PropertySheets.PropertyEditor(typeof(JalteZa.Core.Utilities.PropertySheets.RadioButtonGroup))]
+        [LogicBase.Core.PropertySheets.PropertyEditor(typeof(LogicBase.Core.Utilities.PropertySheets.RadioButtonGroup))]
         [Category("input params")]
         [DisplayName("ticketId")]
         public WebParamUsageType Usage_Input_ticketId

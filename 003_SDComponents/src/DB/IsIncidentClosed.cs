@@ -175,11 +175,11 @@ namespace SD.Components.DB
         ///<exception cref="LogicBase.Core.SerializationException">Thrown when the object cannot be serialized.</exception>
         public override void WriteToStream(ObjectWriteStream info)
         {
-            // Keys written here must match those read in ReadFromStream; ClosedCodeVariableName is
-            // not persisted, so it reverts to "CloseCode" on load.
+            // Keys written here must match those read in ReadFromStream.
             base.WriteToStream(info);
             info.AddValue("_exchangeConnectionString", _exchangeConnectionString);
             info.AddValue("incidentTrackingID", incidentTrackingID);
+            info.AddValue("closedCodeVariableName", closedCodeVariableName);
         }
 
         public override void ReadFromStream(ObjectReadStream info)
@@ -187,6 +187,7 @@ namespace SD.Components.DB
             base.ReadFromStream(info);
             _exchangeConnectionString = (VariableOrValueDataType)info.GetValue("_exchangeConnectionString", typeof(VariableOrValueDataType));
             incidentTrackingID = (VariableOrValueDataType)info.GetValue("incidentTrackingID", typeof(VariableOrValueDataType));
+            if (info.ContainsValue("closedCodeVariableName")) closedCodeVariableName = info.GetString("closedCodeVariableName");
         }
 
         #endregion

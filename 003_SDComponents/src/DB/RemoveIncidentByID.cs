@@ -10,7 +10,7 @@ using LogicBase.Core.Data.TypeEditors;
 using LogicBase.Core.Messaging;
 using LogicBase.Core.PropertySheets;
 using LogicBase.Framework;
-using Altiris.NS.Messaging;
+using LogicBase.Core.Messaging.Implementations;
 using LogicBase.Core.ExecutionStatus.StatusReports;
 using System.Web.Services.Protocols;
 using System.ComponentModel.Design;

@@ -193,9 +193,8 @@ namespace SD.Components.DB
 
             if (!string.IsNullOrEmpty(descSearchQuery))
             {
-                // This condition uses NotLike, unlike the title search above. The description
-                // criterion therefore matches rows whose description is not like the text.
-                WhereCondition descSearch = new FieldWhereCondition("change_description", MessageQueryAttributeQueryType.NotLike, descSearchQuery);
+                // Like the title search above, the description criterion matches rows like the text.
+                WhereCondition descSearch = new FieldWhereCondition("change_description", MessageQueryAttributeQueryType.Like, descSearchQuery);
                 orWheres.WhereConditions.Add(descSearch);
             }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using LogicBase.Core.Data;
+using DataTypes = LogicBase.Core.Data.DataTypes;
 using LogicBase.Framework;
 using LogicBase.Core;
 using LogicBase.Core.Licensing.New.Attributes;

@@ -5,6 +5,7 @@ using LogicBase.Core.Data.DataTypes;
 using LogicBase.Framework;
 using LogicBase.Core.Data.TypeEditors;
 using LogicBase.Core.Licensing.New.Attributes;
+using System.ComponentModel;
 
 namespace SD.Components.ExchangeComponents
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Collections;
 using LogicBase.Core.Data;
+using DataTypes = LogicBase.Core.Data.DataTypes;
 using LogicBase.Framework;
 using LogicBase.Core;
 using LogicBase.Core.Licensing.New.Attributes;

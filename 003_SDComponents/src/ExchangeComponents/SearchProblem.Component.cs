@@ -18,6 +18,7 @@ using LogicBase.Components.ServiceDesk.Messaging;
 using SD.Components.DB;
 
 using LogicBase.Core.Messaging.Implementations;
+using LogicBase.Framework;
 
 namespace SD.Components.ExchangeComponents
 {

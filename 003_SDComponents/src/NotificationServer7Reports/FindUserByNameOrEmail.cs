@@ -9,13 +9,13 @@ using System.Text.RegularExpressions;
 using System.Web.Services.Protocols;
 using System.Xml;
 using System.Reflection;
-using JalteZa.Framework;
-using JalteZa.Core;
-using JalteZa.Core.Data;
-using JalteZa.Core.Data.DataTypes;
-using JalteZa.Core.Licensing.New.Attributes;
-using JalteZa.Core.PropertySheets;
-using JalteZa.Core.Utilities.PropertySheets;
+using LogicBase.Framework;
+using LogicBase.Core;
+using LogicBase.Core.Data;
+using LogicBase.Core.Data.DataTypes;
+using LogicBase.Core.Licensing.New.Attributes;
+using LogicBase.Core.PropertySheets;
+using LogicBase.Core.Utilities.PropertySheets;
 using Alvovio.Workflow.Core;
 
 namespace SD.Components.NotificationServer7Reports
@@ -129,7 +129,7 @@ namespace SD.Components.NotificationServer7Reports
         #region Output properties
         [VariableType(typeof(FindUserByNameOrEmailResult), true, New=true)]
         [Category("outputs")]
-        [Editor(typeof(JalteZa.Core.Data.TypeEditors.VariableTypeEditor), typeof(System.Drawing.Design.UITypeEditor))]
+        [Editor(typeof(LogicBase.Core.Data.TypeEditors.VariableTypeEditor), typeof(System.Drawing.Design.UITypeEditor))]
         public string FindUserByNameOrEmailResultVariableName
         {
             get
@@ -450,11 +450,11 @@ namespace SD.Components.NotificationServer7Reports
         // Each key read here must match the key written in WriteToStream. Keys that are missing
         // leave the field initializer values in place, so stored components without a setting
         // still load.
-        void IStorable.ReadFromStream(JalteZa.Framework.ObjectReadStream stream)
+        void IStorable.ReadFromStream(LogicBase.Framework.ObjectReadStream stream)
         {
             base.ReadFromStream(stream);
 
-            if (stream.ContainsValue("_Timeout")) _Timeout = (VariableOrValueDataType)stream.GetValue("_Timeout", typeof(JalteZa.Core.Data.DataTypes.VariableOrValueDataType));
+            if (stream.ContainsValue("_Timeout")) _Timeout = (VariableOrValueDataType)stream.GetValue("_Timeout", typeof(LogicBase.Core.Data.DataTypes.VariableOrValueDataType));
 
             // The typed GetValue for the bool and string settings is used only after ContainsValue
             // confirms that the key is present.
@@ -473,18 +473,18 @@ namespace SD.Components.NotificationServer7Reports
             // from loading in components already saved.
             if (stream.ContainsValue("__LoginNameOrEmail"))
             {
-                _LoginNameOrEmail = (VariableOrValueDataType)stream.GetValue("__LoginNameOrEmail", typeof(JalteZa.Core.Data.DataTypes.VariableOrValueDataType));
+                _LoginNameOrEmail = (VariableOrValueDataType)stream.GetValue("__LoginNameOrEmail", typeof(LogicBase.Core.Data.DataTypes.VariableOrValueDataType));
             }
 
 
-            if (stream.ContainsValue("_DisableWebProxyDetection")) _DisableWebProxyDetection = stream.GetValue<JalteZa.Core.Data.DataTypes.VariableOrValueDataType>("_DisableWebProxyDetection");
+            if (stream.ContainsValue("_DisableWebProxyDetection")) _DisableWebProxyDetection = stream.GetValue<LogicBase.Core.Data.DataTypes.VariableOrValueDataType>("_DisableWebProxyDetection");
 
 
         }
 
         // Every field that Run depends on must be written here. A setting left out would revert to
         // its default after the next load.
-        void IStorable.WriteToStream(JalteZa.Framework.ObjectWriteStream stream)        
+        void IStorable.WriteToStream(LogicBase.Framework.ObjectWriteStream stream)        
         {
             base.WriteToStream(stream);
 

@@ -4,17 +4,17 @@ using System.Text;
 using System.Data;
 
 
-using JalteZa.Core;
-using JalteZa.Core.Data;
-using JalteZa.Core.Data.TypeEditors;
-using JalteZa.Framework;
-using JalteZa.Core.Data.TypeEditors.Convert;
-using JalteZa.Core.Utilities;
-using JalteZa.Core.Data.DataTypes;
+using LogicBase.Core;
+using LogicBase.Core.Data;
+using LogicBase.Core.Data.TypeEditors;
+using LogicBase.Framework;
+using LogicBase.Core.Data.TypeEditors.Convert;
+using LogicBase.Core.Utilities;
+using LogicBase.Core.Data.DataTypes;
 using System.Drawing.Design;
-using JalteZa.Core.Utilities.PropertySheets;
-using JalteZa.Core.PropertySheets;
-using JalteZa.Core.Licensing.New.Attributes;
+using LogicBase.Core.Utilities.PropertySheets;
+using LogicBase.Core.PropertySheets;
+using LogicBase.Core.Licensing.New.Attributes;
 using System.ComponentModel;
 using Alvovio.Workflow.Core;
 using Alvovio.Workflow.Core.TypeEditors;
@@ -416,7 +416,7 @@ namespace SD.Components.NotificationServerReports
 		#endregion
 
 		#region Validation
-		protected override JalteZa.Framework.InvalidReason[] RunValidation()
+		protected override LogicBase.Framework.InvalidReason[] RunValidation()
 		{
 			InvalidReasonsList reasons = new InvalidReasonsList();
 

@@ -3,6 +3,7 @@ using System.Data;
 using LogicBase.Framework;
 using LogicBase.Core;
 using LogicBase.Core.Data;
+using DataTypes = LogicBase.Core.Data.DataTypes;
 using LogicBase.Core.Messaging;
 using SD.Components.DB;
 using LogicBase.Core.Licensing.New.Attributes;

@@ -16,8 +16,8 @@ namespace SD.Components.SLAComponents
 {
 	/// <summary>
 	/// Workflow component that reads the warning date of one named level and stores it as a
-	/// DateTime in the variable named by ResultVariableName. The agreement that is used is the one
-	/// DoRun receives.
+	/// DateTime in the variable named by ResultVariableName. The agreement is its own
+	/// serviceLevelAgreement input, or the base SLA variable when that input is empty.
 	/// </summary>
 	[Serializable]
     [PropertyPageJoin("Params Usage", "input params", "output params")]
@@ -137,6 +137,11 @@ namespace SD.Components.SLAComponents
             if (ResultVariableName != null && ResultVariableName != "" && path == DonePath)
                 result.Add(new DataDefinition(ResultVariableName, typeof(DateTime), false));
             return result.ToArray();
+        }
+
+        public override string Run(IData data)
+        {
+            return _serviceLevelAgreement.IsFilledIn() ? DoRun((SLA)_serviceLevelAgreement.GetValue(data), data) : base.Run(data);
         }
 
         /// <summary>

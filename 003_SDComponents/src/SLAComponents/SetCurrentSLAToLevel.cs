@@ -105,8 +105,8 @@ namespace SD.Components.SLAComponents
         {
             List<string> paths = new List<string>();
             paths.Add(DonePath);
-            // Only shown when exceptions are off; DoRun itself never returns ErrorPath and
-            // rethrows every failure.
+            // Only shown when exceptions are off; DoRun then returns ErrorPath instead of
+            // rethrowing.
             if (!throwExceptionOnBadLevel)
             {
                 paths.Add(ErrorPath);
@@ -133,6 +133,8 @@ namespace SD.Components.SLAComponents
                 // Logs the message before rethrowing so the failure is recorded against this
                 // workflow's data.
                 LogDebug(data, ex.Message);
+                if (!throwExceptionOnBadLevel)
+                    return ErrorPath;
                 throw;
             }
         }

@@ -9,6 +9,7 @@ using LogicBase.Framework;
 using LogicBase.Core;
 using LogicBase.Core.Data.DataTypes;
 using LogicBase.Core.Utilities.PropertySheets;
+using LogicBase.Core.PropertySheets;
 using LogicBase.Core.Data.TypeEditors;
 using Brareza.ServiceDesk.Data;
 using LogicBase.Core.Ensemble.ReportingStorageGateway;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using LogicBase.Core;
 using LogicBase.Core.Data;
 using LogicBase.Core.Data.DataTypes;

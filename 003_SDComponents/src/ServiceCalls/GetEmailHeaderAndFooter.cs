@@ -225,7 +225,7 @@ namespace SD.Components.ServiceCalls
 
 
 			
-                ServiceDeskDataServices proxy = (ServiceDeskDataServices)ProxyFactory.GetProxy(typeof(ServiceDeskDataServices), _securityTokenTmp); 
+                var proxy = (ServiceDeskDataServices.ServiceDeskDataServices)ProxyFactory.GetProxy(typeof(ServiceDeskDataServices.ServiceDeskDataServices), _securityTokenTmp); 
                 proxy.Url = sUrl;
                 proxy.Timeout = iTimeout;
 				

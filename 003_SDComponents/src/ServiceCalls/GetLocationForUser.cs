@@ -14,7 +14,6 @@ using LogicBase.Core.PropertySheets;
 using LogicBase.Core.Utilities;
 using LogicBase.Framework;
 using LogicBase.Framework.Licensing;
-using SD.DataTypes.Components.ServiceDeskDataServices;
 using LogicBase.Core.Data;
 using SD.Components.ServiceDeskDataServices;
 using SD.DataTypesCore.Data;

@@ -15,7 +15,7 @@ using LogicBase.Core.Ensemble.ReportingStorageGateway;
 using LogicBase.Components.Default.Security;
 using LogicBase.Core.Licensing.New.Attributes;
 using LogicBase.Components.Default;
-using Altiris.ServiceDesk.Data;
+using Brareza.ServiceDesk.Data;
 using LogicBase.Components.Email;
 
 namespace SD.Components.ServiceCalls

@@ -6,6 +6,8 @@ using System.Linq;
 
 using LogicBase.Core;
 using LogicBase.Core.Data;
+using LogicBase.Core.Data.DataTypes;
+using LogicBase.Core.PropertySheets;
 using LogicBase.Components.Default.Security;
 using LogicBase.Core.Utilities;
 using LogicBase.Framework;

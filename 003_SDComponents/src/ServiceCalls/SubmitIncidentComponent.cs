@@ -406,21 +406,21 @@ namespace SD.Components.ServiceCalls {
 				manager.Timeout = timeout;
 				 
 
-				LogDebug(data, string.Format("Calling the Web Service Method Now", null));
+				LogDebug(data, "Calling the Web Service Method Now");
 				SD.Components.ServiceDeskIncidentManagement.TrackingIDAndProcessID aResult
 					= manager.SubmitIncidentAndReturnPID(incidentValue, attachmentsValue, submittingContactValue, specificAssignmentValue, processReferencesValue, locationAffectedValue, false, affectedUserValue);				 
-				LogDebug(data, string.Format("Got a result", null));
+				LogDebug(data, "Got a result");
 				// A null reply writes neither Result nor the process number, so those variables
 				// stay unset. Later steps must allow for that when CanReturnNull is true.
 				if(aResult!=null)
 				{
-					LogDebug(data, string.Format("Get Tracking ID", null));
+					LogDebug(data, "Get Tracking ID");
 					data[Result]=aResult.WorkflowTrackingID;
 					// The process number comes from the same reply as the tracking number. It is
 					// stored only when ReturnProcessID is on.
 					if(this._returnPID)
 					{
-						LogDebug(data, string.Format("Got PID", null ));
+						LogDebug(data, "Got PID");
 						data[ProcessIDResult] = aResult.ProcessID; 
 					}
 				}

@@ -14,7 +14,7 @@ using LogicBase.Core.Ensemble.ReportingStorageGateway;
 using LogicBase.Components.Default.Security;
 using LogicBase.Core.Licensing.New.Attributes;
 using LogicBase.Components.Default;
-using Altiris.ServiceDesk.Data;
+using Brareza.ServiceDesk.Data;
 
 namespace SD.Components.ServiceCalls
 {
@@ -101,9 +101,9 @@ namespace SD.Components.ServiceCalls
 			}
 		}
 
-		private VariableOrValueDataType _Problem = new VariableOrValueDataType(typeof(Altiris.ServiceDesk.Data.ProblemTicket));
+		private VariableOrValueDataType _Problem = new VariableOrValueDataType(typeof(Brareza.ServiceDesk.Data.ProblemTicket));
 
-		[VariableType(typeof(global::Altiris.ServiceDesk.Data.ProblemTicket), false, false)]
+		[VariableType(typeof(global::Brareza.ServiceDesk.Data.ProblemTicket), false, false)]
 		[HideIfValueIs("Usage_Input_Problem", WebParamUsageType.Ignored)]
 		[Category("inputs")]
 		public VariableOrValueDataType Problem
@@ -322,8 +322,8 @@ namespace SD.Components.ServiceCalls
 			try
 			{
 				object pseudo = null;
-				global::Altiris.ServiceDesk.Data.ProblemTicket problem
-					= (Altiris.ServiceDesk.Data.ProblemTicket)
+				global::Brareza.ServiceDesk.Data.ProblemTicket problem
+					= (Brareza.ServiceDesk.Data.ProblemTicket)
 						Problem.GetValue(data);
 				// The value is still read from data first, then discarded when the parameter is
 				// Ignored.
@@ -331,9 +331,9 @@ namespace SD.Components.ServiceCalls
 				{
 					// A value type could not be set to null, so ignoring one is refused with an
 					// exception.
-					if (typeof(global::Altiris.ServiceDesk.Data.ProblemTicket).IsValueType)
+					if (typeof(global::Brareza.ServiceDesk.Data.ProblemTicket).IsValueType)
 						throw new Exception("ValueType webparam cannot be ignored");
-					problem = (global::Altiris.ServiceDesk.Data.ProblemTicket)pseudo;
+					problem = (global::Brareza.ServiceDesk.Data.ProblemTicket)pseudo;
 				}
 				else
 				{
@@ -342,12 +342,12 @@ namespace SD.Components.ServiceCalls
 						if (problem != null)
 							LogDebug(data, string.Format("Param {0} of type = {1} and value = {2}", 
 								"Problem",
-								typeof(global::Altiris.ServiceDesk.Data.ProblemTicket),
+								typeof(global::Brareza.ServiceDesk.Data.ProblemTicket),
 								problem));
 						else
 							LogDebug(data, string.Format("Param {0} of type = {1} and value is NULL", 
 								"Problem",
-								typeof(global::Altiris.ServiceDesk.Data.ProblemTicket)));
+								typeof(global::Brareza.ServiceDesk.Data.ProblemTicket)));
 					}
 				}
 

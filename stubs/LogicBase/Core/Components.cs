@@ -33,6 +33,13 @@ namespace LogicBase.Core
         /// <summary>Set by the host; debug lines are written only when it is on.</summary>
         public static bool DebugLogging = Environment.GetEnvironmentVariable("WORKFLOW_DEBUG") == "1";
 
+        protected readonly Log log;
+
+        protected AbstractProcessComponent()
+        {
+            log = new Log(GetType().Name);
+        }
+
         public virtual void WriteToStream(ObjectWriteStream stream)
         {
         }
@@ -120,14 +127,25 @@ namespace LogicBase.Core
         {
         }
 
-        public VariableTypeAttribute(Type type, bool isArray, bool isOutput)
+        public VariableTypeAttribute(Type type, bool isArray) : this(type, isArray, false)
+        {
+        }
+
+        public VariableTypeAttribute(Type type, bool isArray = false, bool isOutput = false, bool allowValue = true)
         {
             Type = type;
             IsArray = isArray;
         }
 
+        /// <summary>The type is the value of the component's property of that name.</summary>
+        public VariableTypeAttribute(string typeProperty, bool isArray, bool isOutput = false)
+        {
+            IsArray = isArray;
+        }
+
         public Type Type { get; private set; }
         public bool IsArray { get; private set; }
+        public bool New { get; set; }
     }
 }
 
@@ -152,7 +170,7 @@ namespace LogicBase.Core.PropertySheets
     [AttributeUsage(AttributeTargets.Property)]
     public class PropertyEditorAttribute : Attribute
     {
-        public PropertyEditorAttribute(Type editor)
+        public PropertyEditorAttribute(Type editor, params object[] arguments)
         {
         }
     }

@@ -22,7 +22,7 @@ namespace LogicBase.Core.Data
             get
             {
                 object value;
-                return name != null && values.TryGetValue(name, out value) ? value : null;
+                return name != null && values.TryGetValue(name, out value) ? value : CurrentProjectHolder.GetPropertyVariable(name);
             }
             set
             {

@@ -33,5 +33,26 @@ namespace LogicBase.Components.Default.Security
 {
     public class ProxySecurityToken : LogicBase.Core.Security.IProxySecurityProvider
     {
+        /// <summary>The login the token carries (none: connections keep their own).</summary>
+        public string UserName { get; set; }
+        public string Password { get; set; }
+
+        public ProxySecurityToken SecurityProvider
+        {
+            get { return this; }
+        }
+
+        /// <summary>Puts the token's login into a (not yet opened) database connection's connection string.</summary>
+        public void SetAuthentication(System.Data.IDbConnection connection)
+        {
+            if (!string.IsNullOrEmpty(UserName))
+            {
+                var builder = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = connection.ConnectionString };
+                builder.Remove("Integrated Security");
+                builder["User ID"] = UserName;
+                builder["Password"] = Password;
+                connection.ConnectionString = builder.ConnectionString;
+            }
+        }
     }
 }

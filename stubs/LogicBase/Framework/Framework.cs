@@ -62,6 +62,11 @@ namespace LogicBase.Framework
             return value == null ? default(T) : (T)value;
         }
 
+        public T GetValue<T>(string name, T defaultValue)
+        {
+            return ContainsValue(name) ? GetValue<T>(name) : defaultValue;
+        }
+
         public bool GetBoolean(string name)
         {
             return GetValue<bool>(name);
@@ -69,7 +74,8 @@ namespace LogicBase.Framework
 
         public string GetString(string name)
         {
-            return (string)GetValue(name, typeof(string));
+            object value = GetValue(name, typeof(string));
+            return value == null ? null : value.ToString();
         }
     }
 
@@ -108,6 +114,11 @@ namespace LogicBase.Framework
             reasons.Add(reason);
         }
 
+        public void Add(object component, string message, params string[] properties)
+        {
+            reasons.Add(new InvalidReason(component, message, properties));
+        }
+
         public void AddRange(IEnumerable<InvalidReason> items)
         {
             if (items != null)
@@ -130,6 +141,13 @@ namespace LogicBase.Framework
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
     public class StringNotEmptyRuleAttribute : Attribute
     {
+        public StringNotEmptyRuleAttribute()
+        {
+        }
+
+        public StringNotEmptyRuleAttribute(string message)
+        {
+        }
     }
 
     [AttributeUsage(AttributeTargets.Class)]

@@ -14,7 +14,8 @@ using System.Xml.Serialization;
 namespace Servers.Soap
 {
     // Gives an operation a wire name other than the method name. Raw: the method takes the request wrapper
-    // element (XmlElement) and returns the XmlElement written as the whole response body content.
+    // element (XmlElement) and returns the XmlElement written as the whole response body content. A raw operation
+    // named "*" answers every operation name the service has no method for.
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class SoapOperationAttribute : Attribute
     {
@@ -209,7 +210,8 @@ namespace Servers.Soap
             XmlElement wrapper = body == null ? null : body.ChildNodes.OfType<XmlElement>().FirstOrDefault();
             string action = (request.Headers["SOAPAction"] ?? "").Trim('"');
             Operation op;
-            if (!(wrapper != null && ops.TryGetValue(wrapper.LocalName, out op)) && !ops.TryGetValue(action.Substring(action.LastIndexOf('/') + 1), out op))
+            if (!(wrapper != null && ops.TryGetValue(wrapper.LocalName, out op)) && !ops.TryGetValue(action.Substring(action.LastIndexOf('/') + 1), out op)
+                && !ops.TryGetValue("*", out op))
             {
                 throw new InvalidOperationException("Unknown operation " + (wrapper != null ? wrapper.LocalName : action));
             }

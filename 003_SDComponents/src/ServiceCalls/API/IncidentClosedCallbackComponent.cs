@@ -48,8 +48,7 @@ namespace SD.Components.ServiceCalls.API
         private VariableOrValueDataType externalRefIDParameterName = new VariableOrValueDataType( typeof( string  ), "refid" ); 
         private VariableOrValueDataType incidentIDParameterName = new VariableOrValueDataType( typeof( string ), "incid" );
         private VariableOrValueDataType methodNameToCallback = new VariableOrValueDataType( typeof( string ), "IncidentClosed" );
-        // No default is set, so Run throws a NullReferenceException outside the try block if no
-        // URL was configured, and the component ends without taking either path.
+        // No default is set, so a run with no URL configured takes the Error path.
         private VariableOrValueDataType urlOfCallbackService;
 
         [Category("Service Definition"), VariableType(typeof(string))]
@@ -154,6 +153,8 @@ namespace SD.Components.ServiceCalls.API
 
         public override string Run( IData data )
         {
+            try
+            {
             //Grab the current configuration parameter values
             var urlOfCallbackService = (string)this.urlOfCallbackService.GetValue(data);
 
@@ -181,15 +182,11 @@ namespace SD.Components.ServiceCalls.API
 
             //Grab the parameter values as well
             var incidentIDPValue = (string)this.incidentIDParameterValue.GetValue(data);
-            // These reads happen outside the try block, so a failed cast or a missing value throws
-            // out of Run instead of taking the Error path.
             var closeCodePValue = (string)closeCodeParameterValue.GetValue(data);
             var referenceIDPValue = (string)externalRefIDParameterValue.GetValue(data);
 
-            // Any exception from building or invoking the proxy is turned into the Error path; a
-            // failed callback never stops the process.
-            try
-            {
+            // Any exception from reading the values, building or invoking the proxy is turned into
+            // the Error path; a failed callback never stops the process.
                 //Execute the external web method
                 ExecuteWebMethod(urlOfCallbackService, methodName , incidentIDPName, incidentIDPValue, closeCodePName, closeCodePValue, referenceIDPName, referenceIDPValue);
 

@@ -427,8 +427,8 @@ namespace SD.WorkflowExtensions.ProcessManager
             // A sequential GUID is used for the task ID. The response at line 431 and the output
             // at line 726 reuse this value.
             pmTask.TaskID = GuidUtil.SequentialGuid().ToString();
-            if (_duedate.IsFilledIn()) pmTask.DueDate = (DateTime)_duedate.GetValue(data);
-            if (_latedate.IsFilledIn()) pmTask.LateDate = (DateTime)_latedate.GetValue(data);
+            if (_setlatedate && _duedate.IsFilledIn()) pmTask.DueDate = (DateTime)_duedate.GetValue(data);
+            if (_setlatedate && _latedate.IsFilledIn()) pmTask.LateDate = (DateTime)_latedate.GetValue(data);
 
 
             // Creator and originator are both the project's name, not the user running the

@@ -17,7 +17,7 @@ namespace Alvovio.Workflow.Components.ServiceDesk
 
 
     [PropertyPageJoin("Configuration", new string[] { "Inputs", "Outputs" })]
-    [HideIfNSVersionNotRegistered(Version.Any)]
+    [HideIfNSVersionNotRegistered(Core.Version.Any)]
     public class GetTicketHistoryByIdComponent : AbstractBrarezaComponent, ISinglePathDataAdded, ISinglePathComponent, IOrchestrationComponent, IValidWithNofication
     {
         private VariableOrValueDataType ticketID = new VariableOrValueDataType(typeof(string));
@@ -50,7 +50,7 @@ namespace Alvovio.Workflow.Components.ServiceDesk
             try
             {
 
-                HelpdeskWS.WebService proxy = (HelpdeskWS.WebService)base.GetWebService(Alvovio.Workflow.Core.Constants.HelpdeskWS, data);
+                Core.HelpdeskWS.WebService proxy = (Core.HelpdeskWS.WebService)base.GetWebService(Alvovio.Workflow.Core.Constants.HelpdeskWS, data);
 
                 string ticketID = (string)this.ticketID.GetValue(data);
                 StringBuilder ticketHistory = new StringBuilder();

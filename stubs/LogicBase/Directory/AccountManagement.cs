@@ -1,0 +1,187 @@
+// Replacement of System.DirectoryServices.AccountManagement (the members the components call) and ActiveDs.IADsLargeInteger: a directory read from the data file named by the setting DirectoryDataFile.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.DirectoryServices;
+using System.IO;
+using System.Xml;
+using LogicBase.Core;
+
+namespace System.DirectoryServices.AccountManagement
+{
+    public enum ContextType
+    {
+        Machine,
+        Domain,
+        ApplicationDirectory,
+    }
+
+    public class PrincipalServerDownException : Exception
+    {
+        public PrincipalServerDownException(string message) : base(message)
+        {
+        }
+    }
+
+    /// <summary>
+    /// A domain of the directory file (<c>&lt;directory&gt;&lt;domain name=".."&gt;&lt;group name=".." distinguishedName=".."/&gt;</c>),
+    /// optionally narrowed to a container (a distinguished-name suffix). No name means the file's first domain.
+    /// </summary>
+    public class PrincipalContext : IDisposable
+    {
+        private readonly XmlElement domain;
+
+        public PrincipalContext(ContextType contextType) : this(contextType, null, null)
+        {
+        }
+
+        public PrincipalContext(ContextType contextType, string name) : this(contextType, name, null)
+        {
+        }
+
+        public PrincipalContext(ContextType contextType, string name, string container)
+        {
+            ContextType = contextType;
+            Container = string.IsNullOrEmpty(container) ? null : container;
+            string file = EngineSettings.Get("DirectoryDataFile");
+            if (string.IsNullOrEmpty(file) || !File.Exists(file))
+            {
+                throw new PrincipalServerDownException("The server could not be contacted (no directory data file " + file + ").");
+            }
+            XmlDocument directory = new XmlDocument();
+            directory.Load(file);
+            foreach (XmlElement candidate in directory.DocumentElement.SelectNodes("domain"))
+            {
+                if (string.IsNullOrEmpty(name) || string.Equals(candidate.GetAttribute("name"), name, StringComparison.OrdinalIgnoreCase))
+                {
+                    domain = candidate;
+                    break;
+                }
+            }
+            if (domain == null)
+            {
+                throw new PrincipalServerDownException("The server could not be contacted: " + name);
+            }
+            Name = domain.GetAttribute("name");
+        }
+
+        public ContextType ContextType { get; private set; }
+
+        public string Name { get; private set; }
+
+        public string Container { get; private set; }
+
+        /// <summary>The groups of the domain inside the container.</summary>
+        internal IEnumerable<GroupPrincipal> Groups()
+        {
+            foreach (XmlElement group in domain.SelectNodes("group"))
+            {
+                string dn = group.GetAttribute("distinguishedName");
+                if (Container == null || dn.EndsWith("," + Container, StringComparison.OrdinalIgnoreCase))
+                {
+                    yield return new GroupPrincipal(this) { Name = group.GetAttribute("name"), DistinguishedName = dn };
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    public abstract class Principal : IDisposable
+    {
+        protected Principal(PrincipalContext context)
+        {
+            Context = context;
+        }
+
+        public PrincipalContext Context { get; private set; }
+
+        public string Name { get; set; }
+
+        public string DistinguishedName { get; internal set; }
+
+        /// <summary>The directory entry of the principal, by its distinguished name (server-less path, as bound in the context's domain).</summary>
+        public object GetUnderlyingObject()
+        {
+            return new DirectoryEntry("LDAP://" + DistinguishedName);
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    public class GroupPrincipal : Principal
+    {
+        public GroupPrincipal(PrincipalContext context) : base(context)
+        {
+        }
+    }
+
+    /// <summary>Finds the principals of the query filter's kind and context; a filter name narrows to that name.</summary>
+    public class PrincipalSearcher : IDisposable
+    {
+        public PrincipalSearcher(Principal queryFilter)
+        {
+            QueryFilter = queryFilter;
+        }
+
+        public Principal QueryFilter { get; set; }
+
+        public PrincipalSearchResult<Principal> FindAll()
+        {
+            List<Principal> found = new List<Principal>();
+            if (QueryFilter is GroupPrincipal)
+            {
+                foreach (GroupPrincipal group in QueryFilter.Context.Groups())
+                {
+                    if (string.IsNullOrEmpty(QueryFilter.Name) || string.Equals(QueryFilter.Name, group.Name, StringComparison.OrdinalIgnoreCase))
+                    {
+                        found.Add(group);
+                    }
+                }
+            }
+            return new PrincipalSearchResult<Principal>(found);
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    public class PrincipalSearchResult<T> : IEnumerable<T>, IDisposable
+    {
+        private readonly List<T> items;
+
+        internal PrincipalSearchResult(List<T> items)
+        {
+            this.items = items;
+        }
+
+        public IEnumerator<T> GetEnumerator()
+        {
+            return items.GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+}
+
+namespace ActiveDs
+{
+    /// <summary>A 64-bit directory value in two halves.</summary>
+    public interface IADsLargeInteger
+    {
+        int HighPart { get; set; }
+        int LowPart { get; set; }
+    }
+}

@@ -1,0 +1,90 @@
+// Stand-in for the workflow engine's SDK: the engine's exchange configuration (kept in the config exchange as message LBQ_Local_Defaults) and the type-list designer converter.
+using System.Collections.Generic;
+using System.ComponentModel;
+using LogicBase.Core.Messaging.Implementations;
+
+namespace Alvovio.SymQ
+{
+    public static class SymQConstants
+    {
+        /// <summary>The name of the exchange that holds the engine's exchange configuration.</summary>
+        public const string Q_CONFIG = "symq.config";
+    }
+}
+
+namespace LogicBase.Core.Messaging
+{
+    public enum KeyGenerationStrategy
+    {
+        IdentitySelect,
+    }
+
+    /// <summary>An exchange kept in a SQL database: its name, the engine's two flags as given, its key strategy and connection string.</summary>
+    public class SqlExchangeConfiguration
+    {
+        public SqlExchangeConfiguration()
+        {
+        }
+
+        public SqlExchangeConfiguration(string name, bool firstFlag, bool secondFlag, KeyGenerationStrategy keyGeneration, string connectionString)
+        {
+            Name = name;
+            FirstFlag = firstFlag;
+            SecondFlag = secondFlag;
+            KeyGeneration = keyGeneration;
+            ConnectionString = connectionString;
+        }
+
+        public string Name { get; set; }
+        public bool FirstFlag { get; set; }
+        public bool SecondFlag { get; set; }
+        public KeyGenerationStrategy KeyGeneration { get; set; }
+        public string ConnectionString { get; set; }
+
+        public override string ToString()
+        {
+            return Name + " (" + ConnectionString + ")";
+        }
+    }
+
+    /// <summary>The exchanges the engine knows; a new store of the config exchange starts with an empty one as LBQ_Local_Defaults.</summary>
+    public class ExchangeConfiguration
+    {
+        public const string LocalDefaults = "LBQ_Local_Defaults";
+
+        public ExchangeConfiguration()
+        {
+            SqlExchanges = new List<SqlExchangeConfiguration>();
+        }
+
+        public List<SqlExchangeConfiguration> SqlExchanges { get; set; }
+
+        /// <summary>Adds the exchange, replacing one of the same name.</summary>
+        public void AddExchangeConfiguration(SqlExchangeConfiguration configuration)
+        {
+            SqlExchanges.RemoveAll(c => c.Name == configuration.Name);
+            SqlExchanges.Add(configuration);
+        }
+
+        internal static void AddDefaults(RelationalMapperExchange exchange)
+        {
+            if (exchange.Name == Alvovio.SymQ.SymQConstants.Q_CONFIG && exchange.Get(LocalDefaults) == null)
+            {
+                exchange.Put(new Message(new ExchangeConfiguration()) { ID = LocalDefaults });
+            }
+        }
+
+        public override string ToString()
+        {
+            return string.Join(", ", SqlExchanges.ConvertAll(c => c.ToString()).ToArray());
+        }
+    }
+}
+
+namespace LogicBase.Core.Data.TypeEditors
+{
+    /// <summary>Designer converter that offers the known data types for a Type property.</summary>
+    public class TypeListTypeConverter : TypeConverter
+    {
+    }
+}
