@@ -1,6 +1,10 @@
 using System.IO;
 using LogicBase.Core.Data;
 using WorkflowHost;
+using Xunit;
+
+// The engine's settings and the servers' ports are process-wide, so test classes run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Enterprise.Tests
 {

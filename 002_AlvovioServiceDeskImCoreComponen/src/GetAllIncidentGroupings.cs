@@ -62,7 +62,7 @@ namespace Alvovio.ServiceDesk.Im.Core.Components
         /// <summary>
         /// Declares the output as a string collection under ResultObjectVariable.
         /// </summary>
-        public DataDefinition[] GetAddedData(string path)
+        public override DataDefinition[] GetAddedData()
         {
             return new[]{
 				new DataDefinition(ResultObjectVariable, typeof (string), true)

@@ -224,11 +224,18 @@ namespace Alvovio.ServiceDesk.Im.Core.Components
             string closeCodeParameterValueValue = (string)closeCodeParameterValue.GetValue(data);
             string externalRefIDParameterValueValue = (string)externalRefIDParameterValue.GetValue(data);
 
+            try
+            {
             ExecuteWebMethod(urlOfCallbackServiceValue,
                 methodNameToCallbackValue,
                 incidentIDParameterNameValue, incidentIDParameterValueValue,
                 closeCodeParameterNameValue, closeCodeParameterValueValue,
                 externalRefIDParameterNameValue, externalRefIDParameterValueValue);
+            }
+            catch (System.Exception ex)
+            {
+                data[errorMessage] = ex.Message;
+            }
         }
 
         // Builds a proxy for a single method at call time, so the remote service only needs to

@@ -1,5 +1,6 @@
 // Registers every replacement SOAP service at the path its callers use (stands in for the outside web servers' addresses).
 using Servers.Helpdesk;
+using Servers.DataServices;
 using Servers.Portal;
 using Servers.Reports;
 using Servers.Rules;
@@ -20,6 +21,7 @@ namespace Servers
             host.Register(WorkflowTasksServer.ServicePath, new WorkflowTasksServer(portal, System.Console.Out), PortalDirectory.Namespace);
             host.Register(ArticlesServer.ServicePath, new ArticlesServer(portal), PortalDirectory.Namespace);
             host.Register(IncidentManagementServer.ServicePath, new IncidentManagementServer(), IncidentManagementServer.Namespace);
+            host.Register(IncidentRulesetServer.ServicePath, new IncidentRulesetServer(), IncidentRulesetServer.Namespace);
             host.Register(ChangeManagementServer.ServicePath, new ChangeManagementServer(), ChangeManagementServer.Namespace);
             host.Register(ProblemManagementServer.ServicePath, new ProblemManagementServer(), ProblemManagementServer.Namespace);
             host.Register(KnowledgeBaseServer.ServicePath, new KnowledgeBaseServer(), KnowledgeBaseServer.Namespace);
@@ -30,6 +32,7 @@ namespace Servers
             host.Register(CallbackServer.ServicePath, new CallbackServer(), CallbackServer.Namespace);
             System.Array.ForEach(ReportManagementServer.ServicePaths, path => host.Register(path, new ReportManagementServer(dataDir), ReportManagementServer.Namespace));
             host.Register(HelpdeskServer.ServicePath, new HelpdeskServer(dataDir), HelpdeskServer.Namespace);
+            host.Register(ServiceDeskDataServicesServer.ServicePath, new ServiceDeskDataServicesServer(dataDir), ServiceDeskDataServicesServer.Namespace);
             return host;
         }
 

@@ -196,9 +196,6 @@ namespace SD.Components.ExchangeComponents
             }
 
             SimpleSelectStatement sql;
-            // With neither search text, the AND set, including the resolved filter, is left out
-            // entirely, so every problem is selected regardless of resolved state, up to the
-            // limit.
             if (orWhereSet.WhereConditions != null && orWhereSet.WhereConditions.Count > 0)
             {
                 andWhereSet.WhereConditions.Add(orWhereSet);
@@ -209,7 +206,7 @@ namespace SD.Components.ExchangeComponents
             else
             {
                 sql = new SimpleSelectStatement(
-                    "ServiceDeskProblemManagement", null, selects);
+                    "ServiceDeskProblemManagement", new AbstractWhereSet[] { andWhereSet }, selects);
             }
 
             int topCount = 50;

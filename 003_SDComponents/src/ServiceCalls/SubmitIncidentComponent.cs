@@ -408,7 +408,7 @@ namespace SD.Components.ServiceCalls {
 
 				LogDebug(data, "Calling the Web Service Method Now");
 				SD.Components.ServiceDeskIncidentManagement.TrackingIDAndProcessID aResult
-					= manager.SubmitIncidentAndReturnPID(incidentValue, attachmentsValue, submittingContactValue, specificAssignmentValue, processReferencesValue, locationAffectedValue, false, affectedUserValue);				 
+					= manager.SubmitIncidentAndReturnPID(incidentValue, attachmentsValue, submittingContactValue, specificAssignmentValue, processReferencesValue, locationAffectedValue, StartFromAdvanced.IsFilledIn() && (bool)StartFromAdvanced.GetValue(data), affectedUserValue);				 
 				LogDebug(data, "Got a result");
 				// A null reply writes neither Result nor the process number, so those variables
 				// stay unset. Later steps must allow for that when CanReturnNull is true.

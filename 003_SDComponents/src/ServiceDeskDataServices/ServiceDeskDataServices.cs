@@ -16,6 +16,7 @@ namespace SD.Components.ServiceDeskDataServices
     [DesignerCategory("code")]
     public partial class ServiceDeskDataServices : SoapHttpClientProtocol
     {
+        /// <summary>The service's SOAP namespace; the replacement in stubs/Servers uses it too.</summary>
         public const string N = "http://servicedesk.local/DataServices/";
 
         [SoapDocumentMethod(N + "GetAllBusinessServices", RequestNamespace = N, ResponseNamespace = N)]

@@ -13,11 +13,10 @@ namespace LogicBase.Components.ActiveDirectory
         OutputVariableName,
     }
 
-    /// <summary>A multi-path component that reads groups of a domain (Domain: its name, empty for the default; Container: a DN suffix).</summary>
+    /// <summary>A multi-path component that reads groups of a domain (Domain: its name, empty for the default domain).</summary>
     public abstract class ADGroupAbstractComponent : AbstractMultiPathProcessComponent
     {
         private VariableOrValueDataType domain = new VariableOrValueDataType(typeof(string), "");
-        private VariableOrValueDataType container = new VariableOrValueDataType(typeof(string), "");
         private string outputVariableName = "Groups";
         private string errorMessageName = "ErrorMessage";
 
@@ -38,13 +37,6 @@ namespace LogicBase.Components.ActiveDirectory
             set { domain = value; }
         }
 
-        [VariableType(typeof(string))]
-        public VariableOrValueDataType Container
-        {
-            get { return container; }
-            set { container = value; }
-        }
-
         public virtual string OutputVariableName
         {
             get { return outputVariableName; }
@@ -59,14 +51,13 @@ namespace LogicBase.Components.ActiveDirectory
 
         protected PrincipalContext CreateContext(IData data)
         {
-            return new PrincipalContext(ContextType.Domain, domain.GetString(data), container.GetString(data));
+            return new PrincipalContext(ContextType.Domain, domain.GetString(data));
         }
 
         public override void WriteToStream(ObjectWriteStream stream)
         {
             base.WriteToStream(stream);
             stream.AddValue("_domain", domain);
-            stream.AddValue("_container", container);
             stream.AddValue("_outputVariableName", outputVariableName);
             stream.AddValue("_errorMessageName", errorMessageName);
         }
@@ -75,7 +66,6 @@ namespace LogicBase.Components.ActiveDirectory
         {
             base.ReadFromStream(stream);
             domain = stream.GetValue<VariableOrValueDataType>("_domain");
-            container = stream.GetValue<VariableOrValueDataType>("_container");
             outputVariableName = stream.GetString("_outputVariableName");
             errorMessageName = stream.GetString("_errorMessageName");
         }

@@ -11,9 +11,7 @@ namespace System.DirectoryServices.AccountManagement
 {
     public enum ContextType
     {
-        Machine,
         Domain,
-        ApplicationDirectory,
     }
 
     public class PrincipalServerDownException : Exception
@@ -24,25 +22,16 @@ namespace System.DirectoryServices.AccountManagement
     }
 
     /// <summary>
-    /// A domain of the directory file (<c>&lt;directory&gt;&lt;domain name=".."&gt;&lt;group name=".." distinguishedName=".."/&gt;</c>),
-    /// optionally narrowed to a container (a distinguished-name suffix). No name means the file's first domain.
+    /// A domain of the directory file (<c>&lt;directory&gt;&lt;domain name=".."&gt;&lt;group name=".." distinguishedName=".."/&gt;</c>);
+    /// no name means the file's first domain.
     /// </summary>
-    public class PrincipalContext : IDisposable
+    public class PrincipalContext
     {
         private readonly XmlElement domain;
 
-        public PrincipalContext(ContextType contextType) : this(contextType, null, null)
-        {
-        }
-
-        public PrincipalContext(ContextType contextType, string name) : this(contextType, name, null)
-        {
-        }
-
-        public PrincipalContext(ContextType contextType, string name, string container)
+        public PrincipalContext(ContextType contextType, string name)
         {
             ContextType = contextType;
-            Container = string.IsNullOrEmpty(container) ? null : container;
             string file = EngineSettings.Get("DirectoryDataFile");
             if (string.IsNullOrEmpty(file) || !File.Exists(file))
             {
@@ -69,23 +58,12 @@ namespace System.DirectoryServices.AccountManagement
 
         public string Name { get; private set; }
 
-        public string Container { get; private set; }
-
-        /// <summary>The groups of the domain inside the container.</summary>
         internal IEnumerable<GroupPrincipal> Groups()
         {
             foreach (XmlElement group in domain.SelectNodes("group"))
             {
-                string dn = group.GetAttribute("distinguishedName");
-                if (Container == null || dn.EndsWith("," + Container, StringComparison.OrdinalIgnoreCase))
-                {
-                    yield return new GroupPrincipal(this) { Name = group.GetAttribute("name"), DistinguishedName = dn };
-                }
+                yield return new GroupPrincipal(this) { Name = group.GetAttribute("name"), DistinguishedName = group.GetAttribute("distinguishedName") };
             }
-        }
-
-        public void Dispose()
-        {
         }
     }
 
@@ -102,10 +80,10 @@ namespace System.DirectoryServices.AccountManagement
 
         public string DistinguishedName { get; internal set; }
 
-        /// <summary>The directory entry of the principal, by its distinguished name (server-less path, as bound in the context's domain).</summary>
+        /// <summary>The directory entry of the principal, by its distinguished name on the local directory server.</summary>
         public object GetUnderlyingObject()
         {
-            return new DirectoryEntry("LDAP://" + DistinguishedName);
+            return new DirectoryEntry("LDAP://127.0.0.1/" + DistinguishedName);
         }
 
         public void Dispose()
@@ -120,7 +98,7 @@ namespace System.DirectoryServices.AccountManagement
         }
     }
 
-    /// <summary>Finds the principals of the query filter's kind and context; a filter name narrows to that name.</summary>
+    /// <summary>Finds the principals of the query filter's kind in its context.</summary>
     public class PrincipalSearcher : IDisposable
     {
         public PrincipalSearcher(Principal queryFilter)
@@ -135,13 +113,7 @@ namespace System.DirectoryServices.AccountManagement
             List<Principal> found = new List<Principal>();
             if (QueryFilter is GroupPrincipal)
             {
-                foreach (GroupPrincipal group in QueryFilter.Context.Groups())
-                {
-                    if (string.IsNullOrEmpty(QueryFilter.Name) || string.Equals(QueryFilter.Name, group.Name, StringComparison.OrdinalIgnoreCase))
-                    {
-                        found.Add(group);
-                    }
-                }
+                found.AddRange(QueryFilter.Context.Groups());
             }
             return new PrincipalSearchResult<Principal>(found);
         }
@@ -151,7 +123,7 @@ namespace System.DirectoryServices.AccountManagement
         }
     }
 
-    public class PrincipalSearchResult<T> : IEnumerable<T>, IDisposable
+    public class PrincipalSearchResult<T> : IEnumerable<T>
     {
         private readonly List<T> items;
 
@@ -168,10 +140,6 @@ namespace System.DirectoryServices.AccountManagement
         IEnumerator IEnumerable.GetEnumerator()
         {
             return GetEnumerator();
-        }
-
-        public void Dispose()
-        {
         }
     }
 }

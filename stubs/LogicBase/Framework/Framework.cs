@@ -72,6 +72,11 @@ namespace LogicBase.Framework
             return GetValue<bool>(name);
         }
 
+        public int GetInt32(string name)
+        {
+            return GetValue<int>(name);
+        }
+
         public string GetString(string name)
         {
             object value = GetValue(name, typeof(string));

@@ -57,20 +57,16 @@ namespace Servers.ServiceDesk
 
         public TrackingIDAndProcessID SubmitIncidentAndReturnPID(ServiceDeskIncident incident, FileDataType[] attachments, ReportProcessContact submittingContact, AssignmentTarget[] specificAssignment, ReportProcessReference[] processReferences, ReportProcessReference locationAffected, bool startFromAdvanced, ReportProcessContact affectedUser)
         {
-            ProcessInfo process = Create(incident, Email(submittingContact ?? affectedUser), "Process", startFromAdvanced ? "Advanced" : Assigned(specificAssignment));
-            process.References = processReferences;
-            return Ids(process);
+            return Ids(Create(incident, Email(submittingContact ?? affectedUser), "Process", startFromAdvanced ? "Advanced" : Assigned(specificAssignment)));
         }
 
         public TrackingIDAndProcessID CreateIncidentAdvancedAndReturnPID(ServiceDeskIncident incident, AssignmentTarget[] specificAssignments, ReportProcessContact primaryContact, ReportProcessContact[] additionalContacts, int minutesWorked, string[] comments, ReportProcessReference[] processReferences, string[] relevantArticleIDs, FileDataType[] attachments, string[] classicClassificationCategories, BusinessServiceSearchResult[] businessServices, ReportProcessReference locationReference)
         {
-            if (comments != null && comments.Length > 0)
+            if (incident != null && comments != null && comments.Length > 0)
             {
                 incident.Description += Environment.NewLine + string.Join(Environment.NewLine, comments);
             }
-            ProcessInfo process = Create(incident, Email(primaryContact), "Advanced", Assigned(specificAssignments));
-            process.References = processReferences;
-            return Ids(process);
+            return Ids(Create(incident, Email(primaryContact), "Advanced", Assigned(specificAssignments)));
         }
 
         private static string Assigned(AssignmentTarget[] targets)

@@ -1,0 +1,10 @@
+using System;
+
+namespace Alvovio.ServiceDesk.Im.Core.DataTypes
+{
+    /// <summary>A remediation asked of an outside system for an incident (a row of ServiceDeskRemediationRequest).</summary>
+    [Serializable]
+    public class RemediationRequest : SD.DataTypesCore.Data.Remediation.RemediationRequest
+    {
+    }
+}
