@@ -1,7 +1,11 @@
 using System;
 using System.Globalization;
+using System.IO;
+using Brareza.ServiceDesk.Data;
 using LogicBase.Core.Data;
 using SD.DataTypesCore.Data.Incident;
+using Servers.DataServices;
+using Servers.Soap;
 using WorkflowHost;
 using Xunit;
 
@@ -107,12 +111,65 @@ namespace Enterprise.Tests
             Assert.Equal(SLACompliance.SatisfiedOnTime, closed.SLA.Compliance);
         }
 
+        // Runs the SLA requirement steps on the incident variable against an in-process data service replacement.
+        static void RunWithDataService(IData data, params string[] components)
+        {
+            using (var host = new SoapHost(0))
+            {
+                host.Register(ServiceDeskDataServicesServer.ServicePath, new ServiceDeskDataServicesServer(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data")), ServiceDeskDataServicesServer.Namespace);
+                host.Start();
+                foreach (string component in components)
+                {
+                    Flow.Step(data, "SD.Components.DB." + component + Asm, "<set name=\"Url\">" + host.BaseUrl + ServiceDeskDataServicesServer.ServicePath
+                        + "</set><set name=\"Incident\" variable=\"incident\"/><set name=\"Result\">" + (component.StartsWith("Get") ? "requirements" : "incident") + "</set>");
+                }
+            }
+        }
+
+        static IData Incident(string priority)
+        {
+            return WorkflowLoader.LoadXml("<workflow><variable name=\"incident\" type=\"Brareza.ServiceDesk.Data.ServiceDeskIncident" + Asm + "\">"
+                + "<ServiceDeskIncident><TrackingId>IM-7</TrackingId><Priority>" + priority + "</Priority></ServiceDeskIncident></variable></workflow>").Data;
+        }
+
+        [Fact]
+        public void J27_SetsUpTheIncidentsSlaFromTheDataService()
+        {
+            IData data = Incident("1");
+            RunWithDataService(data, "GetSLARequirementsComponent", "SetupSLARequirementsComponent", "CheckAndChangeSLARequirementsComponent");
+            Assert.Equal("Critical", ((SLARequirements)data["requirements"]).Name);
+            SLA sla = ((ServiceDeskIncident)data["incident"]).SLA;
+            Assert.Equal("SLA-CRIT", sla.SlaExternalId);
+            Assert.Equal("Respond", AbstractSLADataWithSLALevels.GetCurrentSLA(sla).LevelName);
+            Near(DateTime.Now.AddMinutes(15), sla.GetLateDateForLevel("Respond"));
+            Assert.Equal(sla.WorkStartedDate.AddHours(4), sla.GetLateDate());
+            Assert.Equal(false, data["SLAWasChanged"]);
+        }
+
+        [Fact]
+        public void ChangedRequirementsReplaceSpansButKeepSatisfiedLevels()
+        {
+            IData data = Incident("1");
+            RunWithDataService(data, "CheckAndChangeSLARequirementsComponent");
+            var incident = (ServiceDeskIncident)data["incident"];
+            Assert.Equal(false, data["SLAWasChanged"]);
+            incident.SLA.SetLevelAsCurrent("Resolve", true);
+            incident.Priority = "2";
+            RunWithDataService(data, "CheckAndChangeSLARequirementsComponent");
+            Assert.Equal(true, data["SLAWasChanged"]);
+            Assert.Equal("High", incident.SLA.SlaName);
+            Assert.Equal(SLALevelStatus.Met, incident.SLA.GetLevel("Respond").Status);
+            Assert.Equal(TimeSpan.FromMinutes(15), incident.SLA.GetLevel("Respond").LateTimeSpan.TimeSpan);
+            Assert.Equal("Resolve", AbstractSLADataWithSLALevels.GetCurrentSLA(incident.SLA).LevelName);
+            Near(DateTime.Now.AddHours(8), incident.SLA.GetLateDateForLevel("Resolve"));
+        }
+
         [Theory]
         [InlineData(1, "", "OnTime")]
         [InlineData(3, "", "AtWarning")]
         [InlineData(5, "", "Late")]
         [InlineData(5, "<Satisfied>true</Satisfied><SatisfiedDate>{0}</SatisfiedDate>", "SatisfiedOnTime")]
-        [InlineData(1, "<Satisfied>true</Satisfied><SatisfiedDate>{1}</SatisfiedDate>", "SatisfiedLate")]
+        [InlineData(6, "<Satisfied>true</Satisfied><SatisfiedDate>{1}</SatisfiedDate>", "SatisfiedLate")]
         public void CompliancePathFollowsWarnAndLateDates(double startedHoursAgo, string satisfied, string path)
         {
             // warn after 2h, late after 4h; satisfied 1h after the start ({0}) or 5h after it ({1})

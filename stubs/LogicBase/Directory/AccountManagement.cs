@@ -33,6 +33,10 @@ namespace System.DirectoryServices.AccountManagement
         {
             ContextType = contextType;
             string file = EngineSettings.Get("DirectoryDataFile");
+            if (!string.IsNullOrEmpty(file))
+            {
+                file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file);
+            }
             if (string.IsNullOrEmpty(file) || !File.Exists(file))
             {
                 throw new PrincipalServerDownException("The server could not be contacted (no directory data file " + file + ").");

@@ -50,10 +50,12 @@ namespace Servers.DataServices
         public const string Namespace = ServiceDeskDataServices.N;
 
         readonly ServiceDeskData data;
+        readonly string slaFile;
         public readonly List<string> InventoryRequests = new List<string>();
 
         public ServiceDeskDataServicesServer(string dataDirectory)
         {
+            slaFile = Services.DataFile(dataDirectory, "sla-definitions.xml");
             using (var file = File.OpenRead(Services.DataFile(dataDirectory, "servicedesk.xml")))
             {
                 data = (ServiceDeskData)new XmlSerializer(typeof(ServiceDeskData)).Deserialize(file);
@@ -217,6 +219,11 @@ namespace Servers.DataServices
         {
             return Search("ServiceDeskProblemManagement", ProblemSearchResult.Fields, searchText, r => new ProblemSearchResult(r),
                 "tracking_id", "title", "description");
+        }
+
+        public SD.DataTypesCore.Data.Incident.SLARequirements SetupSLARequirements(Brareza.ServiceDesk.Data.ServiceDeskIncident incident)
+        {
+            return SlaDefinitions.Choose(slaFile, incident);
         }
 
         public ChangeRequestSearchResult[] SearchChanges(string searchText)

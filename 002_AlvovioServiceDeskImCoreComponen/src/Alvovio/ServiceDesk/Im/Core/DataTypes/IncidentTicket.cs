@@ -31,6 +31,7 @@ namespace Alvovio.ServiceDesk.Im.Core.DataTypes
 
     /// <summary>Named values for incidents (a row of ServiceDeskIncidentTemplate); its id is PrimaryKeyID.</summary>
     [Serializable]
+    [XmlType("ImCoreIncidentTemplate"), XmlRoot("IncidentTemplate")]
     public class IncidentTemplate : Brareza.ServiceDesk.Data.IncidentTemplate
     {
     }

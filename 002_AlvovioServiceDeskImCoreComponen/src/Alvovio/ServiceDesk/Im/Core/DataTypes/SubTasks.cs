@@ -1,10 +1,12 @@
 using System;
+using System.Xml.Serialization;
 using LogicBase.Core.Ensemble.WorkflowTasks;
 
 namespace Alvovio.ServiceDesk.Im.Core.DataTypes
 {
     /// <summary>A subtask that can be given to incidents: what to do, who does it and how urgent it is.</summary>
     [Serializable]
+    [XmlType("ImCoreSubTaskTemplate"), XmlRoot("SubTaskTemplate")]
     public class SubTaskTemplate : SD.DataTypesCore.Data.Incident.SubTaskTemplate
     {
         public string Id { get; set; }
