@@ -9,10 +9,6 @@ namespace SD.Components.DB
     {
         public static readonly string[] Fields = { "ServiceDeskBlackList_id", "Domain" };
 
-        public BlackListSearchResult()
-        {
-        }
-
         public BlackListSearchResult(DataRow row)
         {
             ServiceDeskBlackList_id = row["ServiceDeskBlackList_id"] as string;
@@ -86,7 +82,7 @@ namespace SD.Components.DB
     [Serializable]
     public class IncidentTemplateResult
     {
-        public static readonly string[] Fields = { "ServiceDeskIncidentTemplate_id", "template_name" };
+        public static readonly string[] Fields = { "ServiceDeskIncidentTemplate_id" };
 
         public IncidentTemplateResult()
         {
@@ -95,10 +91,8 @@ namespace SD.Components.DB
         public IncidentTemplateResult(DataRow row)
         {
             ServiceDeskIncidentTemplate_id = row["ServiceDeskIncidentTemplate_id"] as string;
-            TemplateName = row["template_name"] as string;
         }
 
         public string ServiceDeskIncidentTemplate_id { get; set; }
-        public string TemplateName { get; set; }
     }
 }

@@ -9,6 +9,5 @@ namespace Brareza.ServiceDesk.Lib { internal static class DbImportMarker { } }
 namespace Brareza.ServiceDesk.SDK.Legacy.NET.Change { internal static class DbImportMarker { } }
 namespace Brareza.ServiceDesk.SDK.Legacy.NET.Security { internal static class DbImportMarker { } }
 namespace Brareza.ServiceDesk.Legacy.Common.Security { internal static class DbImportMarker { } }
-namespace Alvovio.Components.AD.Shared { internal static class DbImportMarker { } }
 namespace Alvovio.Components.AD.Shared.Legacy { internal static class DbImportMarker { } }
 namespace Alvovio.Components.ActiveDirectory.Shared.Legacy { internal static class DbImportMarker { } }

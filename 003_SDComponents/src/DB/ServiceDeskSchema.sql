@@ -75,8 +75,7 @@ CREATE TABLE ServiceDeskRecurringChange (
     ServiceDeskRecurringChange_id TEXT PRIMARY KEY,
     name TEXT,
     change_tracking_id TEXT,
-    recurrence TEXT,
-    next_run_date DATETIME
+    recurrence TEXT
 );
 
 CREATE TABLE ServiceDeskProblemManagement (

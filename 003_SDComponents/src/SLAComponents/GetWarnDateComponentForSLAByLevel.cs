@@ -16,8 +16,8 @@ namespace SD.Components.SLAComponents
 {
 	/// <summary>
 	/// Workflow component that reads the warning date of one named level and stores it as a
-	/// DateTime in the variable named by ResultVariableName. The agreement is its own
-	/// serviceLevelAgreement input, or the base SLA variable when that input is empty.
+	/// DateTime in the variable named by ResultVariableName. The agreement that is used is the one
+	/// DoRun receives.
 	/// </summary>
 	[Serializable]
     [PropertyPageJoin("Params Usage", "input params", "output params")]

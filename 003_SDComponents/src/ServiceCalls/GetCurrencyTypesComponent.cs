@@ -208,7 +208,7 @@ namespace SD.Components.ServiceCalls {
 
                 // The "as" cast yields null if the token does not implement the provider
                 // interface, rather than throwing.
-                var proxy = (ServiceDeskDataServices.ServiceDeskDataServices)ProxyFactory.GetProxy(typeof(ServiceDeskDataServices.ServiceDeskDataServices), securityToken as IProxySecurityProvider);
+                ServiceDeskDataServices.ServiceDeskDataServices proxy = (ServiceDeskDataServices.ServiceDeskDataServices)ProxyFactory.GetProxy(typeof(ServiceDeskDataServices.ServiceDeskDataServices), securityToken as IProxySecurityProvider);
 
                 // Url and timeout are set per run from workflow data, so each run can target a
                 // different service.

@@ -334,7 +334,7 @@ namespace SD.Components.ServiceCalls
 			
                 // Url and Timeout are set on the proxy after it is created, so each run uses the
                 // values resolved from this run's data.
-                var proxy = (ServiceDeskDataServices.ServiceDeskDataServices)ProxyFactory.GetProxy(typeof(ServiceDeskDataServices.ServiceDeskDataServices), _securityTokenTmp); 
+                ServiceDeskDataServices.ServiceDeskDataServices proxy = (ServiceDeskDataServices.ServiceDeskDataServices)ProxyFactory.GetProxy(typeof(ServiceDeskDataServices.ServiceDeskDataServices), _securityTokenTmp); 
                 proxy.Url = sUrl;
                 proxy.Timeout = iTimeout;
 				

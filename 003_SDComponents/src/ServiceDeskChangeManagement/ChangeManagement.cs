@@ -1,8 +1,4 @@
 namespace SD.Components.ServiceDeskChangeManagement {
-    using System.ComponentModel;
-    using System.Web.Services;
-    using System.Web.Services.Protocols;
-    using System.Xml.Serialization;
     using Brareza.ServiceDesk.Data;
     using LogicBase.Core.Data.DataTypes;
     using LogicBase.Core.Ensemble.ReportingStorageGateway;
@@ -45,193 +41,73 @@ namespace SD.Components.ServiceDeskChangeManagement {
         public string ProcessID { get; set; }
     }
     
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    public partial class CheckAutoStartCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
-        
-        private object[] results;
+    public partial class CheckAutoStartCompletedEventArgs : ProxyCompletedEventArgs<bool> {
         
         internal CheckAutoStartCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) : 
-                base(exception, cancelled, userState) {
-            this.results = results;
-        }
-        
-        public bool Result {
-            get {
-                this.RaiseExceptionIfNecessary();
-                return ((bool)(this.results[0]));
-            }
+                base(results, exception, cancelled, userState) {
         }
     }
     
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    public partial class CheckTimeoutsAndEscalationsCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
-        
-        private object[] results;
+    public partial class CheckTimeoutsAndEscalationsCompletedEventArgs : ProxyCompletedEventArgs<bool> {
         
         internal CheckTimeoutsAndEscalationsCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) : 
-                base(exception, cancelled, userState) {
-            this.results = results;
-        }
-        
-        public bool Result {
-            get {
-                this.RaiseExceptionIfNecessary();
-                return ((bool)(this.results[0]));
-            }
+                base(results, exception, cancelled, userState) {
         }
     }
     
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    public partial class CloneChangeAndReturnPIDCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
-        
-        private object[] results;
+    public partial class CloneChangeAndReturnPIDCompletedEventArgs : ProxyCompletedEventArgs<TrackingIDAndProcessID> {
         
         internal CloneChangeAndReturnPIDCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) : 
-                base(exception, cancelled, userState) {
-            this.results = results;
-        }
-        
-        public TrackingIDAndProcessID Result {
-            get {
-                this.RaiseExceptionIfNecessary();
-                return ((TrackingIDAndProcessID)(this.results[0]));
-            }
+                base(results, exception, cancelled, userState) {
         }
     }
     
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    public partial class CloneChangeCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
-        
-        private object[] results;
+    public partial class CloneChangeCompletedEventArgs : ProxyCompletedEventArgs<string> {
         
         internal CloneChangeCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) : 
-                base(exception, cancelled, userState) {
-            this.results = results;
-        }
-        
-        public string Result {
-            get {
-                this.RaiseExceptionIfNecessary();
-                return ((string)(this.results[0]));
-            }
+                base(results, exception, cancelled, userState) {
         }
     }
     
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    public partial class GetCurrentWorkflowTaskIDsCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
-        
-        private object[] results;
+    public partial class GetCurrentWorkflowTaskIDsCompletedEventArgs : ProxyCompletedEventArgs<string[]> {
         
         internal GetCurrentWorkflowTaskIDsCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) : 
-                base(exception, cancelled, userState) {
-            this.results = results;
-        }
-        
-        public string[] Result {
-            get {
-                this.RaiseExceptionIfNecessary();
-                return ((string[])(this.results[0]));
-            }
+                base(results, exception, cancelled, userState) {
         }
     }
     
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    public partial class GetCurrentWorkflowTasksCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
-        
-        private object[] results;
+    public partial class GetCurrentWorkflowTasksCompletedEventArgs : ProxyCompletedEventArgs<string[]> {
         
         internal GetCurrentWorkflowTasksCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) : 
-                base(exception, cancelled, userState) {
-            this.results = results;
-        }
-        
-        public string[] Result {
-            get {
-                this.RaiseExceptionIfNecessary();
-                return ((string[])(this.results[0]));
-            }
+                base(results, exception, cancelled, userState) {
         }
     }
     
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    public partial class SubmitChangeTicketAndReturnPIDCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
-        
-        private object[] results;
+    public partial class SubmitChangeTicketAndReturnPIDCompletedEventArgs : ProxyCompletedEventArgs<TrackingIDAndProcessID> {
         
         internal SubmitChangeTicketAndReturnPIDCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) : 
-                base(exception, cancelled, userState) {
-            this.results = results;
-        }
-        
-        public TrackingIDAndProcessID Result {
-            get {
-                this.RaiseExceptionIfNecessary();
-                return ((TrackingIDAndProcessID)(this.results[0]));
-            }
+                base(results, exception, cancelled, userState) {
         }
     }
     
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    public partial class SubmitChangeTicketCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
-        
-        private object[] results;
+    public partial class SubmitChangeTicketCompletedEventArgs : ProxyCompletedEventArgs<string> {
         
         internal SubmitChangeTicketCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) : 
-                base(exception, cancelled, userState) {
-            this.results = results;
-        }
-        
-        public string Result {
-            get {
-                this.RaiseExceptionIfNecessary();
-                return ((string)(this.results[0]));
-            }
+                base(results, exception, cancelled, userState) {
         }
     }
     
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    public partial class TrackStatusCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
-        
-        private object[] results;
+    public partial class TrackStatusCompletedEventArgs : ProxyCompletedEventArgs<string> {
         
         internal TrackStatusCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) : 
-                base(exception, cancelled, userState) {
-            this.results = results;
-        }
-        
-        public string Result {
-            get {
-                this.RaiseExceptionIfNecessary();
-                return ((string)(this.results[0]));
-            }
+                base(results, exception, cancelled, userState) {
         }
     }
     
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    public partial class get_Global_ReportProcessIDCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
-        
-        private object[] results;
+    public partial class get_Global_ReportProcessIDCompletedEventArgs : ProxyCompletedEventArgs<string> {
         
         internal get_Global_ReportProcessIDCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) : 
-                base(exception, cancelled, userState) {
-            this.results = results;
-        }
-        
-        public string Result {
-            get {
-                this.RaiseExceptionIfNecessary();
-                return ((string)(this.results[0]));
-            }
+                base(results, exception, cancelled, userState) {
         }
     }
 }

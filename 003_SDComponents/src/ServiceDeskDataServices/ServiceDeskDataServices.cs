@@ -203,33 +203,17 @@ namespace SD.Components.ServiceDeskDataServices
         }
     }
 
-    public class GetAllAssetsforLocationCompletedEventArgs : AsyncCompletedEventArgs
+    public class GetAllAssetsforLocationCompletedEventArgs : ProxyCompletedEventArgs<ReportProcessReference[]>
     {
-        private readonly object[] results;
-
-        internal GetAllAssetsforLocationCompletedEventArgs(object[] results, Exception exception, bool cancelled, object userState) : base(exception, cancelled, userState)
+        internal GetAllAssetsforLocationCompletedEventArgs(object[] results, Exception exception, bool cancelled, object userState) : base(results, exception, cancelled, userState)
         {
-            this.results = results;
-        }
-
-        public ReportProcessReference[] Result
-        {
-            get { RaiseExceptionIfNecessary(); return (ReportProcessReference[])results[0]; }
         }
     }
 
-    public class GetAllBusinessServicesCompletedEventArgs : AsyncCompletedEventArgs
+    public class GetAllBusinessServicesCompletedEventArgs : ProxyCompletedEventArgs<BusinessServiceSearchResult[]>
     {
-        private readonly object[] results;
-
-        internal GetAllBusinessServicesCompletedEventArgs(object[] results, Exception exception, bool cancelled, object userState) : base(exception, cancelled, userState)
+        internal GetAllBusinessServicesCompletedEventArgs(object[] results, Exception exception, bool cancelled, object userState) : base(results, exception, cancelled, userState)
         {
-            this.results = results;
-        }
-
-        public BusinessServiceSearchResult[] Result
-        {
-            get { RaiseExceptionIfNecessary(); return (BusinessServiceSearchResult[])results[0]; }
         }
     }
 }

@@ -1,7 +1,4 @@
 namespace SD.Components.ServiceDeskEmailProcessing {
-    using System.ComponentModel;
-    using System.Web.Services;
-    using System.Web.Services.Protocols;
     using LogicBase.Components.Email;
     
     

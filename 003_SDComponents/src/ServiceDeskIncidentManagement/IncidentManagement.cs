@@ -1,8 +1,4 @@
 namespace SD.Components.ServiceDeskIncidentManagement {
-    using System.ComponentModel;
-    using System.Web.Services;
-    using System.Web.Services.Protocols;
-    using System.Xml.Serialization;
     using Brareza.ServiceDesk.Data;
     using LogicBase.Core.Data.DataTypes;
     using LogicBase.Core.Ensemble.ReportingStorageGateway;

@@ -1,7 +1,4 @@
 namespace SD.Components.ServiceDeskKBServices {
-    using System.ComponentModel;
-    using System.Web.Services;
-    using System.Web.Services.Protocols;
     
     
     [System.Diagnostics.DebuggerStepThroughAttribute()]

@@ -1,7 +1,4 @@
 namespace SD.Components.ServiceDeskMonitorMigratedIncidents {
-    using System.ComponentModel;
-    using System.Web.Services;
-    using System.Web.Services.Protocols;
     using Brareza.ServiceDesk.Data;
     
     

@@ -1,8 +1,4 @@
 namespace SD.Components.ServiceDeskProblemManagement {
-    using System.ComponentModel;
-    using System.Web.Services;
-    using System.Web.Services.Protocols;
-    using System.Xml.Serialization;
     using Brareza.ServiceDesk.Data;
     using LogicBase.Core.Ensemble.ReportingStorageGateway;
     

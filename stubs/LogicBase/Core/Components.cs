@@ -30,7 +30,7 @@ namespace LogicBase.Core
     /// <summary>What every component shares: saving, validation and logging.</summary>
     public abstract class AbstractProcessComponent : IStorable, IValid, IOrchestrationComponent
     {
-        /// <summary>Set by the host; debug lines are written only when it is on.</summary>
+        /// <summary>On when the environment variable WORKFLOW_DEBUG is 1; debug lines are written only then.</summary>
         public static bool DebugLogging = Environment.GetEnvironmentVariable("WORKFLOW_DEBUG") == "1";
 
         protected readonly Log log;
@@ -134,17 +134,14 @@ namespace LogicBase.Core
         public VariableTypeAttribute(Type type, bool isArray = false, bool isOutput = false, bool allowValue = true)
         {
             Type = type;
-            IsArray = isArray;
         }
 
         /// <summary>The type is the value of the component's property of that name.</summary>
         public VariableTypeAttribute(string typeProperty, bool isArray, bool isOutput = false)
         {
-            IsArray = isArray;
         }
 
         public Type Type { get; private set; }
-        public bool IsArray { get; private set; }
         public bool New { get; set; }
     }
 }

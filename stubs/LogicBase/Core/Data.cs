@@ -50,9 +50,6 @@ namespace LogicBase.Core.Data
         public DataDefinition(string name, Type type, bool isArray, bool canBeNull)
         {
             Name = name;
-            DataType = type;
-            IsArray = isArray;
-            CanBeNull = canBeNull;
         }
 
         public DataDefinition(string name, Type type, bool isArray) : this(name, type, isArray, false)
@@ -64,9 +61,6 @@ namespace LogicBase.Core.Data
         }
 
         public string Name { get; set; }
-        public Type DataType { get; set; }
-        public bool IsArray { get; set; }
-        public bool CanBeNull { get; set; }
     }
 
     public interface IDataHandler

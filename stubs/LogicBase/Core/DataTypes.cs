@@ -14,10 +14,6 @@ namespace LogicBase.Core.Data.DataTypes
     {
         private readonly List<string> variables = new List<string>();
 
-        public VariableOrValueDataType()
-        {
-        }
-
         public VariableOrValueDataType(Type type)
         {
             ValueType = type;
@@ -129,10 +125,6 @@ namespace LogicBase.Core.Data.DataTypes
     public class ArrayBuilderDataType
     {
         private readonly List<string> variables = new List<string>();
-
-        public ArrayBuilderDataType()
-        {
-        }
 
         public ArrayBuilderDataType(Type type)
         {

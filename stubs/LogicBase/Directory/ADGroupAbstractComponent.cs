@@ -51,7 +51,7 @@ namespace LogicBase.Components.ActiveDirectory
 
         protected PrincipalContext CreateContext(IData data)
         {
-            return new PrincipalContext(ContextType.Domain, domain.GetString(data));
+            return new PrincipalContext(domain.GetString(data));
         }
 
         public override void WriteToStream(ObjectWriteStream stream)

@@ -9,11 +9,6 @@ using LogicBase.Core;
 
 namespace System.DirectoryServices.AccountManagement
 {
-    public enum ContextType
-    {
-        Domain,
-    }
-
     public class PrincipalServerDownException : Exception
     {
         public PrincipalServerDownException(string message) : base(message)
@@ -29,9 +24,8 @@ namespace System.DirectoryServices.AccountManagement
     {
         private readonly XmlElement domain;
 
-        public PrincipalContext(ContextType contextType, string name)
+        public PrincipalContext(string name)
         {
-            ContextType = contextType;
             string file = EngineSettings.Get("DirectoryDataFile");
             if (!string.IsNullOrEmpty(file))
             {
@@ -55,12 +49,7 @@ namespace System.DirectoryServices.AccountManagement
             {
                 throw new PrincipalServerDownException("The server could not be contacted: " + name);
             }
-            Name = domain.GetAttribute("name");
         }
-
-        public ContextType ContextType { get; private set; }
-
-        public string Name { get; private set; }
 
         internal IEnumerable<GroupPrincipal> Groups()
         {
@@ -153,7 +142,7 @@ namespace ActiveDs
     /// <summary>A 64-bit directory value in two halves.</summary>
     public interface IADsLargeInteger
     {
-        int HighPart { get; set; }
-        int LowPart { get; set; }
+        int HighPart { get; }
+        int LowPart { get; }
     }
 }

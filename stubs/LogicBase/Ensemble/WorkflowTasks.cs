@@ -109,8 +109,6 @@ namespace LogicBase.Core.Ensemble.WorkflowTasks
 
     public class TaskAttributeValue
     {
-        public string Name;
-        public string Value;
     }
 
     public enum TaskPriority

@@ -19,7 +19,7 @@ namespace LogicBase.Core.Messaging
         IdentitySelect,
     }
 
-    /// <summary>An exchange kept in a SQL database: its name, the engine's two flags as given, its key strategy and connection string.</summary>
+    /// <summary>An exchange kept in a SQL database: its name and connection string (the flags and key strategy are not kept).</summary>
     public class SqlExchangeConfiguration
     {
         public SqlExchangeConfiguration()
@@ -29,22 +29,11 @@ namespace LogicBase.Core.Messaging
         public SqlExchangeConfiguration(string name, bool firstFlag, bool secondFlag, KeyGenerationStrategy keyGeneration, string connectionString)
         {
             Name = name;
-            FirstFlag = firstFlag;
-            SecondFlag = secondFlag;
-            KeyGeneration = keyGeneration;
             ConnectionString = connectionString;
         }
 
         public string Name { get; set; }
-        public bool FirstFlag { get; set; }
-        public bool SecondFlag { get; set; }
-        public KeyGenerationStrategy KeyGeneration { get; set; }
         public string ConnectionString { get; set; }
-
-        public override string ToString()
-        {
-            return Name + " (" + ConnectionString + ")";
-        }
     }
 
     /// <summary>The exchanges the engine knows; a new store of the config exchange starts with an empty one as LBQ_Local_Defaults.</summary>
@@ -72,11 +61,6 @@ namespace LogicBase.Core.Messaging
             {
                 exchange.Put(new Message(new ExchangeConfiguration()) { ID = LocalDefaults });
             }
-        }
-
-        public override string ToString()
-        {
-            return string.Join(", ", SqlExchanges.ConvertAll(c => c.ToString()).ToArray());
         }
     }
 }

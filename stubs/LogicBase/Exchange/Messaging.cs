@@ -87,10 +87,6 @@ namespace LogicBase.Core.Messaging
 
     public class ExchangeAttribute
     {
-        public ExchangeAttribute()
-        {
-        }
-
         public ExchangeAttribute(string name, object value)
         {
             Name = name;
@@ -119,7 +115,7 @@ namespace LogicBase.Core.Messaging
         public MessageQueryAttributeQueryType QueryType { get; set; }
     }
 
-    /// <summary>How attribute queries combine: Or/OR/Any match any query, every other name matches all.</summary>
+    /// <summary>How attribute queries combine: OR matches any query, every other name matches all.</summary>
     public enum MessageQueryType
     {
         And,
@@ -127,9 +123,7 @@ namespace LogicBase.Core.Messaging
         All,
         Contains,
         EqualWhere,
-        Or,
         OR,
-        Any,
     }
 
     /// <summary>Comparison of a field or attribute with a value; the spellings of one meaning share one value.</summary>
@@ -146,7 +140,6 @@ namespace LogicBase.Core.Messaging
         BeginsWith = 3,
         Like = 4,
         Is = 4,
-        NotLike = 5,
         GreaterThanEquals = 6,
         GreaterThanOrEquals = 6,
         MoreEqualsThan = 6,

@@ -51,19 +51,15 @@ namespace LogicBase.Core.Messaging.Implementations
 
         public string PrimaryKeyID { get; set; }
 
-        [XmlIgnore]
-        public bool IsDirty { get; private set; }
-
+        /// <summary>Nothing to record: Put always writes the whole row.</summary>
         public void MarkDirty()
         {
-            IsDirty = true;
         }
 
         internal void MarkStored(string id)
         {
             PrimaryKeyID = id;
             newObject = false;
-            IsDirty = false;
         }
     }
 
@@ -199,7 +195,6 @@ namespace LogicBase.Core.Messaging.Implementations
         public RelationalMapperExchange(string name, string file)
         {
             Name = name;
-            FilePath = file;
             connection = new SqliteConnection("Data Source=" + file + ";Version=3;Default Timeout=30");
             connection.Open();
             using (SqliteTransaction transaction = connection.BeginTransaction())
@@ -218,8 +213,6 @@ namespace LogicBase.Core.Messaging.Implementations
         }
 
         public string Name { get; private set; }
-
-        public string FilePath { get; private set; }
 
         /// <summary>The ORM objects of a type whose row meets every condition (an array of that type).</summary>
         public Array GetObjectsWhere(Type type, params WhereCondition[] conditions)
@@ -495,8 +488,7 @@ namespace LogicBase.Core.Messaging.Implementations
 
         private static WhereCondition Combine(List<WhereCondition> conditions, MessageQueryType queryType)
         {
-            bool any = queryType == MessageQueryType.Or || queryType == MessageQueryType.OR || queryType == MessageQueryType.Any;
-            return any ? (WhereCondition)new OrWhereSet(conditions.ToArray()) : new AndWhereSet(conditions.ToArray());
+            return queryType == MessageQueryType.OR ? (WhereCondition)new OrWhereSet(conditions.ToArray()) : new AndWhereSet(conditions.ToArray());
         }
 
         private Message[] Get(Type payloadType, WhereCondition[] conditions, int maxCount)

@@ -23,8 +23,6 @@ namespace LogicBase.Core.Messaging.Implementations
                     return column + " LIKE " + right + " || '%'";
                 case MessageQueryAttributeQueryType.Like:
                     return column + " LIKE " + right;
-                case MessageQueryAttributeQueryType.NotLike:
-                    return column + " NOT LIKE " + right;
                 case MessageQueryAttributeQueryType.GreaterThanEquals:
                     return column + " >= " + right;
                 case MessageQueryAttributeQueryType.LessThan:
@@ -237,7 +235,6 @@ namespace LogicBase.Core.Messaging.Implementations
 
         public enum JoinType
         {
-            Inner,
             Left,
         }
 

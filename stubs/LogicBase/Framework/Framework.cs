@@ -93,16 +93,10 @@ namespace LogicBase.Framework
 
         public InvalidReason(object component, string message, BreakLevel level, params string[] properties)
         {
-            Component = component;
             Message = message;
-            Level = level;
-            Properties = properties;
         }
 
-        public object Component { get; private set; }
         public string Message { get; private set; }
-        public BreakLevel Level { get; private set; }
-        public string[] Properties { get; private set; }
 
         public override string ToString()
         {
@@ -130,11 +124,6 @@ namespace LogicBase.Framework
             {
                 reasons.AddRange(items);
             }
-        }
-
-        public int Count
-        {
-            get { return reasons.Count; }
         }
 
         public InvalidReason[] GetInvalidReasons()

@@ -3,18 +3,10 @@ using System;
 
 namespace LogicBase.Core.Data.DataTypes
 {
-    /// <summary>A file held in a process variable.</summary>
+    /// <summary>A file held in a process variable (the components only pass files on, reading none of their members).</summary>
     [Serializable]
     public class FileDataType
     {
-        public string FileName { get; set; }
-        public string MimeType { get; set; }
-        public byte[] FileData { get; set; }
-
-        public override string ToString()
-        {
-            return FileName + " (" + (FileData == null ? 0 : FileData.Length) + " bytes)";
-        }
     }
 }
 
@@ -24,10 +16,8 @@ namespace LogicBase.Core.Ensemble.ReportingStorageGateway
     [Serializable]
     public class ReportProcessContact
     {
-        public string ContactID { get; set; }
         public string Name { get; set; }
         public string Email { get; set; }
-        public string ContactType { get; set; }
 
         public override string ToString()
         {
@@ -52,11 +42,9 @@ namespace LogicBase.Components.Email
     public class EmailDataType
     {
         public string From { get; set; }
-        public string[] To { get; set; }
         public string Subject { get; set; }
         public string Body { get; set; }
         public DateTime DateReceived { get; set; }
-        public LogicBase.Core.Data.DataTypes.FileDataType[] Attachments { get; set; }
 
         public override string ToString()
         {

@@ -65,7 +65,7 @@ namespace Servers.Reports
                 case "6391aa43-8567-4c59-9224-ef1f30f05d87":
                     int max = int.Parse(arg("MaxResults") == "" ? "0" : arg("MaxResults"), CultureInfo.InvariantCulture);
                     IEnumerable<XElement> found = all("resource").Where(r => Same(r, "ResourceType", arg("ResourceType"))
-                        && ((string)r.Attribute("Name")).IndexOf(arg("SearchString"), StringComparison.OrdinalIgnoreCase) >= 0);
+                        && (arg("DataClassFilter") == "" || Same(r, "DataClass", arg("DataClassFilter"))) && ((string)r.Attribute("Name")).IndexOf(arg("SearchString"), StringComparison.OrdinalIgnoreCase) >= 0);
                     table = Table(max > 0 ? found.Take(max) : found, "_guid:guid,Name");
                     break;
                 case "bc740fd1-690c-4ede-8f59-493577d8c752":

@@ -208,12 +208,10 @@ namespace Servers.Soap
             doc.Load(request.InputStream);
             XmlElement body = doc.DocumentElement == null ? null : doc.DocumentElement.ChildNodes.OfType<XmlElement>().FirstOrDefault(e => e.LocalName == "Body" && e.NamespaceURI == SoapNs);
             XmlElement wrapper = body == null ? null : body.ChildNodes.OfType<XmlElement>().FirstOrDefault();
-            string action = (request.Headers["SOAPAction"] ?? "").Trim('"');
             Operation op;
-            if (!(wrapper != null && ops.TryGetValue(wrapper.LocalName, out op)) && !ops.TryGetValue(action.Substring(action.LastIndexOf('/') + 1), out op)
-                && !ops.TryGetValue("*", out op))
+            if (wrapper == null || !ops.TryGetValue(wrapper.LocalName, out op) && !ops.TryGetValue("*", out op))
             {
-                throw new InvalidOperationException("Unknown operation " + (wrapper != null ? wrapper.LocalName : action));
+                throw new InvalidOperationException(wrapper == null ? "No operation in the request body." : "Unknown operation " + wrapper.LocalName);
             }
             if (op.Raw)
             {
@@ -221,7 +219,7 @@ namespace Servers.Soap
                 return;
             }
             ParameterInfo[] ps = op.Method.GetParameters();
-            object[] inputs = wrapper == null ? new object[0] : (object[])op.Request.Deserialize(new XmlNodeReader(wrapper));
+            object[] inputs = (object[])op.Request.Deserialize(new XmlNodeReader(wrapper));
             object[] args = new object[ps.Length];
             for (int i = 0, k = 0; i < ps.Length; i++)
             {

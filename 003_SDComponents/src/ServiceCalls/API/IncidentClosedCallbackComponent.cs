@@ -185,8 +185,8 @@ namespace SD.Components.ServiceCalls.API
             var closeCodePValue = (string)closeCodeParameterValue.GetValue(data);
             var referenceIDPValue = (string)externalRefIDParameterValue.GetValue(data);
 
-            // Any exception from reading the values, building or invoking the proxy is turned into
-            // the Error path; a failed callback never stops the process.
+            // Any exception from building or invoking the proxy is turned into the Error path; a
+            // failed callback never stops the process.
                 //Execute the external web method
                 ExecuteWebMethod(urlOfCallbackService, methodName , incidentIDPName, incidentIDPValue, closeCodePName, closeCodePValue, referenceIDPName, referenceIDPValue);
 

@@ -2,19 +2,9 @@ using System;
 
 namespace Alvovio.Workflow.Components.ServiceDesk
 {
-    /// <summary>One saved version of a helpdesk work item (ticket): its number, version and comment.</summary>
+    /// <summary>A helpdesk work item (ticket) version; the ticket-history steps give an empty array of them when they fail.</summary>
     [Serializable]
     public class WorkItemDataType
     {
-        public long Number { get; set; }
-
-        public int Version { get; set; }
-
-        public string Comment { get; set; }
-
-        public override string ToString()
-        {
-            return Number + " v" + Version + ": " + Comment;
-        }
     }
 }

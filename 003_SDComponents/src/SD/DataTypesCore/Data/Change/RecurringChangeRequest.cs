@@ -3,7 +3,7 @@ using LogicBase.Core.Messaging.Implementations;
 
 namespace SD.DataTypesCore.Data.Change
 {
-    /// <summary>A change that recurs: which change it repeats, how often and when next; one row of ServiceDeskRecurringChange.</summary>
+    /// <summary>A change that recurs: which change it repeats, and how often; one row of ServiceDeskRecurringChange.</summary>
     [Serializable]
     [RelationalTable("ServiceDeskRecurringChange", "ServiceDeskRecurringChange_id")]
     public class RecurringChangeRequest : AbstractRelationalMappingObject
@@ -16,9 +16,6 @@ namespace SD.DataTypesCore.Data.Change
 
         [RelationalColumn("recurrence")]
         public string Recurrence { get; set; }
-
-        [RelationalColumn("next_run_date")]
-        public DateTime? NextRunDate { get; set; }
 
         public override string ToString()
         {

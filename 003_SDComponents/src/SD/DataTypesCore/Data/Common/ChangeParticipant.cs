@@ -9,8 +9,6 @@ namespace SD.DataTypesCore.Data.Common
     {
         private List<ParticipantRole> roles = new List<ParticipantRole>();
 
-        public string Email { get; set; }
-
         public List<ParticipantRole> Roles
         {
             get { return roles; }

@@ -12,7 +12,6 @@ namespace SD.DataTypesCore.Data.Incident
         public string Priority { get; set; }
         public string Status { get; set; }
         public string ContactEmail { get; set; }
-        public string AssignedTo { get; set; }
         public DateTime DateCreated { get; set; }
 
         public override string ToString()

@@ -10,13 +10,7 @@ namespace Alvovio.ServiceDesk.Im.Core.Components
     /// </summary>
     public abstract class ExchangeDataService
     {
-        private string _exchangeName = "local.orm";
-
-        public string ExchangeName
-        {
-            get { return _exchangeName; }
-            set { _exchangeName = value; }
-        }
+        public string ExchangeName { get; set; }
 
         protected RelationalMapperExchange Exchange
         {

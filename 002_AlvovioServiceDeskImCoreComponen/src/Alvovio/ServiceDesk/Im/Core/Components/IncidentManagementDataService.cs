@@ -94,11 +94,10 @@ namespace Alvovio.ServiceDesk.Im.Core.Components
             assignment.IncidentTrackingId = ticket.TrackingId;
             assignment.Completed = false;
             assignment.CompletedBy = null;
-            assignment.CompletedDate = null;
             Store(assignment, "TaskId", assignment.TaskId);
         }
 
-        /// <summary>Marks the ticket's open subtask completed by the user, now; the assignment given is updated too.</summary>
+        /// <summary>Marks the ticket's open subtask completed by the user; the assignment given is updated too.</summary>
         public void CompleteSubtaskAssignment(IncidentTicket ticket, SubTaskAssignment assignment, string completedBy)
         {
             if (StoredSubtask(ticket, assignment).Completed)
@@ -108,7 +107,6 @@ namespace Alvovio.ServiceDesk.Im.Core.Components
             assignment.IncidentTrackingId = ticket.TrackingId;
             assignment.Completed = true;
             assignment.CompletedBy = completedBy;
-            assignment.CompletedDate = DateTime.Now;
             Store(assignment, "TaskId", assignment.TaskId);
         }
 

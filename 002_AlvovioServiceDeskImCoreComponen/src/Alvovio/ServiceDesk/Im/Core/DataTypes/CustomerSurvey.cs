@@ -12,7 +12,6 @@ namespace Alvovio.ServiceDesk.Im.Core.DataTypes
         /// <summary>1 (poor) to 5 (excellent).</summary>
         public int Rating { get; set; }
         public string Comments { get; set; }
-        public DateTime DateSubmitted { get; set; }
 
         public override string ToString()
         {

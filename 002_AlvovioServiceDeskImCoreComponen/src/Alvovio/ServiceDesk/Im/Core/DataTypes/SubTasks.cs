@@ -4,14 +4,13 @@ using LogicBase.Core.Ensemble.WorkflowTasks;
 
 namespace Alvovio.ServiceDesk.Im.Core.DataTypes
 {
-    /// <summary>A subtask that can be given to incidents: what to do, who does it and how urgent it is.</summary>
+    /// <summary>A subtask that can be given to incidents: what to do and who (which kind of assignee) does it.</summary>
     [Serializable]
     [XmlType("ImCoreSubTaskTemplate"), XmlRoot("SubTaskTemplate")]
     public class SubTaskTemplate : SD.DataTypesCore.Data.Incident.SubTaskTemplate
     {
         public string Id { get; set; }
         public PermissionType AssigneeType { get; set; }
-        public TaskPriority Priority { get; set; }
     }
 
     /// <summary>A subtask of one incident, worked as a portal task with the same id.</summary>
@@ -29,7 +28,6 @@ namespace Alvovio.ServiceDesk.Im.Core.DataTypes
         public string LastComments { get; set; }
         public bool Completed { get; set; }
         public string CompletedBy { get; set; }
-        public DateTime? CompletedDate { get; set; }
 
         public override string ToString()
         {
