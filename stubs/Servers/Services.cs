@@ -15,8 +15,8 @@ namespace Servers
         public static SoapHost CreateHost(int port, string dataDir)
         {
             var host = new SoapHost(port);
-            host.Register(RulesDataServiceServer.ServicePath, new RulesDataServiceServer(dataDir), RulesDataServiceServer.Namespace);
             var portal = new PortalDirectory(dataDir);
+            host.Register(RulesDataServiceServer.ServicePath, new RulesDataServiceServer(portal), RulesDataServiceServer.Namespace);
             host.Register(UsermanServer.ServicePath, new UsermanServer(portal), PortalDirectory.Namespace);
             host.Register(WorkflowTasksServer.ServicePath, new WorkflowTasksServer(portal, System.Console.Out), PortalDirectory.Namespace);
             host.Register(ArticlesServer.ServicePath, new ArticlesServer(portal), PortalDirectory.Namespace);

@@ -1,10 +1,9 @@
 // Stands in for the rules data service (/ProcessManager/RulesEngine/RulesDataService.asmx) that part 004's proxy calls; keeps what it is sent in memory.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Xml;
 using RulesDataServiceDynamicService;
+using Servers.Portal;
 using Servers.Soap;
 
 namespace Servers.Rules
@@ -14,35 +13,27 @@ namespace Servers.Rules
         public const string ServicePath = "/ProcessManager/RulesEngine/RulesDataService.asmx";
         public const string Namespace = "http://garrenia.com/ensemble";
 
-        readonly string usersFile;
+        readonly PortalDirectory directory;
         readonly Table<RulesetData> rulesets = new Table<RulesetData>(r => r.RulesetId, (r, id) => r.RulesetId = id);
         readonly Table<RuleConstraintValueMap> valueMaps = new Table<RuleConstraintValueMap>(m => m.RuleConstraintValueMapId, (m, id) => m.RuleConstraintValueMapId = id);
         readonly Table<EmailTemplate> templates = new Table<EmailTemplate>(t => t.EmailTemplateID, (t, id) => t.EmailTemplateID = id);
         readonly Table<RuleActionMapping> mappings = new Table<RuleActionMapping>(m => m.MappingID, (m, id) => m.MappingID = id);
         readonly Table<RuleActionMappingValues> mappingValues = new Table<RuleActionMappingValues>(v => v.MappingValueID, (v, id) => v.MappingValueID = id);
 
-        public RulesDataServiceServer(string dataDirectory)
+        // Sign-in uses the portal's user directory (data/users.xml).
+        public RulesDataServiceServer(PortalDirectory directory)
         {
-            usersFile = Services.DataFile(dataDirectory, "users.xml");
+            this.directory = directory;
         }
 
         static bool Same(string a, string b)
         {
-            return string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
+            return PortalDirectory.Same(a, b);
         }
 
         public string LoginUser(string userEmail, string password)
         {
-            var users = new XmlDocument();
-            users.Load(usersFile);
-            foreach (XmlElement user in users.SelectNodes("/users/user"))
-            {
-                if (Same(user.GetAttribute("email"), userEmail) && user.GetAttribute("password") == password)
-                {
-                    return Guid.NewGuid().ToString();
-                }
-            }
-            throw new UnauthorizedAccessException("Login failed: unknown user or wrong password.");
+            return directory.Login(userEmail, password);
         }
 
         public RulesetData[] ListRulesetsForServiceId(string serviceId)
