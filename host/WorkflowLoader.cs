@@ -198,23 +198,7 @@ namespace WorkflowHost
                 }
             }
             string text = element.InnerText;
-            if (type == typeof(string) || type == typeof(object))
-            {
-                return text;
-            }
-            if (type == typeof(Type))
-            {
-                return ResolveType(text);
-            }
-            if (text.Length == 0 && !type.IsValueType)
-            {
-                return null;
-            }
-            if (type == typeof(DateTime))
-            {
-                return DateTime.Parse(text, CultureInfo.InvariantCulture);
-            }
-            return VariableOrValueDataType.ConvertTo(text, type);
+            return type == typeof(Type) ? ResolveType(text) : VariableOrValueDataType.ConvertTo(text, type);
         }
 
         /// <summary>Writes every variable: arrays item by item, objects by their ToString().</summary>
