@@ -62,7 +62,9 @@ namespace Enterprise.Tests
         private IData Table(string catalog)
         {
             IData data = new DataHolder();
-            data["rows"] = new[] { Row(1, "mail.example.org", 993, true), Row(2, "pop.example.org", 110, false), Row(3, "MAIL.example.net", null, null) };
+            var rows = new[] { Row(1, "mail.example.org", 993, true), Row(2, "pop.example.org", 110, false), Row(3, "MAIL.example.net", null, null) };
+            rows[2].EmailPassword = null;
+            data["rows"] = rows;
             Assert.Equal("Table created", Step(data, Conn(catalog), "CreateEmailServerInfo", ""));
             Assert.Equal("Data Processed", Step(data, Conn(catalog), "WriteRecordsToEmailServerInfo",
                 "<set name=\"Action\">Insert</set><set name=\"NullForIdentitiesFields\">true</set><set name=\"InputVariable\" variable=\"rows\"/>"));
@@ -163,6 +165,13 @@ namespace Enterprise.Tests
                 "<set name=\"UseMailAccountID\">true</set><set name=\"MailAccountID\">2</set>"));
             Assert.Equal("Data Found", Step(data, Conn("j10"), "ReadAllRecordsFromEmailServerInfo", ""));
             Assert.Equal(new[] { "3:MAIL.example.net" }, Names(data, "EmailServerInfoRetrievedData"));
+
+            // Null conditions need no value and test the column alone; row 3 has no password.
+            Assert.Equal("Not Deleted", Step(data, Conn("j10"), "DeleteRecordsByFieldsFromEmailServerInfo",
+                "<set name=\"UseEmailPassword\">true</set><set name=\"EmailPasswordCondition\">IsNotNull</set>"));
+            Assert.Equal("Deleted", Step(data, Conn("j10"), "DeleteRecordsByFieldsFromEmailServerInfo",
+                "<set name=\"UseEmailPassword\">true</set><set name=\"EmailPasswordCondition\">IsNull</set>"));
+            Assert.Equal(1, data["DeletedRowsCount"]);
         }
     }
 }

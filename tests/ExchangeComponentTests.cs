@@ -200,10 +200,10 @@ namespace Enterprise.Tests
             Assert.Equal(new[] { "u2", "u3" }, ((RemoveUser[])data["m"]).Select(m => m.UserID).ToArray());
             Step("PMSync.GetSyncMessasgeCount", count);
             Assert.Equal(2L, data["n"]);
-            Step("PMSync.GetSyncMessasges", get + "<set name='PopMessages'>true</set>");
-            Assert.Equal(2, ((RemoveUser[])data["m"]).Length);
+            Step("PMSync.GetSyncMessasges", get + "<set name='PopMessages'>true</set><set name='MaxCount'>1</set>");
+            Assert.Equal(new[] { "u2" }, ((RemoveUser[])data["m"]).Select(m => m.UserID).ToArray());
             Step("PMSync.GetSyncMessasgeCount", count);
-            Assert.Equal(0L, data["n"]);
+            Assert.Equal(1L, data["n"]);
             Step("PMSync.GetSyncMessasges", get.Replace("RemoveUser", "AddUser"));
             Assert.Equal(new[] { "Desk", "Admins" }, ((AddUser[])data["m"]).Single().UserData.Groups);
             Step("PMSync.CreateADSyncMessageExchange", "<set name='AdToPMSyncExchangeName'>{x}</set><set name='DbConnectionString'>Data Source=127.0.0.1</set>");

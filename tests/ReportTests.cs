@@ -80,7 +80,9 @@ namespace Enterprise.Tests
             Assert.Equal(new Guid("38d97909-0d1c-4d63-923c-d90b1461942c"), ((Ns7.AssetsbyOwnerResult[])data["AssetsbyOwnerResult"])[1].ResourceTypeGuid);
             Assert.Equal("Retired", ((Ns7.FindResourceByNameResult[])data["FindResourceByNameResult"]).Single().Status);
             Assert.Equal(2, ((Ns7.AssetsByLocationResult[])data["AssetsByLocationResult"]).Length);
-            Assert.Equal("Main building", ((Ns7.GetAllLocationsResult[])data["GetAllLocationsResult"])[0].Description);
+            var sites = (Ns7.GetAllLocationsResult[])data["GetAllLocationsResult"];
+            Assert.Equal("Main building", sites[0].Description);
+            Assert.Equal(new[] { "1", "2", "3" }, sites.Select(l => l.Id));
             Assert.Equal("finance@example.org", ((Ns7.GetAllDepartmentsResult[])data["GetAllDepartmentsResult"])[1].Email);
             Assert.Equal(new Guid("0ed4dfe2-90ac-4906-94ca-c3b682ba8432"), ((Ns7.GetAllBusinessServicesResult[])data["GetAllBusinessServicesResult"])[1].ServiceGuid);
             Assert.Equal("Euro", ((Ns7.GetAllCurrencyResult[])data["GetAllCurrencyResult"]).Single().Name);

@@ -101,7 +101,7 @@ namespace LogicBase.Framework
         }
     }
 
-    /// <summary>Text conditions; every name the components use, each its own value (each file's switch keeps its meaning).</summary>
+    /// <summary>Text conditions; every name the components use. IsNull and IsNotNull are the other names of IS_NULL and IS_NOT_NULL (no switch names both).</summary>
     public enum StringCondition
     {
         BINARY_EQUALS,
@@ -122,8 +122,6 @@ namespace LogicBase.Framework
         EndsWith,
         Contains,
         NotEqual,
-        IsNull,
-        IsNotNull,
         EqualWithCase,
         EqualWithoutCase,
         ContainsWithCase,
@@ -139,6 +137,8 @@ namespace LogicBase.Framework
         Null,
         NotNull,
         NotLike,
+        IsNull = IS_NULL,
+        IsNotNull = IS_NOT_NULL,
     }
 
     /// <summary>Comparisons of values; EQUALS is 0 because the SQL components rely on default(ScalarCondition) meaning "=".</summary>

@@ -46,7 +46,7 @@ namespace Servers.Reports
             switch (reportGuid.ToLowerInvariant())
             {
                 case "cbd56d75-6a49-451e-8b8d-7da73de5f9b7":
-                    table = Table(all("location"), "_ResourceGuid:guid,Name,Description,_id:long,Address,City,State,Country,Zip");
+                    table = Table(all("location"), "_ResourceGuid:guid,Name,Description,_id:long,Id=id,Address,City,State,Country,Zip");
                     break;
                 case "aeb8baec-cea9-4838-85fb-1572542f69a9":
                     table = Table(all("asset").Where(a => Same(a, "Owner", arg("ownerId"))), "Name,Description,Guid=ResourceGuid:guid,ResourceTypeGuid:guid");

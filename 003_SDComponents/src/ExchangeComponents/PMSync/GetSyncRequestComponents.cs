@@ -165,6 +165,12 @@ namespace SD.Components.ExchangeComponents.PMSync
                 new ExchangeAttributeQuery(new ExchangeAttribute("DataTypeOfPayload",this.DataType.FullName), MessageQueryAttributeQueryType.Equals)
             };
             Message[] msgs = exchange.Get(attributeQueries, MessageQueryType.And);
+            // MaxCount, when filled in and above 0, limits how many messages are returned and popped.
+            int max = this.maxCount != null && this.maxCount.IsFilledIn() ? Convert.ToInt32(this.maxCount.GetValue(data)) : 0;
+            if (max > 0 && msgs.Length > max)
+            {
+                Array.Resize(ref msgs, max);
+            }
             // The array has one slot per returned message. A message that fails the check below
             // leaves a null slot at its index, so the result can contain gaps and callers must
             // allow for nulls.
