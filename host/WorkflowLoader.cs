@@ -116,6 +116,14 @@ namespace WorkflowHost
                 }
                 Configure(component, property, set);
             }
+            // A designer's property sheet reads every property before the step is saved; some getters make defaults.
+            foreach (PropertyInfo property in type.GetProperties(BindingFlags.Public | BindingFlags.Instance))
+            {
+                if (property.CanRead && property.GetIndexParameters().Length == 0)
+                {
+                    property.GetValue(component, null);
+                }
+            }
             IStorable storable = component as IStorable;
             if (storable != null)
             {

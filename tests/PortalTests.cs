@@ -57,7 +57,7 @@ namespace Enterprise.Tests
         /// <summary>Runs the process action task step; returns the task as the WorkflowTasks replacement holds it.</summary>
         private HeldTask AddTask(string sets)
         {
-            Flow.Step(data, AddTaskStep, Set("TaskDescription", "<HTMLMergeDataType Text=\"&lt;b&gt;[tracking]&lt;/b&gt;\"/>") + sets);
+            Flow.Step(data, AddTaskStep, sets);
             return tasks.Tasks.Single(t => t.Task.TaskID == (string)data["ProcessActionTaskID"]);
         }
 
@@ -65,7 +65,7 @@ namespace Enterprise.Tests
         public void J38_TaskWithAssignmentsAndDatesIsAdded()
         {
             data["tracking"] = "INC-4&2";
-            HeldTask held = AddTask(Set("TaskName", "<AsciiMergeDataType Text=\"Review [tracking]\"/>") + "<set name=\"WorkflowTrackingId\" variable=\"tracking\"/>"
+            HeldTask held = AddTask(Set("TaskName", "<AsciiMergeDataType Text=\"Review [tracking]\"/>") + Set("TaskDescription", "<HTMLMergeDataType Text=\"&lt;b&gt;[tracking]&lt;/b&gt;\"/>") + "<set name=\"WorkflowTrackingId\" variable=\"tracking\"/>"
                 + Set("TaskPriority", "High") + Set("SetLateDateAndDueDate", "true") + Set("DueDate", "2030-05-01T12:00:00") + Set("LateDate", "2030-05-03T12:00:00")
                 + Set("ResponseURL", "http://127.0.0.1/respond") + Set("RespondLinkName", "Respond")
                 + Assign("PersonAssignments", "<Assignment Name=\"bob@example.org\"><StartDate Value=\"2030-05-01T08:00:00\"/></Assignment>")
@@ -87,7 +87,8 @@ namespace Enterprise.Tests
         public void RelationshipsExpandToEachUserOnceAndDatesNeedTheirSwitch()
         {
             data["people"] = new[] { "bob@example.org" };
-            HeldTask held = AddTask(Set("TaskName", "<AsciiMergeDataType Text=\"Expand\"/>") + Set("DueDate", "2030-05-01T12:00:00")
+            // Left unset, the name and description take the defaults their getters make.
+            HeldTask held = AddTask(Set("DueDate", "2030-05-01T12:00:00")
                 + Assign("PersonAssignments", "<Assignment Variable=\"people\" Relationship=\"Manager\"/>")
                 + Assign("GroupAssignments", "<Assignment Name=\"Support\" Relationship=\"Manager\"/>")
                 + Assign("PermissionAssignments", "<Assignment Name=\"Incident.Edit\" Relationship=\"Member\"/>")
@@ -95,6 +96,7 @@ namespace Enterprise.Tests
             Assert.Equal(new[] { "u-ann", "u-bob", "u-cat", "u-dan" }, held.Assignments.Select(a => a.ReferenceID));
             Assert.All(held.Assignments, a => Assert.Equal(PermissionType.User, a.ReferenceType));
             Assert.Null(held.Task.DueDate);
+            Assert.Equal(new[] { " New Process Action Task", "" }, new[] { held.Task.Name, held.Task.Description });
         }
 
         [Fact]

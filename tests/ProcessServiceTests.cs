@@ -90,7 +90,7 @@ namespace Enterprise.Tests
             Run("SubmitChangeTicket", ChangeManagementServer.ServicePath, Set("NewChangeRequest", "<ChangeRequest><Title>Mail upgrade</Title></ChangeRequest>") + Set("Result", "change"));
             Assert.Equal("CM-000001", data["change"]);
             Run("CloneChangeComponent", ChangeManagementServer.ServicePath, Set("NewChangeRequest", "<ChangeRequest><TrackingId>CM-000001</TrackingId><Title>Mail upgrade 2</Title></ChangeRequest>")
-                + Set("SkipStepCMApproval", "true") + Set("SkipStepPlanning", "true") + Set("SkipStepRiskAssessment", "false") + Set("SkipStepCABApproval", "false")
+                + Set("SkipStepCMApproval", "true") + Set("SkipStepPlanning", "true") + Set("SkipStepRiskAssessment", "false")
                 + Set("SkipStepScheduling", "false") + Set("CopyAssetsFromOldRFC", "true") + Set("AssetsToAddToThisRFC", "<item><ReportProcessReference><ReferenceID>A-7</ReferenceID></ReportProcessReference></item>")
                 + Set("ReturnProcessID", "true") + Set("Result", "clone"));
             Assert.Equal("CM-000002", data["clone"]);
@@ -126,7 +126,7 @@ namespace Enterprise.Tests
         [Fact]
         public void J36_MigratedIncidentIsKeptUpToDateAndMailBecomesIncident()
         {
-            string sets = Set("NSAddress", "127.0.0.1") + Set("NSUseHTTPS", "false") + Set("CloseCodes", "Resolved, Closed");
+            string sets = Set("NSAddress", "127.0.0.1") + Set("CloseCodes", "Resolved, Closed");
             string ticket = "<MigratedServiceDeskIncident><LegacyIncidentID>HD-77</LegacyIncidentID><Title>Old VPN issue</Title><Status>{0}</Status></MigratedServiceDeskIncident>";
             Run("ExecuteComponent", MigratedIncidentsServer.ServicePath, sets + Set("MigratedTicket", string.Format(ticket, "Open")));
             Assert.Equal("", Stored(data["ExecuteComponentResult"]).CloseCode);

@@ -92,7 +92,7 @@ namespace Enterprise.Tests
             Run("ListEmailTemplatesForServiceComponent", Set("sessionId", "s") + Set("serviceId", "S1") + Set("Result", "list"));
             Run("ListEmailTemplatesForServiceComponent0", Set("serviceId", "S1") + Set("Result", "list0"));
             Run("ListEmailTemplatesForServiceAndDataEventTypeComponent", Set("serviceId", "S1") + Set("dataEventType", ((int)DataEventType.TaskCompleted).ToString()) + Set("Result", "byEvent"));
-            Run("ListEmailTemplatesForServiceAndDataEventTypeComponent", Set("serviceId", "S1") + Set("dataEventType", ((int)DataEventType.SLAMissed).ToString()) + Set("Result", "noEvent"));
+            Run("ListEmailTemplatesForServiceAndDataEventTypeComponent", Set("serviceId", "S1") + Set("Result", "noEvent"));
             Assert.Single((EmailTemplate[])data["list"]);
             Assert.Single((EmailTemplate[])data["list0"]);
             Assert.Single((EmailTemplate[])data["byEvent"]);

@@ -55,7 +55,9 @@ namespace LogicBase.Core.Data.DataTypes
             {
                 return DateTime.Now + DateCalculationTimeSpan.TimeSpan;
             }
-            return ConvertTo(DefaultValue, ValueType);
+            // With nothing set, a value type's default, as the components unbox it directly.
+            object value = ConvertTo(DefaultValue, ValueType);
+            return value == null && ValueType != null && ValueType.IsValueType ? Activator.CreateInstance(ValueType) : value;
         }
 
         public T GetValue<T>(IData data)
