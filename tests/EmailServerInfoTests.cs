@@ -163,6 +163,8 @@ namespace Enterprise.Tests
             Assert.Equal(1, data["DeletedRowsCount"]);
             Assert.Equal("Not Deleted", Step(data, Conn("j10"), "DeleteRecordsByFieldsFromEmailServerInfo",
                 "<set name=\"UseMailAccountID\">true</set><set name=\"MailAccountID\">2</set>"));
+            Assert.Equal("Not Deleted", Step(data, Conn("j10"), "DeleteRecordsByFieldsFromEmailServerInfo",
+                "<set name=\"UseEmailServerName\">true</set><set name=\"EmailServerName\">example.net</set><set name=\"EmailServerNameCondition\">LIKE_INSENS_STARTS_WITH</set>"));
             Assert.Equal("Data Found", Step(data, Conn("j10"), "ReadAllRecordsFromEmailServerInfo", ""));
             Assert.Equal(new[] { "3:MAIL.example.net" }, Names(data, "EmailServerInfoRetrievedData"));
 

@@ -208,7 +208,7 @@ namespace GeneratedComponents.EmailServerInfo
 									sb.AppendFormat("{2}{1}{3} Like {4}{0}+'%'  AND ",column.Name, columnname, preffix, successor, parameterPreffix);
 									break;
 								case StringCondition.LIKE_INSENS_STARTS_WITH:
-									sb.AppendFormat("{2}{1}{3} Like '%'+{4}{0}  AND ",column.Name, columnname, preffix, successor, parameterPreffix);
+									sb.AppendFormat("UPPER({2}{1}{3}) Like UPPER({4}{0})+'%'  AND ",column.Name, columnname, preffix, successor, parameterPreffix);
 									break;
 								case StringCondition.LIKE_CONTAINS:
 									sb.AppendFormat("{2}{1}{3} Like '%'+{4}{0}+'%'  AND ",column.Name, columnname, preffix, successor, parameterPreffix);
