@@ -157,9 +157,9 @@ namespace Enterprise.Tests
             Assert.Equal("Processed", Step(data, Conn("j10"), "DeleteRecordsFromEmailServerInfo", "<set name=\"InputVariable\">EmailServerInfoRetrievedData</set>"));
             Assert.Equal(1, data["DeletedRowsCount"]);
 
-            // The default text condition NotLike keeps the rows that match the pattern.
+            // The default text condition LIKE deletes the rows that match the pattern.
             Assert.Equal("Deleted", Step(data, Conn("j10"), "DeleteRecordsByFieldsFromEmailServerInfo",
-                "<set name=\"UseEmailServerName\">true</set><set name=\"EmailServerName\">mail.%</set>"));
+                "<set name=\"UseEmailServerName\">true</set><set name=\"EmailServerName\">pop.%</set>"));
             Assert.Equal(1, data["DeletedRowsCount"]);
             Assert.Equal("Not Deleted", Step(data, Conn("j10"), "DeleteRecordsByFieldsFromEmailServerInfo",
                 "<set name=\"UseMailAccountID\">true</set><set name=\"MailAccountID\">2</set>"));

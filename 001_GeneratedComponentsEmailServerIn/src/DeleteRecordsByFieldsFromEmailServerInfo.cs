@@ -308,9 +308,9 @@ public bool UseMailAccountID
         }
 	}
 
-// String conditions default to NotLike, while scalar conditions keep the enum default; a field
+// String conditions default to LIKE, while scalar conditions keep the enum default; a field
 // only affects the query when its Use flag is set.
-private LogicBase.Framework.StringCondition _EmailServerNameCondition = LogicBase.Framework.StringCondition.NotLike;
+private LogicBase.Framework.StringCondition _EmailServerNameCondition = LogicBase.Framework.StringCondition.LIKE;
 		
 		///	<summary>
 		///	Condition used in where clause for EmailServerName
@@ -349,7 +349,7 @@ public bool UseEmailServerName
         }
 	}
 
-private LogicBase.Framework.StringCondition _EmailMonitoredBoxNameCondition = LogicBase.Framework.StringCondition.NotLike;
+private LogicBase.Framework.StringCondition _EmailMonitoredBoxNameCondition = LogicBase.Framework.StringCondition.LIKE;
 		
 		///	<summary>
 		///	Condition used in where clause for EmailMonitoredBoxName
@@ -388,7 +388,7 @@ public bool UseEmailMonitoredBoxName
         }
 	}
 
-private LogicBase.Framework.StringCondition _EmailUserNameCondition = LogicBase.Framework.StringCondition.NotLike;
+private LogicBase.Framework.StringCondition _EmailUserNameCondition = LogicBase.Framework.StringCondition.LIKE;
 		
 		///	<summary>
 		///	Condition used in where clause for EmailUserName
@@ -427,7 +427,7 @@ public bool UseEmailUserName
         }
 	}
 
-private LogicBase.Framework.StringCondition _EmailPasswordCondition = LogicBase.Framework.StringCondition.NotLike;
+private LogicBase.Framework.StringCondition _EmailPasswordCondition = LogicBase.Framework.StringCondition.LIKE;
 		
 		///	<summary>
 		///	Condition used in where clause for EmailPassword
@@ -505,7 +505,7 @@ public bool UseUseSSL
         }
 	}
 
-private LogicBase.Framework.StringCondition _EmailServerProtocolCondition = LogicBase.Framework.StringCondition.NotLike;
+private LogicBase.Framework.StringCondition _EmailServerProtocolCondition = LogicBase.Framework.StringCondition.LIKE;
 		
 		///	<summary>
 		///	Condition used in where clause for EmailServerProtocol
