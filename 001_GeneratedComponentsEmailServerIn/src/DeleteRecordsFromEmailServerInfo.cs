@@ -344,9 +344,9 @@ namespace GeneratedComponents.EmailServerInfo
 				ArrayList errors = new ArrayList();
 				
 				int currCount = 0;
-				// Unlike the read component, the transaction is fetched even for
+				// Like the read component, the transaction is not fetched for
 				// MustNotParticipate. The check below only handles MustParticipate.
-				IDbTransaction tr = GetTransaction(data);
+				IDbTransaction tr = (TransactionConfiguration == LogicBase.Framework.TransactionParticipation.MustNotParticipate) ? null : GetTransaction(data);
 				if (tr == null && TransactionConfiguration == LogicBase.Framework.TransactionParticipation.MustParticipate) 
 				{
 					throw new Exception("Transaction is required per the configuration of this component, cannot execute statement because there is no transaction");				
