@@ -221,6 +221,17 @@ namespace GeneratedComponents.EmailServerInfo
 			}
 			return column.Name;
 		}
+		// Maps the selected sort property to its column name, quoted when required.
+		private string GetSortColumn()
+		{
+			PropertyInfo column = DataType.GetProperty(SortByColumn[0]);
+			if (column == null)
+			{
+				return SortByColumn[0];
+			}
+			string delimeter = UseQuotes(column) ? "\"" : "";
+			return delimeter + GetColumnName(column) + delimeter;
+		}
 
 		public override string Run(IData data)
 		{
@@ -286,12 +297,12 @@ namespace GeneratedComponents.EmailServerInfo
 
 				if (Sort == LogicBase.Framework.SortType.Ascending) 
 				{
-					// The column name is inserted without quoting.
-					q.AppendFormat(" ORDER BY {0} ASC",SortByColumn[0]);
+					// The mapped column name is inserted, quoted when the column requires it.
+					q.AppendFormat(" ORDER BY {0} ASC",GetSortColumn());
 				}
 				else if (Sort == LogicBase.Framework.SortType.Descending) 
 				{
-					q.AppendFormat(" ORDER BY {0} DESC",SortByColumn[0]);
+					q.AppendFormat(" ORDER BY {0} DESC",GetSortColumn());
 				}
 
 				IDbConnection conn = GetConnection(data) ;
