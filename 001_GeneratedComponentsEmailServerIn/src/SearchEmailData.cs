@@ -888,6 +888,7 @@ namespace GeneratedComponents.EmailServerInfo
             // Only the first entry of SortByColumn is used; any further columns are ignored.
             string sortColumn = (((this.SortByColumn != null) && (this.SortByColumn.Length > 0)) ? this.SortByColumn[0] : null);
             bool sortColumnKnown = false;
+            string sortColumnName = null;
             foreach (PropertyInfo column in infos)
             {
                 string quote = "";
@@ -903,6 +904,7 @@ namespace GeneratedComponents.EmailServerInfo
                 if (((sortColumn != null) && ((column.Name == sortColumn) || (columnName == sortColumn))))
                 {
                     sortColumnKnown = true;
+                    sortColumnName = (quote + columnName + closequote);
                 }
                 // Each column gets a trailing comma, which is cut off after the loop. If there are
                 // no properties at all, the Substring call receives a length of -1.
@@ -1008,15 +1010,15 @@ namespace GeneratedComponents.EmailServerInfo
             }
             if (((this.Sort == SortType.Asc) && sortColumnKnown))
             {
-                // The ORDER BY text is the raw SortByColumn entry, not the result of
-                // GetColumnName, so it may be a property name instead of a column name.
-                commandText = (commandText + String.Format(" ORDER BY {0} ASC", this.SortByColumn[0]));
+                // The ORDER BY text is the mapped column name from GetColumnName, quoted like the
+                // selected column.
+                commandText = (commandText + String.Format(" ORDER BY {0} ASC", sortColumnName));
             }
             else
             {
                 if (((this.Sort == SortType.Desc) && sortColumnKnown))
                 {
-                    commandText = (commandText + String.Format(" ORDER BY {0} DESC", this.SortByColumn[0]));
+                    commandText = (commandText + String.Format(" ORDER BY {0} DESC", sortColumnName));
                 }
             }
             return commandText;
