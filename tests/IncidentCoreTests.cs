@@ -253,7 +253,7 @@ namespace Enterprise.Tests
             Flow.Step(data, type, server + Set("TicketID", "1002") + Set("Delimiter", "|"));
             Assert.Equal("Password reset sent.|Cannot log in to the payroll service.|", data["ticket_by_id"]);
             Flow.Step(data, type, server + Set("TicketID", "1002 or 1=1"));
-            Assert.Empty((Alvovio.Workflow.Components.ServiceDesk.WorkItemDataType[])data["ticket_by_id"]);
+            Assert.Equal("", data["ticket_by_id"]);
         }
     }
 }

@@ -122,9 +122,9 @@ namespace Alvovio.ServiceDesk.Im.Core.Components
                     //Log the exception if possible.
                     LogError(data, "Exception at Run method with message :" + e.Message);
                 }
-                // On failure the output variable gets an empty WorkItemDataType array, not a
-                // string, even though it is declared as a string.
-                data[this.result] = new List<WorkItemDataType>().ToArray();
+                // On failure the output variable gets an empty string, as it is declared as a
+                // string.
+                data[this.result] = string.Empty;
             }
         }
 
