@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Alvovio.Workflow.Components.ServiceDesk;
 using LogicBase.Core.Data;
 using Servers.Helpdesk;
 using Servers.Reports;
@@ -105,7 +104,7 @@ namespace Enterprise.Tests
                 Step(type, Set("TicketID", "1002; drop table workitem") + Set("Result", "bad")));
             Assert.Equal("Confirmed fixed with the shipping team; closing.|Replaced the label roll.|Printer in the warehouse prints blank labels.|", data["ticket_by_id"]);
             Assert.Equal("Password reset sent." + Environment.NewLine + "Cannot log in to the payroll service." + Environment.NewLine, data["plain"]);
-            Assert.Empty((WorkItemDataType[])data["bad"]);
+            Assert.Equal("", data["bad"]);
         }
 
         [Fact]

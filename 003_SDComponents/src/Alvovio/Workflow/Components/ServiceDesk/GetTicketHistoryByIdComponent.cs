@@ -108,10 +108,9 @@ namespace Alvovio.Workflow.Components.ServiceDesk
                     LogError(data, "Exception at Run method with message :" + ex.Message);
                 }
 
-                // On failure the output variable holds an empty WorkItemDataType array, not a
-                // string, so later steps reading it as the declared string type must allow for
-                // that.
-                data[this.result] = new List<WorkItemDataType>().ToArray();
+                // On failure the output variable holds an empty string, matching the declared
+                // string type.
+                data[this.result] = string.Empty;
             }
         }
         
