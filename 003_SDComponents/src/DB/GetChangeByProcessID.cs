@@ -27,7 +27,7 @@ namespace SD.Components.DB
     /// </summary>
     [ComponentCategory("ServiceDesk.Data.Changes")]
     [ServiceContext("ServiceDesk")]
-    public class GetChangeByProcessID : AbstractMultiPathProcessComponent
+    public class GetChangeByProcessID : AbstractMultiPathProcessComponent, IMultiPathDataAdded
     {
 
         #region Members
