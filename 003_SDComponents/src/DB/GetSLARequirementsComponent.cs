@@ -445,7 +445,7 @@ namespace SD.Components.DB {
         }
         
         // The same rules apply as in GetSLARequirementsComponent. An empty Incident passes
-        // validation under Ignore, but Run then fails when it reaches line 494.
+        // validation under Ignore, but Run then has no incident to update and treats the reply as null.
         protected override InvalidReason[] RunValidation() {
             InvalidReasonsList invalidList = new InvalidReasonsList();
             if ((this._Incident.IsFilledIn() != true)) {
@@ -545,10 +545,10 @@ namespace SD.Components.DB {
                 dataService.Url = _url;
                 dataService.Timeout = _timeout;
                 SD.DataTypesCore.Data.Incident.SLARequirements setupSLARequirementsResult = dataService.SetupSLARequirements(_incident);
-                if ((setupSLARequirementsResult != null)) {
-                    // Only a non-null result reaches this point, and _incident is dereferenced
-                    // without a check. If Usage_Input_Incident is Ignore, _incident was set to
-                    // null above, and this line throws a NullReferenceException.
+                if (((setupSLARequirementsResult != null) && (_incident != null))) {
+                    // Only a non-null result and a non-null incident reach this point. Without an
+                    // incident there is nothing to update, so the else branch handles it as a null
+                    // reply.
                     _incident.SLA.SetOverallTimeSpans(setupSLARequirementsResult.WarnTimeSpan, setupSLARequirementsResult.LateTimeSpan);
                     _incident.SLA.SlaName = setupSLARequirementsResult.Name;
                     _incident.SLA.SlaExternalId = setupSLARequirementsResult.SlaExternalId;
