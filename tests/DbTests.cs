@@ -76,7 +76,10 @@ namespace Enterprise.Tests
             linked.ChangeTicketTrackingId = "CM-7";
             linked.ProblemTicketTrackingId = "PM-3";
             linked.CloseCode = "Fixed";
-            Insert(Incident("IM-1", "Printer jams", "2024-03-01"), linked);
+            linked.ProcessId = "SD-10";
+            ServiceDeskIncident first = Incident("IM-1", "Printer jams", "2024-03-01");
+            first.ProcessId = "SD-1";
+            Insert(first, linked);
             Assert.Equal("Data Found", Step("FindIncidentsRelatedToChange", "<set name='ExchangeConnectionString'>{x}</set><set name='ChangeProcessTrackingID'>CM-7</set><set name='ResultName'>r</set>"));
             Assert.Equal("IM-2", ((IncidentSearchResult[])data["r"])[0].TrackingId);
             Assert.Equal("Not Found", Step("FindIncidentsByProblem", "<set name='ExchangeConnectionString'>{x}</set><set name='ProblemTicketTrackingId'>PM-4</set>"));
@@ -95,6 +98,8 @@ namespace Enterprise.Tests
             Assert.Equal(2, ((ServiceDeskIncident[])data["r"]).Length);
             Assert.Equal("Found", Step("SearchIncident", search + "<set name='SearchOpenIncidents'>true</set>"));
             Assert.Equal("IM-1", ((ServiceDeskIncident[])data["r"])[0].TrackingId);
+            Assert.Equal("Found", Step("SearchIncident", "<set name='ExchangeConnectionString'>{x}</set><set name='ProcessIDValue'>SD-1</set><set name='ResultVariable'>r</set>"));
+            Assert.Equal("IM-1", Assert.Single((ServiceDeskIncident[])data["r"]).TrackingId);
         }
 
         [Fact]

@@ -372,9 +372,9 @@ namespace SD.Components.DB
             {
                 var attquery = new ExchangeAttributeQuery();
                 attquery.Attribute = new ExchangeAttribute("process_id", ProcessIDValue.GetValue(data));
-                // Process ID always uses Contains, so a value such as "SD-1" also matches "SD-10"
-                // and "SD-123".
-                attquery.QueryType = MessageQueryAttributeQueryType.Contains;
+                // Process ID always uses an exact match, so a value such as "SD-1" does not match
+                // "SD-10" or "SD-123".
+                attquery.QueryType = MessageQueryAttributeQueryType.Equals;
                 properties.Add(attquery);
             }
 
