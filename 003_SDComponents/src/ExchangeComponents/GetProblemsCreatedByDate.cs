@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Data;
+using System.Globalization;
 using Brareza.ServiceDesk.Data;
 using LogicBase.Core;
 using LogicBase.Core.Data;
@@ -42,9 +43,9 @@ namespace SD.Components.ExchangeComponents
             {
                 //create sql
                 var firstDateCondition = new FieldWhereCondition("date_created", MessageQueryAttributeQueryType.GreaterThanOrEquals, firstDate);
-                // Both bounds are inclusive and passed as strings. Run formats them with
-                // DateTime.ToString(), so the comparison depends on the current culture's date
-                // format.
+                // Both bounds are inclusive and passed as strings. Run formats them in the
+                // invariant sortable format, so the comparison does not depend on the current
+                // culture's date format.
                 var lastDateCondition = new FieldWhereCondition("date_created", MessageQueryAttributeQueryType.LessThanOrEquals, lastDate);
              
                 var i = new AndWhereSet(firstDateCondition, lastDateCondition);
@@ -220,7 +221,7 @@ namespace SD.Components.ExchangeComponents
                 string resultsVarName = this.ResultVariableName;
                 // The result is written to data before the null check, so on NoResult the variable
                 // is left holding null.
-                data[resultsVarName] = ProblemDBComponents.GetProblemsSubmittedByDateRange(exchangeConnectionString, firstDateVal.ToString(), lastDateVal.ToString());
+                data[resultsVarName] = ProblemDBComponents.GetProblemsSubmittedByDateRange(exchangeConnectionString, firstDateVal.ToString("s", CultureInfo.InvariantCulture), lastDateVal.ToString("s", CultureInfo.InvariantCulture));
                        
                 if (data[resultsVarName] == null && MethodCanReturnNull)
                 {
