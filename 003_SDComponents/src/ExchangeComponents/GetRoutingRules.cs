@@ -134,7 +134,7 @@ namespace SD.Components.ExchangeComponents
             // every routing rule.
             AndWhereSet whereSet = new AndWhereSet(
                  new FieldWhereCondition("CategoryName",
-                    MessageQueryAttributeQueryType.Is, "%"));
+                    MessageQueryAttributeQueryType.Like, "%"));
 
 
             List<string> listOfResultColumns =    new List<string>(SD.Components.DB.GetRoutingRulesResult.Fields);

@@ -139,7 +139,6 @@ namespace LogicBase.Core.Messaging
         StartsWith = 3,
         BeginsWith = 3,
         Like = 4,
-        Is = 4,
         GreaterThanEquals = 6,
         GreaterThanOrEquals = 6,
         MoreEqualsThan = 6,
