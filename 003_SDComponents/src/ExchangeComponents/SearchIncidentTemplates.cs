@@ -21,7 +21,7 @@ namespace SD.Components.ExchangeComponents
     /// </summary>
     [ComponentCategory("ServiceDesk.Data.IncidentTemplate")]
     [ServiceContext("ServiceDesk")]
-    public class SearchIncidentTemplates : AbstractMultiPathProcessComponent
+    public class SearchIncidentTemplates : AbstractMultiPathProcessComponent, IMultiPathDataAdded
     {
 
         /// <summary>
