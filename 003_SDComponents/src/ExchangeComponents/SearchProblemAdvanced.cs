@@ -228,9 +228,8 @@ namespace SD.Components.ExchangeComponents
             {
                 ExchangeAttributeQuery query = new ExchangeAttributeQuery();
                 query.Attribute = new ExchangeAttribute("process_id", ProcessIDValue.GetValue(data));
-                // Process id always uses Contains, despite the "equals" display name. A value of
-                // "12" would also match a process id of "a12b".
-                query.QueryType = MessageQueryAttributeQueryType.Contains;
+                // Process id is always an exact match, as the "equals" display name states.
+                query.QueryType = MessageQueryAttributeQueryType.Equals;
                 qParams.Add(query);
             }
             if (SearchByName)
