@@ -138,11 +138,13 @@ namespace Enterprise.Tests
         {
             data["title"] = "disk-full-on-srv1";
             data["empty"] = "";
+            data["count"] = 42;
             const string Replacer = "Type=\"SD.Components.MergeFieldFormatters.TextReplacerFormatter, SD.Components\"><Value Name=\"_findText\">-</Value>";
-            HeldTask held = AddTask(Set("TaskName", "<AsciiMergeDataType Text=\"Fix [t] ([e])\">"
+            HeldTask held = AddTask(Set("TaskName", "<AsciiMergeDataType Text=\"Fix [t] ([e]) [n]\">"
                 + "<Field Name=\"t\" " + Replacer + "<Value Name=\"_replaceWith\">_</Value><Value Name=\"variableName\">title</Value></Field>"
-                + "<Field Name=\"e\" " + Replacer + "<Value Name=\"variableName\">empty</Value></Field></AsciiMergeDataType>"));
-            Assert.Equal("Fix disk_full_on_srv1 ()", held.Task.Name);
+                + "<Field Name=\"e\" " + Replacer + "<Value Name=\"variableName\">empty</Value></Field>"
+                + "<Field Name=\"n\" " + Replacer + "<Value Name=\"variableName\">count</Value></Field></AsciiMergeDataType>"));
+            Assert.Equal("Fix disk_full_on_srv1 () 42", held.Task.Name);
         }
     }
 }

@@ -64,9 +64,8 @@ namespace SD.Components.MergeFieldFormatters
         {
             if (!string.IsNullOrEmpty(variableName))
             {
-                // The direct cast means a variable holding a non-string value throws
-                // InvalidCastException.
-                string unFormattedResult = (string)data[variableName];
+                // A variable holding a non-string value is converted to its text form.
+                string unFormattedResult = Convert.ToString(data[variableName]);
                 if (!string.IsNullOrEmpty(unFormattedResult))
                 {
                     // A null replacement is stored back as empty, so a missing 'Replace With'
