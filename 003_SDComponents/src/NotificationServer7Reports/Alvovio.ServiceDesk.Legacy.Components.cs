@@ -226,7 +226,8 @@ namespace SD.Components.NotificationServer7Reports
              }
              catch
              {
-
+                 if (throwExceptionWhenValuesMismatch)
+                     throw;
              }
 
         }
@@ -314,9 +315,10 @@ namespace SD.Components.NotificationServer7Reports
                             {
                                 prop.SetValue(record, value, null);
                             }
-                            catch
+                            catch (Exception ex)
                             {
-
+                                LogError(data, string.Format("Could not set value for column because of exception: {0}", ex.Message));
+                                throw;
                             }
                         }
                     }
@@ -719,7 +721,8 @@ namespace SD.Components.NotificationServer7Reports
              }
              catch
              {
-
+                 if (throwExceptionWhenValuesMismatch)
+                     throw;
              }
 
         }
@@ -807,9 +810,10 @@ namespace SD.Components.NotificationServer7Reports
                             {
                                 prop.SetValue(record, value, null);
                             }
-                            catch
+                            catch (Exception ex)
                             {
-
+                                LogError(data, string.Format("Could not set value for column because of exception: {0}", ex.Message));
+                                throw;
                             }
                         }
                     }
