@@ -116,9 +116,7 @@ namespace Enterprise.Tests
             Assert.Equal("PRINTER-WH", lenient.Name);
             Assert.Equal(Guid.Empty, lenient.Field_AssetStatusGuid);
             Assert.ThrowsAny<ArgumentException>(() => Run(Step(find, printer + Set("ThrowExceptionOnBadValues", "true"))));
-            // The newer FindResourceByName eats the error even when strict.
-            var strict7 = Run(Step("SD.Components.NotificationServer7Reports.FindResourceByName", printer + Set("ThrowExceptionOnBadValues", "true")));
-            Assert.Equal("PRINTER-WH", ((Ns7.FindResourceByNameResult[])strict7["FindResourceByNameResult"]).Single().Name);
+            Assert.ThrowsAny<ArgumentException>(() => Run(Step("SD.Components.NotificationServer7Reports.FindResourceByName", printer + Set("ThrowExceptionOnBadValues", "true"))));
         }
 
         [Fact]

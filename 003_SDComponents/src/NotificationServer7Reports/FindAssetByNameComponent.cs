@@ -50,8 +50,8 @@ namespace SD.Components.NotificationServer7Reports
 
 		string						_FindResourceByNameResultVariableName	="FindResourceByNameResult";
 		VariableOrValueDataType		_Timeout				= new VariableOrValueDataType(typeof(int), 10000);
-		// Defaults to true, so unless changed the service call and the process-wide default proxy
-		// are both cleared on every run.
+		// Defaults to true, so unless changed the proxy of the service call is cleared on every
+		// run.
 		VariableOrValueDataType		_DisableWebProxyDetection = new VariableOrValueDataType(typeof(bool), true);
 
 		#region Constructors and Properties
@@ -215,12 +215,11 @@ namespace SD.Components.NotificationServer7Reports
 				service.Url = reportWebserviceUrl;
 			}
 
-			// Setting WebRequest.DefaultWebProxy affects every later web request in the process,
-			// not just this service call.
+			// An empty WebProxy sends this service call directly, leaving the process-wide default
+			// proxy untouched.
 			if(_DisableWebProxyDetection != null && (bool)_DisableWebProxyDetection.GetValue(data))
 			{
-				service.Proxy = null;
-				System.Net.WebRequest.DefaultWebProxy = null;
+				service.Proxy = new System.Net.WebProxy();
 			}
 
 			#endregion
@@ -261,8 +260,8 @@ namespace SD.Components.NotificationServer7Reports
 			
 			DataTable results = FillDataSet(resultsNode);
 
-			// Any failure while converting or storing the result is swallowed, so the output
-			// variable is simply left unset.
+			// Unless ThrowExceptionOnBadValues is set, any failure while converting or storing the
+			// result is swallowed, so the output variable is simply left unset.
 			try
 			{
 				FindResourceByNameResult[] newData = ConvertResult(results, data);
@@ -271,6 +270,8 @@ namespace SD.Components.NotificationServer7Reports
 			}
 			catch
 			{
+				if (throwExceptionWhenValuesMismatch)
+					throw;
 			}
 		}
 
@@ -358,7 +359,11 @@ namespace SD.Components.NotificationServer7Reports
 							try{
 							pi2.SetValue(newResult, newValue, null);
 							}
-							catch{}
+							catch (Exception x)
+							{
+								LogError(data, string.Format("Could not set value for column because of exception: {0}", x.Message));
+								throw;
+							}
 						}
 					}
 					else
