@@ -76,6 +76,7 @@ namespace Enterprise.Tests
                 Step(ns + "GetAllBusinessServices"), Step(ns + "GetAllCurrency", Set("SearchString", "eu")), Step(ns + "GetAllSoftwareTypes", Set("MaxResults", "2")),
                 Step(ns + "GetOperatingSystemsList"), Step(ns + "GetAllSoftwareManufacturers"), Step(ns + "GetAllHardwareTypes"),
                 Step(ns + "FindUserByNameOrEmail", Set("LoginNameOrEmail", "BOB@example.org")));
+            Assert.NotNull(System.Net.WebRequest.DefaultWebProxy);
             Assert.Equal(new Guid("38d97909-0d1c-4d63-923c-d90b1461942c"), ((Ns7.AssetsbyOwnerResult[])data["AssetsbyOwnerResult"])[1].ResourceTypeGuid);
             Assert.Equal("Retired", ((Ns7.FindResourceByNameResult[])data["FindResourceByNameResult"]).Single().Status);
             Assert.Equal(2, ((Ns7.AssetsByLocationResult[])data["AssetsByLocationResult"]).Length);

@@ -228,10 +228,9 @@ namespace SD.Components.NotificationServer7Reports
             // setting or a false value keeps the proxy that GetWebService set up.
             if( _DisableWebProxyDetection != null && (bool) _DisableWebProxyDetection.GetValue( data))
             {
-                reportMgmnt.Proxy = null;
-                // DefaultWebProxy is static, so clearing it affects every later WebRequest in the
-                // whole process, not just this service call. Nothing here restores it afterwards.
-                System.Net.WebRequest.DefaultWebProxy = null;
+                // An empty WebProxy sends this client's requests directly, leaving the static
+                // DefaultWebProxy untouched for every other WebRequest in the process.
+                reportMgmnt.Proxy = new System.Net.WebProxy();
             }
             // The cast throws if the variable or value does not resolve to an int. The
             // VariableOrValueNotEmptyRule on the property only guards against an empty entry.
@@ -290,8 +289,9 @@ namespace SD.Components.NotificationServer7Reports
             MemoryStream mystream = new MemoryStream(b);
             ds.ReadXml(mystream);
 
-            // Only the first inferred table is used. If the XML yields no table at all, this index
-            // throws IndexOutOfRangeException.
+            // Only the first inferred table is used. If the XML yields no table at all, an empty
+            // table is returned.
+            if (ds.Tables.Count == 0) return new DataTable();
             return ds.Tables[0];
         }
 
