@@ -184,10 +184,12 @@ namespace SD.Components.NotificationServer7Reports
         {
             DataSet data = new DataSet();
             // The whole returned XML node is reparsed by DataSet.ReadXml; only the first table it
-            // infers is used, and a response that yields no table makes Tables[0] throw.
+            // infers is used, and a response that yields no table gives an empty table.
             byte[] bytes = Encoding.UTF8.GetBytes(node.OuterXml);
             MemoryStream stream = new MemoryStream(bytes);
             data.ReadXml(stream);
+            if (data.Tables.Count == 0)
+                return new DataTable();
 
             // Extra tables inferred from nested elements are ignored.
             return data.Tables[0];
