@@ -98,9 +98,9 @@ namespace SD.Components.NotificationServer7Reports
 		{
 		}
 
-		// Runs the manufacturers report. Any exception from ConvertResult or the variable
-		// assignment is caught and discarded, leaving the output variable unset. Service and parse
-		// errors still propagate.
+		// Runs the manufacturers report. Unless ThrowExceptionOnBadValues is set, any exception from
+		// ConvertResult or the variable assignment is caught and discarded, leaving the output
+		// variable unset. Service and parse errors still propagate.
 		public override void Run(IData data)
 		{
 			// check the output param variables
@@ -182,7 +182,7 @@ namespace SD.Components.NotificationServer7Reports
 			}
 			catch
 			{
-
+				if (throwExceptionWhenValuesMismatch) throw;
 			}
 		}
 		/// <summary>
@@ -241,8 +241,8 @@ namespace SD.Components.NotificationServer7Reports
 							LogDebug(data, string.Format("Setting property {0} from datacolumn {1} to value {2}",fieldName, col.ColumnName, value));
 						}
 						
-						// With the flag off, failures are logged. With it on, failures are caught
-						// and ignored without logging, so both paths keep the row.
+						// With the flag off, failures are logged and the row is kept. With it on,
+						// failures are logged and thrown.
 						if (!throwExceptionWhenValuesMismatch)
 						{
 							try
@@ -260,9 +260,10 @@ namespace SD.Components.NotificationServer7Reports
 							{
 								info.SetValue(newData, value, null);
 							}
-							catch
+							catch(Exception e)
 							{
-
+								LogError(data, string.Format("Could not set value for column because of exception: {0}",e.Message));
+								throw;
 							}
 						}
 					}
