@@ -187,8 +187,8 @@ namespace SD.Components.NotificationServer7Reports
             {
                 ret = service.RunReportWithParameters(reportGuid, parameters);
             }
-            // Throws if the service returns null, or if the XML yields no table, since FillDataSet
-            // reads node.OuterXml and Tables[0].
+            // Throws if the service returns null, since FillDataSet reads node.OuterXml; XML that
+            // yields no table gives an empty result.
             System.Data.DataTable dt = FillDataSet(ret);
             SD.Components.NotificationServer7Reports.GetOperatingSystemsListResult[] result = ConvertResult(dt, data);
             data[GetOperatingSystemsListResultVariableName] = result;
@@ -206,6 +206,10 @@ namespace SD.Components.NotificationServer7Reports
             Byte[] bytes = System.Text.Encoding.UTF8.GetBytes(node.OuterXml);
             MemoryStream stream = new MemoryStream(bytes);
             ds.ReadXml(stream);
+            if (ds.Tables.Count == 0)
+            {
+                return new System.Data.DataTable();
+            }
             return ds.Tables[0];
         }
 
