@@ -185,8 +185,8 @@ namespace SD.Components.NotificationServer7Reports
             // so it reaches the caller.
             DataTable result = FillDataSet(node);
 
-            // If conversion or storing throws, the variable is left as it was and Run returns
-            // normally.
+            // If conversion or storing throws, the variable is left as it was; the exception
+            // reaches the caller only when ThrowExceptionOnBadValues is set.
             try
             {
                 GetAllDepartmentsResult[] converted = this.ConvertResult(result, data);
@@ -195,6 +195,8 @@ namespace SD.Components.NotificationServer7Reports
             }
             catch
             {
+                if (throwExceptionWhenValuesMismatch)
+                    throw;
             }
         }
 
@@ -277,15 +279,17 @@ namespace SD.Components.NotificationServer7Reports
                         }
                         else
                         {
-                            // With the flag on, a failed assignment is neither logged nor
-                            // propagated; the property keeps its default.
+                            // With the flag on, a failed assignment is logged and the exception
+                            // is propagated.
                             try
                             {
                                 pInfo.SetValue(res, value, null);
                             }
-                            catch 
+                            catch (Exception ex)
                             {
-                                // just eat it, well this is essentially what we do above, but we are not logging anything
+                                // log the failure, then pass it on to the caller
+                                LogError(data, string.Format("Could not set value for column because of exception: {0}", ex.Message));
+                                throw;
                             }
                         }
                     }
