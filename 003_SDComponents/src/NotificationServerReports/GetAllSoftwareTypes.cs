@@ -290,6 +290,7 @@ namespace SD.Components.NotificationServerReports
 			System.IO.MemoryStream ms = new System.IO.MemoryStream(bytes);
 			ds.ReadXml(ms);
 			// Only the first table that ReadXml infers from the report XML is used.
+			if (ds.Tables.Count == 0) return new DataTable();
 			return ds.Tables[0];
 		}
 
