@@ -280,11 +280,14 @@ namespace SD.Components.ServiceCalls {
                 #endregion
 
                 #region return handling
-                // On a null result with CanReturnNull true, the variable is left untouched and may
-                // keep a value from an earlier run.
+                // On a null result with CanReturnNull true, the variable is set to null.
                 if (tmp_result != null)
                 {
                     data[Result] = tmp_result;
+                }
+                else if (CanReturnNull)
+                {
+                    data[Result] = null;
                 }
                 else if (!CanReturnNull) // else set it on IData container only when CanReturnNull is true.
                 {
