@@ -568,9 +568,9 @@ SD.DataTypesCore.Data.Common.AllHardwareSearchResult[] __retObj=proxy.GetAllHard
 // A null array from the service is stored only when CanReturnNull is true; otherwise the step
 // fails. A non-null but empty array is always stored as a valid result, so CanReturnNull does not
 // guard against zero matches.
-if(__retObj!=null){
+if(__retObj!=null||CanReturnNull){
 data[Result]=__retObj;
-} else if(!CanReturnNull) {
+} else {
 // This exception is raised inside the try block, so it is logged here and then logged again by the
 // outer catch before being rethrown.
 System.Exception exception=new Exception("Null return is not allowed");
