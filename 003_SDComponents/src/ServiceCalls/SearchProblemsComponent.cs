@@ -272,9 +272,9 @@ namespace SD.Components.ServiceCalls
                 ws.Url = wsUrl;
                 ws.Timeout = timeout;
                 ProblemSearchResult[] wsResults = ws.SearchProblems(wsParam_SearchText);
-                // With CanReturnNull set, a null reply leaves any earlier value of the result
-                // variable in place.
-                if (wsResults != null)
+                // With CanReturnNull set, a null reply is stored as null in the result
+                // variable.
+                if (wsResults != null || CanReturnNull)
                 {
                     data[Result] = wsResults;
                 }
