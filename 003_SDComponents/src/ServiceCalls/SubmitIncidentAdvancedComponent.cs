@@ -95,7 +95,7 @@ namespace SD.Components.ServiceCalls
         /// Represents the amount of time the reporter worked preparing this report in minutes.
         /// </summary>
         [Category("inputs")]
-        [VariableType(typeof(bool))]
+        [VariableType(typeof(int))]
         public VariableOrValueDataType MinutesWorked
         {
             get
