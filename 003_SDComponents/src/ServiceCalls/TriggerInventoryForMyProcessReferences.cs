@@ -143,9 +143,8 @@ namespace SD.Components.ServiceCalls
                 // goes to the configured URL.
                 svc.Url = Url;
                 svc.Timeout = Timeout;
-                // If the tracking ID input was never set, the field is null and this line throws
-                // NullReferenceException, which is logged and rethrown.
-                string myProcessTrackingID = (string)_myProcessTrackingID.GetValue(data);
+                // If the tracking ID input was never set, the field is null and null is passed on.
+                string myProcessTrackingID = _myProcessTrackingID == null ? null : (string)_myProcessTrackingID.GetValue(data);
                 svc.TriggerInventoryForReferences(myProcessTrackingID);
                 if (IsDebugEnabled)
                 {
