@@ -34,7 +34,7 @@ namespace RulesDataServiceDynamicService
 		// Default timeout of 30000 ms, which is 30 seconds.
 		private VariableOrValueDataType _Timeout = new VariableOrValueDataType(typeof(Int32),30000);
 		// UseIfFilledIn is the default, and RunValidation treats an empty value under it as
-		// blocking.
+		// a soft reason that does not block.
 		private WebParamUsageType _usage_Input_sessionID = WebParamUsageType.UseIfFilledIn;
 		private VariableOrValueDataType _sessionID = new VariableOrValueDataType(typeof(string));
 		private WebParamUsageType _usage_Input_mappingValueId = WebParamUsageType.UseIfFilledIn;
@@ -177,8 +177,8 @@ namespace RulesDataServiceDynamicService
 		#endregion
 
 
-		// With UseIfFilledIn, an empty input blocks the run entirely (CannotRunEver), which is
-		// stricter than MustFillIn. MustFillIn adds a reason without a break level. Ignore adds no
+		// With MustFillIn, an empty input blocks the run entirely (CannotRunEver), which is
+		// stricter than UseIfFilledIn. UseIfFilledIn adds a reason without a break level. Ignore adds no
 		// reason at all.
 		protected override InvalidReason[] RunValidation()
 		{
@@ -196,16 +196,16 @@ namespace RulesDataServiceDynamicService
 			if (!_sessionID.IsFilledIn())
 			{
 				if (_usage_Input_sessionID == WebParamUsageType.MustFillIn)
-					invalidReasons.Add(new InvalidReason(this, "'sessionID' must be filled in", new string[]{"sessionID"}));
+					invalidReasons.Add(new InvalidReason(this, "'sessionID' must be filled in",BreakLevel.CannotRunEver, new string[]{"sessionID"}));
 				else if (_usage_Input_sessionID == WebParamUsageType.UseIfFilledIn)
-					invalidReasons.Add(new InvalidReason(this, "'sessionID' is empty",BreakLevel.CannotRunEver, new string[]{"sessionID"}));
+					invalidReasons.Add(new InvalidReason(this, "'sessionID' is empty", new string[]{"sessionID"}));
 			}
 			if (!_mappingValueId.IsFilledIn())
 			{
 				if (_usage_Input_mappingValueId == WebParamUsageType.MustFillIn)
-					invalidReasons.Add(new InvalidReason(this, "'mappingValueId' must be filled in", new string[]{"mappingValueId"}));
+					invalidReasons.Add(new InvalidReason(this, "'mappingValueId' must be filled in",BreakLevel.CannotRunEver, new string[]{"mappingValueId"}));
 				else if (_usage_Input_mappingValueId == WebParamUsageType.UseIfFilledIn)
-					invalidReasons.Add(new InvalidReason(this, "'mappingValueId' is empty",BreakLevel.CannotRunEver, new string[]{"mappingValueId"}));
+					invalidReasons.Add(new InvalidReason(this, "'mappingValueId' is empty", new string[]{"mappingValueId"}));
 			}
 
 			return invalidReasons.GetInvalidReasons();
