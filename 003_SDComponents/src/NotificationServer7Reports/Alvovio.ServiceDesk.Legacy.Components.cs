@@ -181,10 +181,9 @@ namespace SD.Components.NotificationServer7Reports
             // that case proxy settings are left as they are.
             if (_DisableWebProxyDetection != null && (bool)_DisableWebProxyDetection.GetValue(data))
              {
-                 proxy.Proxy = null;
-                 // Clearing the default proxy affects every WebRequest created afterwards in this
-                 // process, not only this call.
-                 WebRequest.DefaultWebProxy = null;
+                 // An empty WebProxy sends this call directly, leaving the process-wide default proxy
+                 // untouched.
+                 proxy.Proxy = new System.Net.WebProxy();
              }
              
             int timeout = (int)Timeout.GetValue(data);
@@ -676,10 +675,9 @@ namespace SD.Components.NotificationServer7Reports
             // that case proxy settings are left as they are.
             if (_DisableWebProxyDetection != null && (bool)_DisableWebProxyDetection.GetValue(data))
              {
-                 proxy.Proxy = null;
-                 // Clearing the default proxy affects every WebRequest created afterwards in this
-                 // process, not only this call.
-                 WebRequest.DefaultWebProxy = null;
+                 // An empty WebProxy sends this call directly, leaving the process-wide default proxy
+                 // untouched.
+                 proxy.Proxy = new System.Net.WebProxy();
              }
              
             int timeout = (int)Timeout.GetValue(data);

@@ -144,12 +144,11 @@ namespace SD.Components.NotificationServer7Reports
 				service.Url = reportWebserviceUrl;
 			}
 
-			// Clearing WebRequest.DefaultWebProxy is process-wide. Every later request in the same
-			// process that relies on the default proxy goes direct, not just this call.
 			if (this._DisableWebProxyDetection != null && (bool)this._DisableWebProxyDetection.GetValue(data))
 			{
-				service.Proxy = null;
-				WebRequest.DefaultWebProxy = null;
+				// An empty WebProxy sends this call directly, leaving the process-wide default proxy
+				// untouched.
+				service.Proxy = new System.Net.WebProxy();
 			}
 
 			// The SOAP client timeout is in milliseconds, so the default of 10000 allows 10

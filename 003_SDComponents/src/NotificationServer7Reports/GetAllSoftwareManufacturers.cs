@@ -133,12 +133,11 @@ namespace SD.Components.NotificationServer7Reports
 				service.Url = reportWebserviceUrl;
 			}
 
-			// Setting WebRequest.DefaultWebProxy to null affects every later request in the
-			// process that uses the default proxy.
 			if (this._DisableWebProxyDetection != null && (bool)this._DisableWebProxyDetection.GetValue(data))
 			{
-				service.Proxy = null;
-				WebRequest.DefaultWebProxy = null;
+				// An empty WebProxy sends this call directly, leaving the process-wide default proxy
+				// untouched.
+				service.Proxy = new System.Net.WebProxy();
 			}
 
 			// The value is in milliseconds: the default 10000 is 10 seconds. It must unbox to int.

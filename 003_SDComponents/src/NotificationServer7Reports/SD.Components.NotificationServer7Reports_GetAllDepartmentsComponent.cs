@@ -148,10 +148,9 @@ namespace SD.Components.NotificationServer7Reports
             // The null check keeps a stream that stored no value from failing here.
             if (_DisableWebProxyDetection != null && (bool)_DisableWebProxyDetection.GetValue(data))
             {
-                wsReportManagement.Proxy = null;
-                // This clears the default proxy for every later WebRequest in the process, not
-                // just this service, and stays cleared after Run returns.
-                System.Net.WebRequest.DefaultWebProxy = null;
+                // An empty WebProxy sends this call directly, leaving the process-wide default proxy
+                // untouched.
+                wsReportManagement.Proxy = new System.Net.WebProxy();
             }
             // The cast needs the bound value to be an int; any other type throws
             // InvalidCastException before the report runs.
