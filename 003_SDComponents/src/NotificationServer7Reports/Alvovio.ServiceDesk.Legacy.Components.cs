@@ -233,8 +233,8 @@ namespace SD.Components.NotificationServer7Reports
 
         /// <summary>
         /// Loads the report's XML into a DataSet with an inferred schema and returns its first
-        /// table. ReadXml infers columns from element names. If the XML yields no table, Tables[0]
-        /// throws.
+        /// table. ReadXml infers columns from element names. If the XML yields no table, an empty
+        /// table is returned.
         /// </summary>
         private DataTable FillDataSet(XmlNode node)
         {
@@ -244,6 +244,7 @@ namespace SD.Components.NotificationServer7Reports
             MemoryStream stream = new MemoryStream(barray);            
             ds.ReadXml(stream);            
             
+            if (ds.Tables.Count == 0) return new DataTable();
             return ds.Tables[0];
         }
 
@@ -727,8 +728,8 @@ namespace SD.Components.NotificationServer7Reports
 
         /// <summary>
         /// Loads the report's XML into a DataSet with an inferred schema and returns its first
-        /// table. ReadXml infers columns from element names. If the XML yields no table, Tables[0]
-        /// throws.
+        /// table. ReadXml infers columns from element names. If the XML yields no table, an empty
+        /// table is returned.
         /// </summary>
         private DataTable FillDataSet(XmlNode node)
         {
@@ -738,6 +739,7 @@ namespace SD.Components.NotificationServer7Reports
             MemoryStream stream = new MemoryStream(barray);            
             ds.ReadXml(stream);            
             
+            if (ds.Tables.Count == 0) return new DataTable();
             return ds.Tables[0];
         }
 

@@ -193,12 +193,13 @@ namespace SD.Components.NotificationServer7Reports
 		/// </summary>
 		private DataTable FillDataSet(XmlNode node)
 		{
-			// Only the first table of the parsed DataSet is used. If the XML yields no table,
-			// indexing Tables[0] throws.
+			// Only the first table of the parsed DataSet is used. If the XML yields no table, an
+			// empty table is returned.
 			DataSet ds = new DataSet();
 			byte[] bytes = Encoding.UTF8.GetBytes(node.OuterXml);
 			MemoryStream memoryStream = new MemoryStream(bytes);
 			ds.ReadXml(memoryStream);
+			if (ds.Tables.Count == 0) return new DataTable();
 			return ds.Tables[0];
 		}	
 		// Maps columns to public instance properties by sanitized name. Columns with no matching

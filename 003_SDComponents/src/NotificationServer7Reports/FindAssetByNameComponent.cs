@@ -283,6 +283,7 @@ namespace SD.Components.NotificationServer7Reports
 			byte[] bytesContent = Encoding.UTF8.GetBytes(node.OuterXml);
 			MemoryStream stream = new MemoryStream(bytesContent);
 			ds.ReadXml(stream);
+			if (ds.Tables.Count == 0) return new DataTable();
 			return ds.Tables[0];
 		}
 

@@ -189,11 +189,12 @@ namespace SD.Components.NotificationServer7Reports
 		/// </summary>
 		private DataTable FillDataSet(XmlNode node)
 		{
-			// Only the first table is returned. XML yielding no table makes Tables[0] throw.
+			// Only the first table is returned. XML yielding no table gives an empty table.
 			DataSet ds = new DataSet();
 			byte[] bytes = Encoding.UTF8.GetBytes(node.OuterXml);
 			MemoryStream memoryStream = new MemoryStream(bytes);
 			ds.ReadXml(memoryStream);
+			if (ds.Tables.Count == 0) return new DataTable();
 			return ds.Tables[0];
 		}	
 		// Matches columns to public instance properties by sanitized name. Only CompanyName can be

@@ -196,8 +196,9 @@ namespace SD.Components.NotificationServer7Reports
 
             result.ReadXml(ms);
 
-           // Only the first inferred table is used; if the XML yields no table this indexer
-           // throws.
+           // Only the first inferred table is used; if the XML yields no table an empty table is
+           // returned.
+           if (result.Tables.Count == 0) return new DataTable();
            return result.Tables[0];
         }
 

@@ -182,8 +182,8 @@ namespace SD.Components.NotificationServer7Reports
         }
 
         // Re-reads the returned XML through a DataSet so the columns and their types are inferred
-        // from the XML itself; only the first table is used. A result that yields no table makes
-        // Tables[0] throw IndexOutOfRangeException.
+        // from the XML itself; only the first table is used. A result that yields no table gives
+        // an empty table.
         private DataTable FillDataSet(XmlNode node)
         {
             DataSet ds = new DataSet();
@@ -193,6 +193,7 @@ namespace SD.Components.NotificationServer7Reports
             MemoryStream stm = new MemoryStream(bytes);
 
             ds.ReadXml(stm);
+            if (ds.Tables.Count == 0) return new DataTable();
             return ds.Tables[0];
         }
 

@@ -151,8 +151,8 @@ namespace SD.Components.NotificationServerReports
                 result = rs.RunReportWithParameters(reportGuid, reportParams);
             }
 
-            // Only the first table of the parsed XML is read. If the XML yields no table,
-            // Tables[0] throws.
+            // Only the first table of the parsed XML is read. If the XML yields no table, an empty
+            // table is returned.
             DataTable returnResults = this.FillDataSet(result);
             AllLocationsResult[] nodeData = this.ConvertResult(returnResults, data);
 
@@ -170,6 +170,7 @@ namespace SD.Components.NotificationServerReports
 
             ds.ReadXml(ms);
 
+            if (ds.Tables.Count == 0) return new DataTable();
             return ds.Tables[0];
         }
 

@@ -232,7 +232,7 @@ namespace SD.Components.NotificationServerReports
 
         /// <summary>
         /// Parses the response XML into a DataSet and returns its first table. An empty response
-        /// with no table makes Tables[0] throw.
+        /// with no table gives an empty table.
         /// </summary>
         private DataTable FillDataSet(XmlNode node)
         {
@@ -242,6 +242,7 @@ namespace SD.Components.NotificationServerReports
             byte[] buffer = (new UTF8Encoding()).GetBytes(node.OuterXml);
             MemoryStream xmlStream = new MemoryStream(buffer);
             ds.ReadXml(xmlStream);
+            if (ds.Tables.Count == 0) return new DataTable();
             return ds.Tables[0];
         }
 

@@ -168,14 +168,14 @@ namespace SD.Components.NotificationServerReports
 			data[AssetsbyOwnerResultVariableName] = array;
 		}
 		
-		// Assumes the report XML yields at least one table; Tables[0] throws when the result has
-		// no rows section.
+		// Only the first table is used; a result with no rows section gives an empty table.
 		private DataTable FillDataSet(XmlNode node)
 		{
 			DataSet set = new DataSet();
 			Byte[] buffer = Encoding.UTF8.GetBytes(node.OuterXml);
 			MemoryStream stream = new MemoryStream(buffer);
 			set.ReadXml(stream);
+			if (set.Tables.Count == 0) return new DataTable();
 			return set.Tables[0];
 		}
 		

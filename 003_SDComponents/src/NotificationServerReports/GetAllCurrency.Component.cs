@@ -254,8 +254,8 @@ namespace SD.Components.NotificationServerReports
 		}
 
 		// Serialises the node to UTF-8 and reads it back so DataSet.ReadXml can infer the schema.
-		// Only the first inferred table is returned; an empty result with no table makes Tables[0]
-		// throw.
+		// Only the first inferred table is returned; an empty result with no table gives an empty
+		// table.
 		private DataTable FillDataSet(XmlNode node)
 		{
 			// create dataset from xml
@@ -266,6 +266,7 @@ namespace SD.Components.NotificationServerReports
 			ds.ReadXml(stream);
 
 			// return the first table from the dataset
+			if (ds.Tables.Count == 0) return new DataTable();
 			return ds.Tables[0];
 		}
 
