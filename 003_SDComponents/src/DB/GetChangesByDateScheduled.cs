@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using LogicBase.Core;
 using LogicBase.Framework;
@@ -198,7 +199,7 @@ namespace SD.Components.DB
                 string resultName = ResultVariableName;
 
                 //give the retrieaval a shot
-                data[resultName] = ChangeRequestDBComponents.GetChangeRequestsByDateScheduled(exchangeQueueName, firstDate.ToString(), lastDate.ToString());
+                data[resultName] = ChangeRequestDBComponents.GetChangeRequestsByDateScheduled(exchangeQueueName, firstDate.ToString("s", CultureInfo.InvariantCulture), lastDate.ToString("s", CultureInfo.InvariantCulture));
 
                 //let's be sure we get what we expect as well
                 if (data[resultName] == null && MethodCanReturnNull)

@@ -8,6 +8,7 @@ using LogicBase.Core.Licensing.New.Attributes;
 using LogicBase.Core.PropertySheets;
 using LogicBase.Framework;
 using System.Data;
+using System.Globalization;
 using SD.Components.DB;
 
 namespace SD.Components.DB
@@ -163,9 +164,9 @@ namespace SD.Components.DB
 
                 string resultKey = ResultVariableName;
 
-                // Both dates are passed as strings from ToString(), so the format follows the
-                // current culture of the running thread.
-                data[resultKey] = IncidentDBComponents.GetIncidentSubmittedByDateRange(exchangeQueue, fDate.ToString(), lDate.ToString());
+                // Both dates are passed as strings in the invariant sortable format, so the format
+                // does not depend on the current culture of the running thread.
+                data[resultKey] = IncidentDBComponents.GetIncidentSubmittedByDateRange(exchangeQueue, fDate.ToString("s", CultureInfo.InvariantCulture), lDate.ToString("s", CultureInfo.InvariantCulture));
 
                 // A null result takes the NoResult path when allowed; otherwise it is logged and
                 // thrown as an error.
