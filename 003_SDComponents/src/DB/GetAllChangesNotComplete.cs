@@ -33,7 +33,7 @@ namespace SD.Components.DB
     [ComponentCategory("ServiceDesk.Data.Changes")]
     [ServiceContext("ServiceDesk")]
     [PropertyPageJoin("Params Usage", "input params", "output params")]
-    public class GetAllChangesNotComplete : AbstractMultiPathProcessComponent
+    public class GetAllChangesNotComplete : AbstractMultiPathProcessComponent, IMultiPathDataAdded
     {
 
         #region Members

@@ -30,7 +30,7 @@ namespace SD.Components.DB
     [ServiceContext("ServiceDesk")]
     [ComponentCategory("ServiceDesk.Data.Changes")]
     public class SearchChangesByNameAndDescription : 
-        AbstractMultiPathProcessComponent
+        AbstractMultiPathProcessComponent, IMultiPathDataAdded
     {
         private const String OBJECT_EXISTS_PATH = "Changes Found";
         private const String OBJECT_DOES_NOT_EXISTS_PATH = "Changes Not Found";

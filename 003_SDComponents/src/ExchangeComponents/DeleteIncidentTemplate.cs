@@ -22,7 +22,7 @@ namespace SD.Components.ExchangeComponents
     [ComponentCategory("ServiceDesk.Data.Incident")]
     [ServiceContext("ServiceDesk")]
     [PropertyPageJoin("Inputs", new string[] { "Definition", "Message ID" })]
-    public class DeleteIncidentTemplate : AbstractMultiPathProcessComponent
+    public class DeleteIncidentTemplate : AbstractMultiPathProcessComponent, IMultiPathDataAdded
     {
 
 

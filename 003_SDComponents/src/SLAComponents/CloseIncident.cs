@@ -21,7 +21,7 @@ namespace SD.Components.SLAComponents
     [ServiceContext("ServiceDesk")]
     [PropertyPageJoin("Params Usage", new string[] { "input params", "output params" })]
     [Serializable()]
-    public class CloseIncident : AbstractMultiPathProcessComponent
+    public class CloseIncident : AbstractMultiPathProcessComponent, IMultiPathDataAdded
     {
 
         public const string DonePath = "Done";

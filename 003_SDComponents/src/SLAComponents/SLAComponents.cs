@@ -20,7 +20,7 @@ namespace SD.Components.SLAComponents
     [Serializable]
     [ComponentCategory("ServiceDesk.Data.SLA.Advanced")]
     [PropertyPageJoin("Params Usage", "input params", "output params")]
-    public class GetLateDateForSLAByLevel : AbstractMultiPathProcessComponent
+    public class GetLateDateForSLAByLevel : AbstractMultiPathProcessComponent, IMultiPathDataAdded
     {
         WebParamUsageType _usage_Input_serviceLevelAgreement = WebParamUsageType.Variable;
 
@@ -245,7 +245,7 @@ namespace SD.Components.SLAComponents
     [Serializable]
     [ComponentCategory("ServiceDesk.Data.SLA.Advanced")]
     [PropertyPageJoin("Params Usage", "input params", "output params")]
-    public class GetLateDateForSLA : AbstractMultiPathProcessComponent
+    public class GetLateDateForSLA : AbstractMultiPathProcessComponent, IMultiPathDataAdded
     {
         WebParamUsageType _usage_Input_serviceLevelAgreement = WebParamUsageType.Variable;
 
@@ -398,7 +398,7 @@ namespace SD.Components.SLAComponents
     [Serializable]
     [ComponentCategory("ServiceDesk.Data.SLA.Advanced")]
     [PropertyPageJoin("Params Usage", "input params", "output params")]
-    public class GetComplianceForSLA : AbstractMultiPathProcessComponent
+    public class GetComplianceForSLA : AbstractMultiPathProcessComponent, IMultiPathDataAdded
     {
         WebParamUsageType _usage_Input_serviceLevelAgreement = WebParamUsageType.Variable;
 
@@ -558,7 +558,7 @@ namespace SD.Components.SLAComponents
     [Serializable]
     [ComponentCategory("ServiceDesk.Data.SLA.Advanced")]
     [PropertyPageJoin("Params Usage", "input params", "output params")]
-    public class GetComplianceRuleBySLA : AbstractMultiPathProcessComponent
+    public class GetComplianceRuleBySLA : AbstractMultiPathProcessComponent, IMultiPathDataAdded
     {
         WebParamUsageType _usage_Input_serviceLevelAgreement = WebParamUsageType.Variable;
 

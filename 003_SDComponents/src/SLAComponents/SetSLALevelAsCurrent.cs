@@ -22,7 +22,7 @@ namespace SD.Components.SLAComponents
     [ServiceContext("ServiceDesk")]
     [PropertyPageJoin("Params Usage", new string[] { "input params", "output params" })]
     [Serializable()]
-    public class SetSLALevelAsCurrent : AbstractMultiPathProcessComponent
+    public class SetSLALevelAsCurrent : AbstractMultiPathProcessComponent, IMultiPathDataAdded
     {
 
         public const string DonePath = "Done";
