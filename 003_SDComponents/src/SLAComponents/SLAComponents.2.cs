@@ -463,6 +463,7 @@ namespace SD.Components.SLAComponents
         protected override InvalidReason[] RunValidation()
         {
             InvalidReasonsList _result = new InvalidReasonsList();
+            _result.AddRange(base.RunValidation());
 
             if (!warnTimeSpan.IsFilledIn())
             {

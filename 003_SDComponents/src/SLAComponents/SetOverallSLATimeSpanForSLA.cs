@@ -111,6 +111,7 @@ namespace SD.Components.SLAComponents
         protected override InvalidReason[] RunValidation()
         {
             InvalidReasonsList invalidReasons = new InvalidReasonsList();
+            invalidReasons.AddRange(base.RunValidation());
             // Missing inputs are rated by their usage: IsOutput gives a Continue-level note,
             // MustSupply blocks the step, and any other setting adds nothing.
             if (!warnTimeSpan.IsFilledIn())
@@ -135,8 +136,6 @@ namespace SD.Components.SLAComponents
                     invalidReasons.Add(new InvalidReason(this, "lateTimeSpan must be filled in", BreakLevel.BreakSingle, "lateTimeSpan"));
                 }
             }
-            // Unlike the base class, this does not call base.RunValidation, so the base check for
-            // an empty SLA variable is not part of this result.
             return invalidReasons.GetInvalidReasons();
         }
 

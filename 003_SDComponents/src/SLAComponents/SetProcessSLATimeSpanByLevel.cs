@@ -89,6 +89,7 @@ namespace SD.Components.SLAComponents
         protected override LI.InvalidReason[] RunValidation()
         {
             var toReturn = new LI.InvalidReasonsList();
+            toReturn.AddRange(base.RunValidation());
 
             // The external ID has no check here, so it may be empty or null at run time and is
             // passed on as it is.

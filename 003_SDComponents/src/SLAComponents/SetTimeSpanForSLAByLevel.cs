@@ -86,6 +86,7 @@ namespace SD.Components.SLAComponents
 		protected override InvalidReason[] RunValidation()
 		{
             InvalidReasonsList validationReasons = new InvalidReasonsList();
+			validationReasons.AddRange(base.RunValidation());
 
 			if (!_levelName.IsFilledIn())
 			{
