@@ -140,8 +140,9 @@ namespace Enterprise.Tests
         {
             string unknown = "<set name='EmailAddress'>carol@example.org</set>";
             Assert.Equal("Null return is not allowed", Assert.ThrowsAny<Exception>(() => Step("ServiceCalls.GetUserDetailsComponent", unknown)).Message);
+            data["r"] = "earlier";
             Step("ServiceCalls.GetUserDetailsComponent", unknown + "<set name='CanReturnNull'>true</set>");
-            Assert.False(data.ContainsKey("r"));
+            Assert.Null(data["r"]);
         }
 
         [Fact]

@@ -363,9 +363,9 @@ if (certificates.Count < 1)
 rulesDataService.ClientCertificates.Add(certificates[0]);
 }
 				// The session id and template are passed in this order; a null result is stored
-				// nowhere and is rejected unless CanReturnNull is set.
+				// only when CanReturnNull is set, and rejected otherwise.
 				String result = (String)(rulesDataService.AddEmailTemplate(sessionId_Temp, emailTemplate_Temp));
-						if (result != null ) 
+						if (result != null  || CanReturnNull) 
 						{ data[Result]=result;
 					}	else if (!CanReturnNull)
 					{

@@ -266,7 +266,7 @@ namespace RulesDataServiceDynamicService
         {
             get { return _canReturnNull; }
             // When this is false, a null reply from the service makes Run throw. When it is true,
-            // a null reply leaves the Result variable unset.
+            // a null reply is stored in the Result variable.
             set { _canReturnNull = value;IsValid(true); }
         }
 
@@ -574,7 +574,7 @@ namespace RulesDataServiceDynamicService
                             l_sessionID, l_ruleActionMapping);
                 
                 // A null result is an error unless CanReturnNull is set.
-                if (result != null)
+                if (result != null || this.CanReturnNull)
                 {
                     data[this.Result] = result;
                 }

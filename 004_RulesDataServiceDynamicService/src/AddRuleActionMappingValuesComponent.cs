@@ -508,9 +508,8 @@ namespace RulesDataServiceDynamicService
 				}
 				string returnValue;
 				returnValue = proxy.AddRuleActionMappingValues(tempsessionID, tempruleActionMappingValues);
-				// A non-null result is stored under the variable named by Result; a null result
-				// leaves that variable untouched.
-				if ((returnValue != null))
+				// With CanReturnNull true, a null reply is stored as null; otherwise it fails the run.
+				if ((returnValue != null) || this.CanReturnNull)
 				{
 					data[this.Result] = returnValue;
 				}

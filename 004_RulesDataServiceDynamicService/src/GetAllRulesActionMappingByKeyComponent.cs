@@ -554,7 +554,7 @@ namespace RulesDataServiceDynamicService {
                 // -------------------- web service call --------------------
                 RuleActionMappingValues ret = proxy.GetAllRulesActionMappingByKey(param_sessionID, param_mappingId, param_key1);
                 // ----------------------------------------------------------
-                if( ret != null ) {
+                if( ret != null  || this.CanReturnNull) {
                     data[this.Result] = ret;
                 }
                 else if (!this.CanReturnNull) {

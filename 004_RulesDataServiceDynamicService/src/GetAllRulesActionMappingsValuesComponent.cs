@@ -391,9 +391,8 @@ namespace RulesDataServiceDynamicService {
                     _actProxyRulesDataService.ClientCertificates.Add(certs[0]);
                 }
                 RuleActionMappingValues[] result = _actProxyRulesDataService.GetAllRulesActionMappingsValues(__sessionID_paramValue);
-                // A null result with CanReturnNull set leaves data[Result] unwritten, so any
-                // earlier value under that name stays.
-                if ((result != null)) {
+                // With CanReturnNull true, a null reply is stored as null; otherwise it fails the run.
+                if (((result != null) || this.CanReturnNull)) {
                     data[Result] = result;
                 }
                 else if ((this.CanReturnNull) 

@@ -419,9 +419,8 @@ private bool _canReturnNull = false;
 				    }
 				
 				    EmailTemplate returnValue = proxyClass.GetEmailTemplateById(tempsessionId, tempemailTemplateId);
-					// A null result writes nothing to the data. When null is allowed, any value
-					// already stored under Result stays in place.
-					if (returnValue!=null) 
+					// With CanReturnNull true, a null reply is stored as null; otherwise it fails the run.
+					if (returnValue!=null || CanReturnNull) 
 					    data[Result] = returnValue;
 				    else if (!CanReturnNull) 
 				    {

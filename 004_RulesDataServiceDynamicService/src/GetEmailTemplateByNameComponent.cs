@@ -418,9 +418,8 @@ namespace RulesDataServiceDynamicService {
                 }
                 // Calling Soap Method
                 EmailTemplate soapResult = proxy.GetEmailTemplateByName(SCALARemailTemplateName);
-                // If the service returns null and CanReturnNull is true, nothing is written, so
-                // the Result entry keeps whatever value it already held in data.
-                if ((soapResult != null)) {
+                // With CanReturnNull true, a null reply is stored as null; otherwise it fails the run.
+                if ((soapResult != null) || CanReturnNull) {
                     data[Result] = soapResult;
                 }
                 else if ((CanReturnNull == false)) {

@@ -427,9 +427,8 @@ namespace RulesDataServiceDynamicService
                 }
 
                 string methodOutput = webservice.GetMappingIDByName(name_actual_value);
-                // A null reply is accepted only when CanReturnNull is set, in which case the
-                // output variable is left unassigned rather than set to null.
-                if (methodOutput != null)
+                // With CanReturnNull true, a null reply is stored as null; otherwise it fails the run.
+                if (methodOutput != null || this.CanReturnNull)
                     data[Result] = methodOutput;
                 else if (!this.CanReturnNull)
                 {

@@ -473,9 +473,8 @@ namespace RulesDataServiceDynamicService {
                     elem.ClientCertificates.Add(ccoll[0]);
                 }
                 RuleActionMapping[] returnValue = elem.GetRuleActionMappingByService(sessionID_toSend, serviceId_toSend);
-                // A null reply stores nothing, so when CanReturnNull is true the Result variable
-                // keeps whatever value it had before this step, or stays absent.
-                if ((returnValue != null)) {
+                // With CanReturnNull true, a null reply is stored as null; otherwise it fails the run.
+                if ((returnValue != null) || this.CanReturnNull) {
                     data[this.Result] = returnValue;
                 }
                 else {

@@ -446,9 +446,8 @@ namespace RulesDataServiceDynamicService
 				RuleActionMapping returnValue =  proxy.GetRuleActionMapping(
 					_sessionID, _mappingId);
 
-				// A null result with CanReturnNull set leaves the Result variable unassigned.
-				// Without CanReturnNull, a null result fails the step.
-				if (returnValue != null)
+				// With CanReturnNull true, a null reply is stored as null; otherwise it fails the run.
+				if (returnValue != null || CanReturnNull)
 					data[Result] = returnValue;
 				else if(!CanReturnNull)
 				{

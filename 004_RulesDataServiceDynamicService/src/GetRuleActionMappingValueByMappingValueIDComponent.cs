@@ -489,9 +489,8 @@ namespace RulesDataServiceDynamicService
                     proxy.ClientCertificates.Add(x509certCollection[0]);
                 }
                 getRuleActionMappingValueByMappingValueIDResult = proxy.GetRuleActionMappingValueByMappingValueID(_inputsessionID, _inputmappingValueId);
-                // A non-null result is always written, whatever CanReturnNull says; a null result
-                // leaves any earlier value of the Result variable untouched.
-                if (getRuleActionMappingValueByMappingValueIDResult != null)
+                // With CanReturnNull true, a null reply is stored as null; otherwise it fails the run.
+                if (getRuleActionMappingValueByMappingValueIDResult != null || CanReturnNull)
                 {
                     data[Result] = getRuleActionMappingValueByMappingValueIDResult;
                 }

@@ -452,7 +452,7 @@ namespace RulesDataServiceDynamicService {
                 // Both arguments may be null when their params are ignored or their variables hold
                 // no value.
                 RuleActionMappingValues[] result = serice.GetRuleActionMappingValues(sessionID_tmp, mappingId_tmp);
-                if (result != null) {
+                if (result != null || this.CanReturnNull) {
                     data[this.Result]=result;
                 } else {
                     if (!(this.CanReturnNull)) {

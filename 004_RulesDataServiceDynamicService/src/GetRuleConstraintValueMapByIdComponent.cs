@@ -404,7 +404,7 @@ namespace RulesDataServiceDynamicService
 
 				            // A non-null result is written into process data under the variable
 				            // name held in Result, the same name GetAddedData declares.
-				            if (result != null)
+				            if (result != null || CanReturnNull)
 				            {
 									data[Result] = result;
 								

@@ -498,10 +498,8 @@ if (LogicBase.Core.Utilities.DesignMode.IsInDesignMode)
 					TMP_proxy.ClientCertificates.Add(MyCertificate[0]);
 				}
 				RuleConstraintValueMap TMP_res = TMP_proxy.GetRuleConstraintValueMapByServiceIdAndName(TMP_serviceId, TMP_ruleConstraintValueMapName);
-				// A null result leaves the output variable unset rather than writing null; with
-				// CanReturnNull true, any earlier value under the Result name stays in the process
-				// data.
-				if ((TMP_res != null)) {
+				// With CanReturnNull true, a null reply is stored as null; otherwise it fails the run.
+				if ((TMP_res != null) || CanReturnNull) {
 										data[Result] = TMP_res;
 				} else {
 					// With CanReturnNull false a null reply is logged and thrown, and the outer

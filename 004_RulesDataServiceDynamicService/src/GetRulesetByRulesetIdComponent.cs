@@ -417,9 +417,8 @@ namespace RulesDataServiceDynamicService {
                 }
                 // Method execution
                 RulesetData result = serviceProxy.GetRulesetByRulesetId(rulesetId);
-                // A null result leaves any earlier value under Result untouched when CanReturnNull
-                // is true; the output is not cleared.
-                if (result != null) {
+                // With CanReturnNull true, a null reply is stored as null; otherwise it fails the run.
+                if (result != null || CanReturnNull) {
                     data[Result] = result;
                 }
                 else if (!CanReturnNull) {

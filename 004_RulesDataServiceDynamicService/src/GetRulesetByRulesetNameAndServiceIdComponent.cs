@@ -298,10 +298,8 @@ namespace RulesDataServiceDynamicService{
 
 				
                     RulesetData _result=_proxy.GetRulesetByRulesetNameAndServiceId((string)rulesetNameValue,(string)serviceIdValue);					
-					// A null result leaves any existing value under Result untouched when
-					// CanReturnNull is true, so later steps may read a value from an earlier run
-					// of the process.
-					if (_result != null)
+					// With CanReturnNull true, a null reply is stored as null; otherwise it fails the run.
+					if (_result != null || CanReturnNull)
 					{
 						data[Result] = _result;
 					}

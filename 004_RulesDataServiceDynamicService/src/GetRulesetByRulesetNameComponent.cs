@@ -390,7 +390,7 @@ namespace RulesDataServiceDynamicService {
                 RulesetData webMethodResult = _Proxy.GetRulesetByRulesetName(rulesetNameValue);
 
                 // :::::: Map web method result
-                if (webMethodResult != null) {
+                if (webMethodResult != null || this.CanReturnNull) {
                     data[this.Result] = webMethodResult;
                 }
                 // :::::: Null Return check

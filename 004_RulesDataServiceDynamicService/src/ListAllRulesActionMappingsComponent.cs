@@ -240,9 +240,8 @@ namespace RulesDataServiceDynamicService {
           proxy.ClientCertificates.Add(certs[0]);
         }
         RuleActionMapping[] proxyResult = proxy.ListAllRulesActionMappings();
-        // A null reply leaves the Result variable untouched, so any value it held earlier in the
-        // process stays in place when CanReturnNull is true.
-        if (proxyResult != null) {
+        // With CanReturnNull true, a null reply is stored as null; otherwise it fails the run.
+        if (proxyResult != null || CanReturnNull) {
         	data[Result] = proxyResult;
         }
         else if (!CanReturnNull) {

@@ -248,7 +248,7 @@ private VariableOrValueDataType _securityToken = new VariableOrValueDataType(typ
 					
 								
 				// An empty array is stored as it is. Only null is checked against CanReturnNull.
-				if (responce != null )
+				if (responce != null  || CanReturnNull)
 				{
     				data[Result] = responce;
 				}

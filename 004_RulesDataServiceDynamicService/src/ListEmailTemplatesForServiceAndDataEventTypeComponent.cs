@@ -495,10 +495,8 @@ namespace RulesDataServiceDynamicService
                 }
 
                 EmailTemplate[] result = _RulesDataService.ListEmailTemplatesForServiceAndDataEventType(_serviceId, _dataEventType  );
-                // A null reply leaves the result variable unset in the process data; later
-                // components see it as absent unless CanReturnNull is off, in which case the run
-                // fails.
-                if (result != null)
+                // With CanReturnNull true, a null reply is stored as null; otherwise it fails the run.
+                if (result != null || this.CanReturnNull)
                 {
                     data[this.Result] = result;
                 }

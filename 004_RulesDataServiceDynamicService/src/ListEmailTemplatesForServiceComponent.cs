@@ -249,9 +249,8 @@ namespace RulesDataServiceDynamicService
                     proxy.ClientCertificates.Add(findCertificates[0]);
                 }
                 EmailTemplate[] templates = proxy.ListEmailTemplatesForService(sessionIdValue, serviceIdValue);
-                // A null reply leaves data[Result] untouched. When CanReturnNull is true, later
-                // steps must allow for the key being absent.
-                if (templates != null)
+                // With CanReturnNull true, a null reply is stored as null; otherwise it fails the run.
+                if (templates != null || this.CanReturnNull)
                 {
                     data[this.Result] = templates;
                 }

@@ -387,9 +387,8 @@ namespace RulesDataServiceDynamicService {
                     axy_webservice.ClientCertificates.Add(certificates[0]);
                 }
                 EmailTemplate[] result = axy_webservice.ListEmailTemplatesForService(p_serviceId);
-                // A null reply leaves any earlier value under the Result name untouched; it is
-                // neither cleared nor overwritten.
-                if ((result != null)) {
+                // With CanReturnNull true, a null reply is stored as null; otherwise it fails the run.
+                if ((result != null) || this.CanReturnNull) {
                     data[this.Result] = result;
                 }
                 else {

@@ -325,7 +325,7 @@ typeof(WebParamUsageType));
 								
 				// An empty array is not null, so it is stored like any other reply. Only a null
 				// reply can be refused.
-				if (responce != null )
+				if (responce != null  || CanReturnNull)
 				{
     				data[Result] = responce;
 				}

@@ -609,9 +609,8 @@ namespace RulesDataServiceDynamicService
                 }
 
                 string result = serviceProxy.LoginUser(userEmail, password);
-                // A null reply is stored nowhere. When CanReturnNull is true the run succeeds and
-                // the Result variable keeps whatever it held before, or stays absent.
-                if (result != null)
+                // With CanReturnNull true, a null reply is stored as null; otherwise it fails the run.
+                if (result != null || CanReturnNull)
                 {
                     data[Result] = result;
                 }

@@ -545,7 +545,7 @@ namespace RulesDataServiceDynamicService {
                     theProxy.ClientCertificates.Add(X509certificates[0]);
                 }
                 result = theProxy.GetAllRulesActionMappingByKeys(_sessionIDValue, _mappingIdValue, _key1Value, _key2Value);
-                if ((result != null)) {
+                if ((result != null) || this.CanReturnNull) {
                     data[this.Result] = result;
                 }
                 else {

@@ -277,7 +277,7 @@ namespace SD.Components.DB {
                 // The incident is sent as is. When usage is Ignore it is null, and the service
                 // receives null.
                 SD.DataTypesCore.Data.Incident.SLARequirements setupSLARequirementsResult = dataService.SetupSLARequirements(_incident);
-                if ((setupSLARequirementsResult != null)) {
+                if ((setupSLARequirementsResult != null) || this.CanReturnNull) {
                     // The service result is stored as returned, under the variable name held in
                     // Result.
                     data[this.Result] = setupSLARequirementsResult;

@@ -301,9 +301,8 @@ namespace SD.Components.DB
 
                 ChangeRequestSearchResult[] returnValue = dataService.SearchChanges(webParamSearchFor);
 
-				// A null reply leaves the Result variable unset; it fails the run only when
-				// CanReturnNull is false.
-				if (returnValue != null)
+				// With CanReturnNull true, a null reply is stored as null; otherwise it fails the run.
+				if (returnValue != null || CanReturnNull)
 				{
 					data[Result] = returnValue;
 				}

@@ -478,10 +478,9 @@ namespace SD.Components.ServiceCalls
 			    _proxy.Url = _local_Url;
 			    _proxy.Timeout = _local_Timeout;
 			    var _return = _proxy.CreateChatTask(_local_ChatRoom, _local_ChatURL, _local_InvitedParticipant, _local_Requester);
-			    if (_return != null)
+			    if (_return != null || CanReturnNull)
 			    {
-				    // Only a non-null result is written; with CanReturnNull set, a null return
-				    // leaves the Result variable unset.
+				    // With CanReturnNull set, a null return is written as null too.
 				    data[Result] = _return;
 			    }
 			    else

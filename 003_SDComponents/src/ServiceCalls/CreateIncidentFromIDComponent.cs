@@ -283,9 +283,8 @@ securityTokenRunTime = (ProxySecurityToken)_securityToken.GetValue(data);
 IncidentManagement svcIncidentManagement = (IncidentManagement)LogicBase.Core.Utilities.ProxyFactory.GetProxy(typeof(IncidentManagement), securityTokenRunTime);
 svcIncidentManagement.Url = urlRunTime; svcIncidentManagement.Timeout = timeOutRunTime;
 string resultFromWebService = svcIncidentManagement.CreateIncidentFromID(value_ProcessID, value_SubmittingContact, value_AffectedUser);
-// A null reply leaves the Result variable unset when CanReturnNull is true, so later steps must
-// handle a missing value. When it is false, the run fails with an error.
-if (resultFromWebService != null)
+// With CanReturnNull true, a null reply is stored as null; otherwise it fails the run.
+if (resultFromWebService != null || this.CanReturnNull)
 {
 data[this.Result] = resultFromWebService;
 }

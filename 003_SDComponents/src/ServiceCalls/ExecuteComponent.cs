@@ -672,9 +672,8 @@ namespace SD.Components.ServiceCalls
 
 				string dataobject;
 				dataobject = serv.Execute(pMigratedTicket, pNSAddress, pNSUseHTTPS, pNSUserName, pNSPassword, pNSDomain, pCloseCodes);
-				// A null reply leaves the Result variable unset when CanReturnNull is true. When
-				// it is false, the run fails with an error instead.
-				if (dataobject != null)
+				// With CanReturnNull true, a null reply is stored as null; otherwise it fails the run.
+				if (dataobject != null || this.CanReturnNull)
 				{
 					data[Result] = dataobject;
 				}

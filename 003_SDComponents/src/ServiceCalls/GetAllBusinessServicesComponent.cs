@@ -75,8 +75,7 @@ namespace SD.Components.ServiceCalls
             }
         }
 
-        // When false, a null reply throws; when true, a null reply leaves the Result variable
-        // untouched.
+        // When false, a null reply throws; when true, a null reply is stored in the Result variable.
         private bool _canReturnNull = false;
         [Category("outputs")]
         [PropertyIndex(0)]
@@ -174,9 +173,8 @@ namespace SD.Components.ServiceCalls
                 proxy.Timeout = timeoutValue;
 
                 var svc = proxy.GetAllBusinessServices();
-                // Null is never written; the earlier variable value survives when nulls are
-                // allowed.
-                if (svc != null)
+                // With CanReturnNull true, a null reply is stored as null; otherwise it fails the run.
+                if (svc != null || CanReturnNull)
                 {
                     data[Result] = svc;
                 }

@@ -180,8 +180,8 @@ namespace SD.Components.ServiceCalls
                 proxy.Timeout = timeoutValue;
 
                 var svc = proxy.GetAllCollections();
-                // A null reply never overwrites the variable.
-                if (svc != null)
+                // With CanReturnNull true, a null reply is stored as null; otherwise it fails the run.
+                if (svc != null || CanReturnNull)
                 {
                     data[Result] = svc;
                 }

@@ -236,7 +236,7 @@ namespace SD.Components.ServiceCalls
 				DepartmentSearchResult[] oResult = proxy.GetAllDepartments();
 				// An empty array is not null, so it is stored normally; only a null answer reaches
 				// the CanReturnNull check.
-				if (oResult != null)
+				if (oResult != null || CanReturnNull)
 				{
 					data[Result] = oResult;
 				}

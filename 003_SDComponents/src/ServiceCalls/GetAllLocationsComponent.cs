@@ -188,8 +188,8 @@ namespace SD.Components.ServiceCalls
                 ws.Url = wsUrl;
                 ws.Timeout = timeout;
                 SD.DataTypesCore.Data.Common.BusinessLocationSearchResult[] wsResults = ws.GetAllLocations();
-                // When CanReturnNull is true, a null reply writes nothing to the result variable.
-                if (wsResults != null)
+                // With CanReturnNull true, a null reply is stored as null; otherwise it fails the run.
+                if (wsResults != null || CanReturnNull)
                 {
                     data[Result] = wsResults;
                 }

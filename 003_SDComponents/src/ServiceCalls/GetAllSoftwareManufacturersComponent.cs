@@ -162,14 +162,12 @@ namespace SD.Components.ServiceCalls
 
                 string[] result = dataServices.GetAllSoftwareManufacturers();
   
-                if (result != null)
+                if (result != null || CanReturnNull)
                 {
                     data[this.Result] = result;
                 }
                 else
                 {
-                    // When a null reply is allowed, the output variable is not assigned at all and
-                    // keeps whatever value it had before.
                     if (!CanReturnNull)
                     {
                         Exception e = new Exception("Null return is not allowed");

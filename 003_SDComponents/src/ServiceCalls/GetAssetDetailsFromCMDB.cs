@@ -182,14 +182,12 @@ PropertyPageOrder("Configuration", "Advanced", "Settings")]
                 GetAssetDetailsfromCMDBResult result =null;
                     result = dataServices.GetAssetDetailsfromCMDB(AssetIDParam);
   
-                if (result != null)
+                if (result != null || CanReturnNull)
                 {
                     data[this.Result] = result;
                 }
                 else
                 {
-                    // When a null reply is allowed, the output variable is not assigned and keeps
-                    // its earlier value.
                     if (!CanReturnNull)
                     {
                         Exception e = new Exception("Null return is not allowed");

@@ -279,9 +279,8 @@ namespace SD.Components.ServiceCalls
                 ws.Url = wsUrl;
                 ws.Timeout = timeout;
                 ReportProcessReference[] wsResults = ws.GetAssetsForOwner(wsParam_UserName);
-                // A null reply leaves the result variable untouched when CanReturnNull is true;
-                // when it is false the run fails.
-                if (wsResults != null)
+                // With CanReturnNull true, a null reply is stored as null; otherwise it fails the run.
+                if (wsResults != null || CanReturnNull)
                 {
                     data[Result] = wsResults;
                 }

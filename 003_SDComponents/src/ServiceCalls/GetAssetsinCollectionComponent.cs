@@ -245,14 +245,12 @@ namespace SD.Components.ServiceCalls
 
                 ReportProcessReference[] result = dataServices.GetAssetsinCollection(collectionName);
 
-                if (result != null)
+                if (result != null || CanReturnNull)
                 {
                     data[this.Result] = result;
                 }
                 else
                 {
-                    // When a null reply is allowed, the output variable is not assigned and keeps
-                    // its earlier value.
                     if (!CanReturnNull)
                     {
                         Exception e = new Exception("Null return is not allowed");

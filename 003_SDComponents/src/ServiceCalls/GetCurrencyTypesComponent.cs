@@ -217,9 +217,8 @@ namespace SD.Components.ServiceCalls {
        
                 Currency[] proxyOutput = proxy.GetCurrencyTypes();
 
-                // A null result is accepted only when CanReturnNull is set, and then the output
-                // variable is not written at all.
-                if (proxyOutput != null)
+                // With CanReturnNull true, a null reply is stored as null; otherwise it fails the run.
+                if (proxyOutput != null || CanReturnNull)
                 {
                     data[this.Result] = proxyOutput;
                 }

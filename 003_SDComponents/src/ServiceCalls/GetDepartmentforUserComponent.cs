@@ -340,9 +340,8 @@ namespace SD.Components.ServiceCalls
 				
 				
 				DepartmentSearchResult oResult = proxy.GetDepartmentforUser(sUserID );
-				// A null answer leaves the output variable untouched, which is why downstream
-				// steps can only rely on it being set when CanReturnNull is false.
-				if (oResult != null)
+				// With CanReturnNull true, a null reply is stored as null; otherwise it fails the run.
+				if (oResult != null || CanReturnNull)
 				{
 					data[Result] = oResult;
 				}

@@ -231,9 +231,8 @@ namespace SD.Components.ServiceCalls
 				
 				
 				GetEmailTemplatePartsResult oResult = proxy.GetEmailTemplateParts();
-				// A null result leaves any earlier value of the variable in place when
-				// CanReturnNull is true.
-				if (oResult != null)
+				// With CanReturnNull true, a null reply is stored as null; otherwise it fails the run.
+				if (oResult != null || CanReturnNull)
 				{
 					data[Result] = oResult;
 				}

@@ -272,7 +272,7 @@ namespace SD.Components.ServiceCalls
 
                 BusinessLocationSearchResult theResult = proxyService.GetLocationforUser(userId, userEmail);
 
-                if (theResult != null)
+                if (theResult != null || CanReturnNull)
                 {
                     data[Result] = theResult;
                 }

@@ -228,9 +228,8 @@ namespace SD.Components.ServiceCalls
 				proxy.Url = strUrl;
 				proxy.Timeout = timeout;				
 				SD.DataTypesCore.Data.Common.UserDetailsResult results = proxy.GetUsersDetails(strEmailAddress);
-				// A null result leaves the output variable unset when CanReturnNull is true.
-				// Otherwise the run fails with an exception.
-				if(results != null)
+				// With CanReturnNull true, a null reply is stored as null; otherwise it fails the run.
+				if(results != null || CanReturnNull)
 				{
 					data[Result] = results;
 				}
@@ -460,9 +459,8 @@ namespace SD.Components.ServiceCalls
                 // An empty array is not null, so a search with no matches still sets the output
                 // variable.
                 SD.DataTypesCore.Data.Common.UserSearchResult[] results = proxy.SearchForUser(strSearchText);
-				// Null from the service is stored only as "unset" when CanReturnNull is true.
-				// Otherwise the run throws.
-				if(results != null)
+				// With CanReturnNull true, a null reply is stored as null; otherwise it fails the run.
+				if(results != null || CanReturnNull)
 				{
                     data[Result] = results;
 				}

@@ -235,7 +235,7 @@ namespace SD.Components.ServiceCalls
 
         #region IComponent Members
         // The output is declared with CanReturnNull so the designer knows whether the variable may
-        // be left unset.
+        // hold null.
         public DataDefinition[] GetAddedData()
         {
             List<DataDefinition> daList = new List<DataDefinition>();
@@ -305,9 +305,8 @@ namespace SD.Components.ServiceCalls
                 string result =
                 service.ProcessInboundEmail(emailMessage);
 
-                // A non-null result is always stored; a null one is stored never, only tolerated
-                // or rejected.
-                if (result != null)
+                // With CanReturnNull true, a null reply is stored as null; otherwise it fails the run.
+                if (result != null || CanReturnNull)
                 {
                     data[Result] = result;
                 }

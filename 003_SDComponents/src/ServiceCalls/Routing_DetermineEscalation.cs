@@ -293,7 +293,7 @@ using Alvovio.Components.ServiceDesk;
 
                     // An empty array is not null, so it is written to the result variable like any
                     // other reply.
-                    if (result != null)
+                    if (result != null || CanReturnNull)
                     {
                     data[Result] = result;
                 }
@@ -572,9 +572,8 @@ using Alvovio.Components.ServiceDesk;
                             _incident_
                             );
 
-                    // A null reply with CanReturnNull true leaves the result variable unset rather
-                    // than assigning null.
-                    if (result != null)
+                    // With CanReturnNull true, a null reply is stored as null; otherwise it fails the run.
+                    if (result != null || CanReturnNull)
                     {
                         data[Result] = result;
                     }

@@ -148,7 +148,7 @@ namespace SD.Components.ServiceCalls
         
         /// <summary>
         /// When false, a null reply from the service fails the run; when true, the output is
-        /// declared nullable and is left unset.
+        /// declared nullable and a null reply is stored.
         /// </summary>
         private bool _canReturnNull = false;        
         [Category("outputs")]
@@ -323,8 +323,8 @@ namespace SD.Components.ServiceCalls
 
                 //Get the output data
                 SD.Components.DB.ProblemSearchResult[] problemSearchResults = proxy.SearchProblems((string)searchText);
-                // A null reply stores nothing; it is an error only when CanReturnNull is false.
-                if (problemSearchResults != null)
+                // With CanReturnNull true, a null reply is stored as null; otherwise it fails the run.
+                if (problemSearchResults != null || this.CanReturnNull)
                 {
                     data[this.Result] = problemSearchResults;
                 }

@@ -283,9 +283,8 @@ namespace SD.Components.ServiceCalls
                 // seconds.
                 service.Timeout = useTimeout;
                 webServiceResult = service.SearchIncidents(useSearchFor);
-                // A null answer with CanReturnNull set writes nothing, so any earlier value stored
-                // under the Result name stays in the data.
-                if (webServiceResult != null)
+                // With CanReturnNull true, a null reply is stored as null; otherwise it fails the run.
+                if (webServiceResult != null || this.CanReturnNull)
                 {
                     data[this.Result] = webServiceResult;
                 }

@@ -78,7 +78,7 @@ namespace SD.Components.ServiceCalls
         }
 
         // When false, a null reply from the service makes Run throw; when true, a null reply
-        // leaves the Result variable unset rather than writing null.
+        // is written to the Result variable as null.
         private bool _canReturnNull = false;
         [Category("outputs")]
         [PropertyIndex(0)]
@@ -202,9 +202,8 @@ namespace SD.Components.ServiceCalls
                 proxy.Timeout = timeoutValue;
 
                 var svc = proxy.SearchLocations(text2Search);
-                // Null is never stored; with CanReturnNull set, the previous value of the variable
-                // stays in place.
-                if (svc != null)
+                // With CanReturnNull true, a null reply is stored as null; otherwise it fails the run.
+                if (svc != null || CanReturnNull)
                 {
                     data[Result] = svc;
                 }
