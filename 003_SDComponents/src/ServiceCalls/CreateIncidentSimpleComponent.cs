@@ -540,9 +540,8 @@ namespace SD.Components.ServiceCalls
                 
 
                 
-                // A null reply leaves Result unset in data. With CanReturnNull true the run still
-                // succeeds, so later steps see whatever the variable held before, or nothing.
-                if ((ret) != null)
+                // With CanReturnNull true, a null reply is stored as null; otherwise it fails the run.
+                if ((ret) != null || CanReturnNull)
                 {
                     data[Result] = ret;
                 }

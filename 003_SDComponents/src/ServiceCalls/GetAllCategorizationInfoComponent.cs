@@ -199,8 +199,8 @@ namespace SD.Components.ServiceCalls
         string[] State;
 
         State = gd.GetAllSystemTypes();
-        // A null reply with CanReturnNull set leaves the Result variable as it was.
-        if (State != null)
+        // With CanReturnNull true, a null reply is stored as null; otherwise it fails the run.
+        if (State != null || CanReturnNull)
         {
           data[Result] = State as object;
         }

@@ -209,9 +209,9 @@ namespace SD.Components.ServiceCalls
         SD.Components.NotificationServer7Reports.GetOperatingSystemsListResult[] State;
 
         State = gd.GetAllOSTypes();
-        // A null reply with CanReturnNull set leaves the Result variable unchanged rather than
-        // clearing it. An empty array is not null, so it is stored.
-        if (State != null)
+        // With CanReturnNull true, a null reply is stored as null; otherwise it fails the run.
+        // An empty array is not null, so it is stored.
+        if (State != null || CanReturnNull)
         {
           data[Result] = State as object;
         }

@@ -45,7 +45,7 @@ namespace SD.Components.ServiceCalls
     private VariableOrValueDataType _Url = new VariableOrValueDataType(typeof(string));
     private VariableOrValueDataType _securityToken = new VariableOrValueDataType(typeof(ProxySecurityToken));
     /// <summary>
-    /// False means a null reply fails the step instead of leaving the Result variable unset.
+    /// False means a null reply fails the step instead of being stored in the Result variable.
     /// </summary>
     private bool _canReturnNull = false;
     private string _Result = "AllSystemTypes";
@@ -204,9 +204,8 @@ namespace SD.Components.ServiceCalls
         string[] State;
 
         State = gd.GetAllSystemTypes();
-        // A null reply with CanReturnNull set leaves the Result variable untouched rather than
-        // clearing it.
-        if (State != null)
+        // With CanReturnNull true, a null reply is stored as null; otherwise it fails the run.
+        if (State != null || CanReturnNull)
         {
           data[Result] = State as object;
         }

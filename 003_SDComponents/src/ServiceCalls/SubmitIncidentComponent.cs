@@ -268,7 +268,7 @@ namespace SD.Components.ServiceCalls {
 		{
 			List<DataDefinition> addedData = new List< DataDefinition>();
 			// The nullability flag on the declared Result output follows CanReturnNull. It has to
-			// match Run, which leaves Result unset when the service returns null.
+			// match Run, which stores null in Result when the service returns null.
 			if(Result!=null && Result!="") addedData.Add(new DataDefinition(Result,typeof(string),false,this.CanReturnNull));
 			// The process number output is declared only when ReturnProcessID is on and a variable
 			// name is set. Run writes it whenever _returnPID is true.
@@ -410,8 +410,8 @@ namespace SD.Components.ServiceCalls {
 				SD.Components.ServiceDeskIncidentManagement.TrackingIDAndProcessID aResult
 					= manager.SubmitIncidentAndReturnPID(incidentValue, attachmentsValue, submittingContactValue, specificAssignmentValue, processReferencesValue, locationAffectedValue, StartFromAdvanced.IsFilledIn() && (bool)StartFromAdvanced.GetValue(data), affectedUserValue);				 
 				LogDebug(data, "Got a result");
-				// A null reply writes neither Result nor the process number, so those variables
-				// stay unset. Later steps must allow for that when CanReturnNull is true.
+				// With CanReturnNull true, a null reply stores null in Result and, when requested,
+				// in the process number; otherwise it fails the run.
 				if(aResult!=null)
 				{
 					LogDebug(data, "Get Tracking ID");
@@ -424,7 +424,12 @@ namespace SD.Components.ServiceCalls {
 						data[ProcessIDResult] = aResult.ProcessID; 
 					}
 				}
-				else if(!CanReturnNull) 
+				else if(CanReturnNull)
+				{
+					data[Result] = null;
+					if(this._returnPID) data[ProcessIDResult] = null;
+				}
+				else
 				{
 					// This error is logged here and then logged again by the catch below, which
 					// adds the "Exception at Run method" prefix.
