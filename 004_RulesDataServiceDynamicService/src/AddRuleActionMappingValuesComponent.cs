@@ -515,8 +515,6 @@ namespace RulesDataServiceDynamicService
 				}
 				else
 				{
-					// With CanReturnNull set, a null reply passes silently and the output variable
-					// stays unset.
 					if ((this.CanReturnNull == false))
 					{
 						System.Exception nonNullAllowed = new System.Exception("Null return is not allowed");

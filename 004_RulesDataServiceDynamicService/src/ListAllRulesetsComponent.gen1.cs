@@ -109,7 +109,7 @@ private VariableOrValueDataType _securityToken = new VariableOrValueDataType(typ
             get{return _FindValue;}
             set{_FindValue = value;IsValid(true);}
         }
-	// When false, a null reply makes Run fail. When true, Result stays unset.
+	// When false, a null reply makes Run fail. When true, it is stored in Result.
 	private bool _canReturnNull = false;
 		[Category("outputs")]
 		[PropertyIndex(0)]

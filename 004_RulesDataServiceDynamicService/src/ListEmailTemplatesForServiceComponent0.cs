@@ -392,8 +392,6 @@ namespace RulesDataServiceDynamicService {
                     data[this.Result] = result;
                 }
                 else {
-                    // With CanReturnNull set, a null reply passes silently and the step still logs
-                    // done.
                     if ((this.CanReturnNull == false)) {
                         Exception _exception = new Exception("Null return is not allowed");
                         if (this.IsErrorEnabled) {

@@ -134,8 +134,8 @@ private VariableOrValueDataType _securityToken = new VariableOrValueDataType(typ
             get{return _FindValue;}
             set{_FindValue = value;IsValid(true);}
         }
-					// When false, a null reply makes Run fail. When true, a null reply leaves the
-					// Result variable unset.
+					// When false, a null reply makes Run fail. When true, a null reply is stored in
+					// the Result variable.
 					private bool _canReturnNull = false;
 			[Category("outputs")]
 			[PropertyIndex(0)]

@@ -80,7 +80,7 @@ namespace SD.Components.ServiceCalls
         }
         #endregion
         
-        // When false, a null reply throws; when true, the Result variable is left unchanged.
+        // When false, a null reply throws; when true, a null reply is stored in the Result variable.
         private bool _canReturnNull = false;
         [Category("outputs")]
         [PropertyIndex(0)]

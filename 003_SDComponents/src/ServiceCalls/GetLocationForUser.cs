@@ -111,8 +111,8 @@ namespace SD.Components.ServiceCalls
             }
         }
 
-        // When false, a null reply from the service makes Run throw; when true, Run leaves the
-        // Result variable unset.
+        // When false, a null reply from the service makes Run throw; when true, Run stores it in
+        // the Result variable.
         [PropertyIndex(0)]
         [Category("outputs")]
         public bool CanReturnNull

@@ -147,8 +147,8 @@ namespace SD.Components.ServiceCalls
             }
         }
 
-        // When false, a null service result makes Run throw; when true, a null result leaves
-        // Result unset.
+        // When false, a null service result makes Run throw; when true, a null result is stored
+        // in Result.
         private bool _canReturnNull = false;
 
         [Category("outputs")]

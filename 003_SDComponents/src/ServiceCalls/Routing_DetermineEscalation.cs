@@ -126,9 +126,8 @@ using Alvovio.Components.ServiceDesk;
                 }
             }
 
-            // When false, a null reply from the service fails the step; when true, the step
-            // finishes without writing the result variable, and the output is declared as possibly
-            // null.
+            // When false, a null reply from the service fails the step; when true, the null reply
+            // is written to the result variable, and the output is declared as possibly null.
             bool _canReturnNull = false;
             [PropertyIndex(0)]
             [Category("outputs")]
@@ -425,8 +424,8 @@ using Alvovio.Components.ServiceDesk;
                 }
             }
 
-            // When false, a null reply fails the step; when true, the step ends without writing
-            // the result variable.
+            // When false, a null reply fails the step; when true, the null reply is written to the
+            // result variable.
             bool _canReturnNull = false;
             [PropertyIndex(0)]
             [Category("outputs")]
