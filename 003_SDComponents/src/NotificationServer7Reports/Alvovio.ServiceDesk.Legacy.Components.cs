@@ -183,7 +183,7 @@ namespace SD.Components.NotificationServer7Reports
              {
                  // An empty WebProxy sends this call directly, leaving the process-wide default proxy
                  // untouched.
-                 proxy.Proxy = new System.Net.WebProxy();
+                 proxy.Proxy = new WebProxy();
              }
              
             int timeout = (int)Timeout.GetValue(data);
@@ -678,7 +678,7 @@ namespace SD.Components.NotificationServer7Reports
              {
                  // An empty WebProxy sends this call directly, leaving the process-wide default proxy
                  // untouched.
-                 proxy.Proxy = new System.Net.WebProxy();
+                 proxy.Proxy = new WebProxy();
              }
              
             int timeout = (int)Timeout.GetValue(data);

@@ -148,7 +148,7 @@ namespace SD.Components.NotificationServer7Reports
 			{
 				// An empty WebProxy sends this call directly, leaving the process-wide default proxy
 				// untouched.
-				service.Proxy = new System.Net.WebProxy();
+				service.Proxy = new WebProxy();
 			}
 
 			// The SOAP client timeout is in milliseconds, so the default of 10000 allows 10

@@ -137,7 +137,7 @@ namespace SD.Components.NotificationServer7Reports
 			{
 				// An empty WebProxy sends this call directly, leaving the process-wide default proxy
 				// untouched.
-				service.Proxy = new System.Net.WebProxy();
+				service.Proxy = new WebProxy();
 			}
 
 			// The value is in milliseconds: the default 10000 is 10 seconds. It must unbox to int.
