@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
 using System.Globalization;
@@ -10,7 +9,6 @@ using LogicBase.Core.Data.DataTypes;
 using LogicBase.Core.Data.TypeEditors;
 using LogicBase.Core.PropertySheets;
 using LogicBase.Framework;
-using Alvovio.Workflow.Components.ServiceDesk;
 using Alvovio.Workflow.Components.ServiceDesk.Data;
 using Alvovio.Workflow.Core;
 using Alvovio.Workflow.Core.HelpdeskWS;

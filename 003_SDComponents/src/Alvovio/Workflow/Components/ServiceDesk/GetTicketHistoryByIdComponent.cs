@@ -9,7 +9,6 @@ namespace Alvovio.Workflow.Components.ServiceDesk
     using Alvovio.Workflow.Data.Facade;
     using Alvovio.Workflow.Data.QueryBuilder.Grammar.Constructs;
     using System;
-    using System.Collections.Generic;
     using System.ComponentModel;
     using System.Data;
     using System.Globalization;
