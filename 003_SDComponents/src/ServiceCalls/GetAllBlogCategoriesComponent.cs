@@ -280,14 +280,10 @@ namespace SD.Components.ServiceCalls {
                 #endregion
 
                 #region return handling
-                // On a null result with CanReturnNull true, the variable is set to null.
-                if (tmp_result != null)
+                // With CanReturnNull true, a null reply is stored as null; otherwise it fails the run.
+                if (tmp_result != null || CanReturnNull)
                 {
                     data[Result] = tmp_result;
-                }
-                else if (CanReturnNull)
-                {
-                    data[Result] = null;
                 }
                 else if (!CanReturnNull) // else set it on IData container only when CanReturnNull is true.
                 {
