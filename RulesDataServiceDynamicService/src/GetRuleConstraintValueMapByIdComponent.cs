@@ -402,8 +402,8 @@ namespace RulesDataServiceDynamicService
 	
 				            RuleConstraintValueMap result = proxy.GetRuleConstraintValueMapById(p_ruleConstraintValueMapId);
 
-				            // A non-null result is written into process data under the variable
-				            // name held in Result, the same name GetAddedData declares.
+				            // The result, or null when CanReturnNull is set, is written into process data
+				            // under the variable name held in Result, the same name GetAddedData declares.
 				            if (result != null || CanReturnNull)
 				            {
 									data[Result] = result;
@@ -411,9 +411,7 @@ namespace RulesDataServiceDynamicService
 				            }
 				            else
 				            {
-				                // A null service reply is only accepted when CanReturnNull is set;
-				                // then nothing is written to data[Result] and the run ends
-				                // normally.
+				                // Without CanReturnNull, a null service reply fails the run.
 				                if (!CanReturnNull)
 				                {
 				                    var exception = new System.Exception("Null return is not allowed");
