@@ -99,6 +99,21 @@ namespace Enterprise.Tests
                 "<set name=\"Action\">Update</set><set name=\"NullForIdentitiesFields\">true</set><set name=\"ReturnRowsAdded\">true</set><set name=\"InputVariable\" variable=\"changed\"/>"));
             Assert.Empty((EmailServerInfoObject[])data["AddedRows"]);
 
+            // Under TransactionSupported the step writes in the workflow's open transaction and leaves its connection open.
+            using (var shared = new System.Data.SqlClient.SqlConnection(Conn("j08")))
+            {
+                shared.Open();
+                var holder = ThreadDataHolder.GetInstance();
+                holder["Connection:" + Conn("j08")] = shared;
+                holder["Transaction:" + Conn("j08")] = shared.BeginTransaction();
+                data["more"] = new[] { Row(0, "tx.example.org", 25, false) };
+                Assert.Equal("Data Processed", Step(data, Conn("j08"), "WriteRecordsToEmailServerInfo",
+                    "<set name=\"Action\">Insert</set><set name=\"NullForIdentitiesFields\">true</set><set name=\"TransactionConfiguration\">TransactionSupported</set><set name=\"InputVariable\" variable=\"more\"/>"));
+                Assert.Equal(System.Data.ConnectionState.Open, shared.State);
+                ((System.Data.IDbTransaction)holder["Transaction:" + Conn("j08")]).Rollback();
+                holder["Connection:" + Conn("j08")] = holder["Transaction:" + Conn("j08")] = null;
+            }
+
             // InsertUpdate updates an existing key; a new key is an explicit identity value, which SQL Server refuses.
             data["mixed"] = new[] { Row(1, "imap.example.org", 143, false), Row(9, "new.example.org", 1, true) };
             Assert.Equal("Processed With Errors", Step(data, Conn("j08"), "WriteRecordsToEmailServerInfo", "<set name=\"InputVariable\" variable=\"mixed\"/>"));

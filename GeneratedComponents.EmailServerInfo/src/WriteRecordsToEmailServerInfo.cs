@@ -864,9 +864,9 @@ namespace GeneratedComponents.EmailServerInfo  {
           }
           if(conn != null && conn.State == ConnectionState.Open) {
             // The connection is closed only when this step owns the lifetime: it began the
-            // transaction, or participation is "supported". Otherwise it is left open for the
-            // shared transaction.
-            if(needToCommit || TransactionConfiguration == TransactionParticipation.TransactionSupported) {
+            // transaction, or participation is "supported" and no transaction was supplied.
+            // Otherwise it is left open for the shared transaction.
+            if(needToCommit || (transaction == null && TransactionConfiguration == TransactionParticipation.TransactionSupported)) {
               conn.Close();
               conn.Dispose();
             }
