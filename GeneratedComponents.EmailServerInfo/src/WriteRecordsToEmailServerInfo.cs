@@ -787,25 +787,24 @@ namespace GeneratedComponents.EmailServerInfo  {
                   identityCmd.Parameters.Add(identityParam);
 
                   object result = Activator.CreateInstance(TypeOfValues);
-                  // The reader must be closed before the next command on this connection. Read()
-                  // is not checked, so a missing row makes GetOrdinal or IsDBNull throw, and that
-                  // lands in the row's catch.
-                  SqlDataReader reader = (SqlDataReader) identityCmd.ExecuteReader();
-                  reader.Read();
+                  // The reader must be closed before the next command on this connection, so the
+                  // using block closes it also when it throws. Read() is not checked, so a missing
+                  // row makes GetOrdinal or IsDBNull throw, and that lands in the row's catch.
+                  using(SqlDataReader reader = (SqlDataReader) identityCmd.ExecuteReader()) {
+                    reader.Read();
 
-                  foreach(PropertyInfo prop in infos) {
-                    string fieldName = GetColumnName(prop);
-                    int ordinal = reader.GetOrdinal(fieldName);
-                    // NULL columns are skipped, so the new object keeps its constructor defaults
-                    // for those properties.
-                    if(fieldName != null && !reader.IsDBNull(ordinal)) {
-                      prop.SetValue(result, reader[ordinal], null);
+                    foreach(PropertyInfo prop in infos) {
+                      string fieldName = GetColumnName(prop);
+                      int ordinal = reader.GetOrdinal(fieldName);
+                      // NULL columns are skipped, so the new object keeps its constructor defaults
+                      // for those properties.
+                      if(fieldName != null && !reader.IsDBNull(ordinal)) {
+                        prop.SetValue(result, reader[ordinal], null);
+                      }
                     }
+
+                    addedObjects.Add(result);
                   }
-
-                  addedObjects.Add(result);
-
-                  reader.Close();
                 }
 
                 // Counts rows whose statement ran without an exception, not rows the database
