@@ -144,6 +144,14 @@ namespace Enterprise.Tests
             Near(DateTime.Now.AddMinutes(15), sla.GetLateDateForLevel("Respond"));
             Assert.Equal(sla.WorkStartedDate.AddHours(4), sla.GetLateDate());
             Assert.Equal(false, data["SLAWasChanged"]);
+
+            // An incident without an SLA gets a new one from either step.
+            foreach (string component in new[] { "SetupSLARequirementsComponent", "CheckAndChangeSLARequirementsComponent" })
+            {
+                ((ServiceDeskIncident)data["incident"]).SLA = null;
+                RunWithDataService(data, component);
+                Assert.Equal("SLA-CRIT", ((ServiceDeskIncident)data["incident"]).SLA.SlaExternalId);
+            }
         }
 
         [Fact]

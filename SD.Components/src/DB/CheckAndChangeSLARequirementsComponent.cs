@@ -133,9 +133,10 @@ namespace SD.Components.DB
                         //Just make a new one.
                     {
                         log.LogDebug(this, "SLA is new.");
-                        // This branch is also taken when incident.SLA is null, and the first call
-                        // on it here dereferences it, so it relies on SLA being non-null with an
-                        // empty name.
+                        // This branch is also taken when incident.SLA is null; the incident then
+                        // gets a new SLA first.
+                        if (incident.SLA == null)
+                            incident.SLA = new SLA();
                         incident.SLA.SetOverallTimeSpans(requirements.WarnTimeSpan, requirements.LateTimeSpan);
                         incident.SLA.SlaName = requirements.Name;
                         incident.SLA.SlaExternalId = requirements.SlaExternalId;

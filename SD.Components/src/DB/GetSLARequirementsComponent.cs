@@ -548,7 +548,10 @@ namespace SD.Components.DB {
                 if (((setupSLARequirementsResult != null) && (_incident != null))) {
                     // Only a non-null result and a non-null incident reach this point. Without an
                     // incident there is nothing to update, so the else branch handles it as a null
-                    // reply.
+                    // reply. An incident without an SLA gets a new one first.
+                    if ((_incident.SLA == null)) {
+                        _incident.SLA = new SD.DataTypesCore.Data.Incident.SLA();
+                    }
                     _incident.SLA.SetOverallTimeSpans(setupSLARequirementsResult.WarnTimeSpan, setupSLARequirementsResult.LateTimeSpan);
                     _incident.SLA.SlaName = setupSLARequirementsResult.Name;
                     _incident.SLA.SlaExternalId = setupSLARequirementsResult.SlaExternalId;
