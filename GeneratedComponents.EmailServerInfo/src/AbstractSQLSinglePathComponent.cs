@@ -243,9 +243,8 @@ namespace GeneratedComponents.EmailServerInfo
 		       StringCondition stringcondition = (StringCondition)condition[columnname];
 
 		       // Some cases emit matching SQL that differs from what their names suggest, for
-		       // example ChecksumNotEqual emits an UPPER equality. Change the SQL text only
-		       // together with the callers that choose these conditions. An enum value with no
-		       // case adds nothing.
+		       // example Equal emits a Like. Change the SQL text only together with the callers
+		       // that choose these conditions. An enum value with no case adds nothing.
 		       switch (stringcondition)
 		       {
 		        case StringCondition.ChecksumEqual:
@@ -255,7 +254,7 @@ namespace GeneratedComponents.EmailServerInfo
 }
 		        case StringCondition.ChecksumNotEqual:
 {
-		         builder.AppendFormat("UPPER({2}{1}{3}) = UPPER({4}{0})  AND ", info.Name, columnname, oq, cq, parameterPreffix);
+		         builder.AppendFormat("BINARY_CHECKSUM({2}{1}{3}) <> BINARY_CHECKSUM({4}{0})  AND ", info.Name, columnname, oq, cq, parameterPreffix);
 		         break;
 }
 		        case StringCondition.Equal:
