@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using GeneratedComponents.EmailServerInfo;
 using LogicBase.Core;
+using LogicBase.Components.Default.Security;
 using LogicBase.Core.Data;
 using Servers.Sql;
 using Xunit;
@@ -103,15 +104,16 @@ namespace Enterprise.Tests
             using (var shared = new System.Data.SqlClient.SqlConnection(Conn("j08")))
             {
                 shared.Open();
+                var transaction = shared.BeginTransaction();
                 var holder = ThreadDataHolder.GetInstance();
-                holder["Connection:" + Conn("j08")] = shared;
-                holder["Transaction:" + Conn("j08")] = shared.BeginTransaction();
+                holder[Constants.CONNECTION_PREFIX + Conn("j08")] = shared;
+                holder[Constants.TRANSACTION_PREFIX + Conn("j08")] = transaction;
                 data["more"] = new[] { Row(0, "tx.example.org", 25, false) };
                 Assert.Equal("Data Processed", Step(data, Conn("j08"), "WriteRecordsToEmailServerInfo",
                     "<set name=\"Action\">Insert</set><set name=\"NullForIdentitiesFields\">true</set><set name=\"TransactionConfiguration\">TransactionSupported</set><set name=\"InputVariable\" variable=\"more\"/>"));
                 Assert.Equal(System.Data.ConnectionState.Open, shared.State);
-                ((System.Data.IDbTransaction)holder["Transaction:" + Conn("j08")]).Rollback();
-                holder["Connection:" + Conn("j08")] = holder["Transaction:" + Conn("j08")] = null;
+                transaction.Rollback();
+                holder[Constants.CONNECTION_PREFIX + Conn("j08")] = holder[Constants.TRANSACTION_PREFIX + Conn("j08")] = null;
             }
 
             // InsertUpdate updates an existing key; a new key is an explicit identity value, which SQL Server refuses.
